@@ -7,14 +7,56 @@ namespace Music
     {
         public static ContentRefresher Instance { get; } = new ContentRefresher();
 
-        public Task SyncFromUser()
+        /// <summary>
+        /// Rescans the device's music into the library. The playlists screen refreshes the
+        /// subscribed playlists itself after this.
+        /// </summary>
+        public async Task SyncFromUser()
         {
-            throw new NotImplementedException("Music library, playlists screen and device music scan");
+            var collectionData = await CollectionData.Store.GetInstanceAsync();
+            await DeviceStorageProvider.Instance.Fetch(true, collectionData.GetSongUniqueIds(nameof(DeviceStorageProvider)));
         }
 
-        public Task SyncYouTubePlaylistsFromUser()
+        /// <summary>
+        /// Signs in to Google, then subscribes the user's YouTube playlists. They are marked as the
+        /// user's own before subscribing, so they skip the unsynced-change tracking; the private
+        /// ones get a sync time. Without the API key nothing is asked or requested.
+        /// </summary>
+        public async Task SyncYouTubePlaylistsFromUser()
         {
-            throw new NotImplementedException("Podcasts screen, feed subscriptions, sign-in and input dialogs");
+            var key = AppSettingsData.Store.Instance.AppConfig.YouTubeApiKey;
+            var token = string.IsNullOrEmpty(key) ? null : await GoogleAuthManager.Instance.SignIn();
+            if (token == null)
+            {
+                UIManager.CheckResultAndShowMessageIfNeeded(ResultCode.Error, string.IsNullOrEmpty(key));
+                return;
+            }
+
+            var request = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(
+                "https://www.googleapis.com/youtube/v3/playlists?part=snippet,status&mine=true&maxResults=50&key=" + Uri.EscapeDataString(key));
+            request.Headers["Authorization"] = "Bearer " + token;
+            var result = await HttpHelper.HttpGet(request);
+            if (result.Code != ResultCode.Success)
+            {
+                UIManager.CheckResultAndShowMessageIfNeeded(result.Code, true);
+                return;
+            }
+
+            var data = await YouTubePlaylistData.Store.GetInstanceAsync();
+            var now = DateTimeOffset.UtcNow.UtcTicks;
+            var feeds = new List<ISubscribableItem>();
+            foreach (var playlist in Newtonsoft.Json.JsonConvert.DeserializeObject<YouTubePlaylistDetail>(result.Result).items)
+            {
+                data.AllMyYouTubePlaylistIds.Add(playlist.id);
+                if (playlist.status?.privacyStatus == "private")
+                {
+                    data.PrivateMyYouTubePlaylistIdsToLastSyncTimeUtcTicks[playlist.id] = now;
+                }
+                feeds.Add(playlist.AddToCollection_NoSaveNoSync(true));
+            }
+            data.LastYouTubePlaylistSyncTimeUtcTicks = now;
+            await Task.WhenAll(feeds.Select(k => k.ReloadFromSource_CacheFile_NotSave(true)));
+            await YouTubePlaylistData.Store.SaveAsync();
         }
     }
 }

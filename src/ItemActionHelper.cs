@@ -7,29 +7,51 @@ namespace Music
     /// </summary>
     public static class ItemActionHelper
     {
+        /// <summary>
+        /// Only songs streamed from elsewhere are cached: not YouTube songs, nor the device's or
+        /// other local files.
+        /// </summary>
         public static bool AllowCache(SongItem song)
         {
-            throw new NotImplementedException("Play queue, playback engine and the now-playing screen");
+            return !song.IsYouTube && StorageProvider.Get(song.StorageProviderName) == null && !File.Exists(song.UriRetrieverKey);
         }
 
-        public static Task NowPlaying_Reload_Shuffle_Save(SongItem[] songs, string reloadSource)
+        public static async Task NowPlaying_Reload_Shuffle_Save(SongItem[] songs, string reloadSource)
         {
-            throw new NotImplementedException("Music library, playlists screen and device music scan");
+            await (await NowPlayingData.Store.GetInstanceAsync()).Reload_Save_Notify(songs, null, false, reloadSource);
         }
 
         public static Task<ICollection<DiscoveredSongItem>> PerformCollectionSearch(string query)
         {
-            throw new NotImplementedException("Search: my library, online music, YouTube, and suggestions");
+            var songs = CollectionData.Store.Instance.Songs.Where(k => new[] { k.Name, k.Artist, k.Album }.Any(v => v?.Contains(query, StringComparison.OrdinalIgnoreCase) == true));
+            return Task.FromResult<ICollection<DiscoveredSongItem>>(songs.Select(DiscoveredSongItem.Create).ToList());
         }
 
-        public static Task<ICollection<DiscoveredSongItem>> PerformOnlineMusicSearch(string query)
+        public static async Task<ICollection<DiscoveredSongItem>> PerformOnlineMusicSearch(string query)
         {
-            throw new NotImplementedException("Search: my library, online music, YouTube, and suggestions");
+            var operation = await OnlineMusicSearchProvider.PerformSearch(query);
+            if (operation.Code != ResultCode.Success) throw new OperationResultException(operation.Code);
+            return operation.Result.OrderBy(k => k.OrderingKey).ToList();
         }
 
-        public static Task<ICollection<DiscoveredSongItem>> PerformYouTubeSearch(string query)
+        public static async Task<ICollection<DiscoveredSongItem>> PerformYouTubeSearch(string query)
         {
-            throw new NotImplementedException("Search: my library, online music, YouTube, and suggestions");
+            const string FormatUrl = "https://www.googleapis.com/youtube/v3/search?part=snippet&type=video&maxResults=25&q={0}&key={1}";
+            string key = AppSettingsData.Store.Instance.AppConfig.YouTubeApiKey;
+            if (String.IsNullOrEmpty(key)) throw new OperationResultException(ResultCode.Error);
+
+            var operation = await HttpHelper.HttpGet(String.Format(FormatUrl, Uri.EscapeDataString(query), key));
+            if (operation.Code != ResultCode.Success) throw new OperationResultException(operation.Code);
+
+            return Newtonsoft.Json.Linq.JObject.Parse(operation.Result)["items"].Select(k => new DiscoveredSongItem
+            {
+                UniqueId = (string)k["id"]["videoId"],
+                UriRetrieverKey = (string)k["id"]["videoId"],
+                Name = (string)k["snippet"]["title"],
+                Artist = (string)k["snippet"]["channelTitle"],
+                CoverArtUri = (string)k["snippet"]["thumbnails"]?["high"]?["url"],
+                IsYouTube = true,
+            }).ToList();
         }
     }
 }

@@ -20,6 +20,8 @@ namespace Music
 
         public abstract Task<OperationResult<string>> GetPlayUri(string uriRetrieverKey, bool fromUser);
 
+        public Task<OperationResult<string>> GetPlayUri(string uriRetrieverKey, bool fromUser, bool download) => GetPlayUri(uriRetrieverKey, fromUser);
+
         /// <summary>
         /// Queries every enabled provider in parallel and merges all their results into one array.
         /// </summary>

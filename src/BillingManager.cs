@@ -1,0 +1,52 @@
+using Music.D;
+
+namespace Music
+{
+    /// <summary>
+    /// The platform's subscription purchases.
+    /// </summary>
+    public abstract class BillingManager
+    {
+        public static BillingManager Instance { get; } = new AndroidBillingManager();
+
+        public abstract Task<(OrdinalIgnoreCaseStringSet, ICollection<SubscriptionSkuDetails>)> QueryPurchasesAndSkuDetails_NullIfFailed(string[] skusToQueryDetails);
+
+        public abstract Task<PurchaseResult> PurchaseWithOneClick();
+
+        public abstract Task PurchaseWithDialog_NullIfNoSkuDetails();
+    }
+
+    public enum PurchaseResult
+    {
+        Subscribed,
+        SubscribeCanceled,
+        SubscribeError,
+        SubscribeErrorNoSkus,
+    }
+
+    /// <summary>
+    /// A subscription product as the store describes it.
+    /// </summary>
+    public class SubscriptionSkuDetails
+    {
+        public SubscriptionSkuDetails()
+        {
+        }
+
+        public SubscriptionSkuDetails(string sku, string price, string subscriptionPeriod, string description)
+        {
+            Sku = sku;
+            Price = price;
+            SubscriptionPeriod = subscriptionPeriod;
+            Description = description;
+        }
+
+        public string Sku { get; set; }
+
+        public string Price { get; set; }
+
+        public string SubscriptionPeriod { get; set; }
+
+        public string Description { get; set; }
+    }
+}

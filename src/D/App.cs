@@ -1,0 +1,30 @@
+using Android.App;
+using Android.Content;
+
+namespace Music.D
+{
+    /// <summary>
+    /// The app's Application: the app-wide context, the current activity and system services.
+    /// </summary>
+    public class App : Application
+    {
+        public static App Instance { get; private set; }
+
+        public App()
+        {
+            Instance = this;
+        }
+
+        public Context AppContext => this;
+
+        /// <summary>
+        /// The activity shown last, while it is not destroyed; null before the first one.
+        /// </summary>
+        public Activity CurrentActivity => ActivityBase.Current;
+
+        public T GetService<T>(string serviceName) where T : class
+        {
+            return (T)(object)GetSystemService(serviceName);
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using System.Threading.Tasks;
+
+namespace Music.D
+{
+    /// <summary>
+    /// Gives the bound AudioService once its connection has arrived.
+    /// </summary>
+    public interface IServiceGetter
+    {
+        Task<AudioService> GetService();
+    }
+}

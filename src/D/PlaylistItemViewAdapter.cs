@@ -1,0 +1,65 @@
+using Android.Support.V7.Widget;
+using Android.Views;
+using Android.Widget;
+using System.ComponentModel;
+
+namespace Music.D
+{
+    /// <summary>
+    /// Rows of playlists (item_playlist: cover, name, description, song examples, play button); a
+    /// row refreshes when its playlist's properties change while the list is attached.
+    /// </summary>
+    public class PlaylistItemViewAdapter : SongItemViewAdapter<PlaylistItem>
+    {
+        public PlaylistItemViewAdapter(ItemListFragmentBase<PlaylistItem> fragment, RecyclerView recyclerView) : base(fragment, recyclerView)
+        {
+        }
+
+        public override void OnAttachedToRecyclerView(RecyclerView recyclerView)
+        {
+            base.OnAttachedToRecyclerView(recyclerView);
+            foreach (var item in Items)
+                item.PropertyChanged += Item_PropertyChanged;
+        }
+
+        public override void OnDetachedFromRecyclerView(RecyclerView recyclerView)
+        {
+            base.OnDetachedFromRecyclerView(recyclerView);
+            foreach (var item in Items)
+                item.PropertyChanged -= Item_PropertyChanged;
+        }
+
+        public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
+        {
+            var holder = new PlaylistViewHolder(LayoutInflater.From(parent.Context).Inflate(Resource.Layout.item_playlist, parent, false));
+            holder.ItemView.Click += (s, e) => Fragment.ItemAction.InvokeClickAction(Items[holder.AdapterPosition]);
+            holder.ItemView.FindViewById<View>(Resource.Id.playlist_play).Click += (s, e) =>
+                Fragment.ItemAction.InvokeItemAction(Items[holder.AdapterPosition], (int)PlaylistItemActionType.PlayClick);
+            return holder;
+        }
+
+        public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)
+        {
+            var item = Items[position];
+            var view = holder.ItemView;
+            view.FindViewById<TextView>(Resource.Id.playlist_name).Text = item.Name;
+            view.FindViewById<TextView>(Resource.Id.playlist_description).Text = item.Description;
+            view.FindViewById<TextView>(Resource.Id.playlist_songs_example).Text = item.SongExample;
+            ImageHelper.LoadAvartarPlaylist(view.FindViewById<ImageView>(Resource.Id.playlist_cover), item.CoverArtUri, AppResource.GetCoverArt(item), Fragment);
+        }
+
+        void Item_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            int position = Items.IndexOf((PlaylistItem)sender);
+            if (position >= 0)
+                NotifyItemChanged(position);
+        }
+
+        sealed class PlaylistViewHolder : RecyclerView.ViewHolder
+        {
+            public PlaylistViewHolder(View itemView) : base(itemView)
+            {
+            }
+        }
+    }
+}

@@ -1,0 +1,65 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Threading.Tasks;
+
+namespace Music
+{
+    /// <summary>
+    /// Sends the requests its callers build and maps the outcome to a ResultCode.
+    /// </summary>
+    public static class HttpHelper
+    {
+        public static Task<OperationResult<string>> HttpGet(string url, string ListenerSourceIdentifier = null, string PolicyDefinitionIdentifier = null)
+        {
+            return HttpGet((HttpWebRequest)WebRequest.Create(url), null, ListenerSourceIdentifier);
+        }
+
+        /// <summary>
+        /// Success carries the body; with ifModifiedSince an unchanged resource (304) is Success
+        /// with "". A host that cannot be reached gives NoConnectivity, 401 and 404 their codes,
+        /// anything else Error with "".
+        /// </summary>
+        public static async Task<OperationResult<string>> HttpGet(HttpWebRequest request, DateTimeOffset? ifModifiedSince = null, string ListenerSourceIdentifier = null, string HostIdentifier = null)
+        {
+            if (ifModifiedSince != null)
+            {
+                request.IfModifiedSince = ifModifiedSince.Value.UtcDateTime;
+            }
+
+            try
+            {
+                using (var response = (HttpWebResponse)await request.GetResponseAsync().ConfigureAwait(false))
+                using (var reader = new StreamReader(response.GetResponseStream()))
+                {
+                    return new OperationResult<string>(ResultCode.Success, await reader.ReadToEndAsync().ConfigureAwait(false));
+                }
+            }
+            catch (WebException e)
+            {
+                var status = (e.Response as HttpWebResponse)?.StatusCode;
+                Logger.LogDebug(ListenerSourceIdentifier ?? nameof(HttpHelper), $"{request.RequestUri.Host}: {e.Status} {status}");
+                e.Response?.Dispose();
+                switch (status)
+                {
+                    case HttpStatusCode.NotModified:
+                        return new OperationResult<string>(ResultCode.Success, string.Empty);
+                    case HttpStatusCode.Unauthorized:
+                        return new OperationResult<string>(ResultCode.Unauthorized_401, string.Empty);
+                    case HttpStatusCode.NotFound:
+                        return new OperationResult<string>(ResultCode.NotFound_404, string.Empty);
+                }
+
+                bool unreachable = e.Status == WebExceptionStatus.NameResolutionFailure || e.Status == WebExceptionStatus.ConnectFailure
+                    || e.InnerException is HttpRequestException { HttpRequestError: HttpRequestError.NameResolutionError or HttpRequestError.ConnectionError };
+                return new OperationResult<string>(unreachable ? ResultCode.NoConnectivity : ResultCode.Error, string.Empty);
+            }
+            catch (Exception e)
+            {
+                Logger.LogException(e);
+                return new OperationResult<string>(ResultCode.Error, string.Empty);
+            }
+        }
+    }
+}

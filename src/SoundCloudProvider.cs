@@ -1,0 +1,49 @@
+using Newtonsoft.Json.Linq;
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace Music
+{
+    /// <summary>
+    /// Searches SoundCloud's public API with the SoundCloud client id setting.
+    /// </summary>
+    public class SoundCloudProvider : OnlineMusicSearchProvider
+    {
+        private const string FormatSearchUrl = "https://api.soundcloud.com/tracks?q={0}&client_id={1}&limit=50";
+
+        private const string FormatStreamUrl = "https://api.soundcloud.com/tracks/{0}/stream?client_id={1}";
+
+        private static string ClientId => AppSettingsData.Store.Instance.AppConfig.SoundCloudClientId;
+
+        public override string GetSongUniqueId(string uriRetrieverKey)
+        {
+            return nameof(SoundCloudProvider) + "_" + uriRetrieverKey;
+        }
+
+        public override async Task<OperationResult<List<DiscoveredSongItem>>> Search(string query)
+        {
+            var songs = new List<DiscoveredSongItem>();
+            if (String.IsNullOrEmpty(ClientId)) return new OperationResult<List<DiscoveredSongItem>>(ResultCode.Error, songs);
+
+            var operation = await HttpHelper.HttpGet(String.Format(FormatSearchUrl, Uri.EscapeDataString(query), ClientId)).ConfigureAwait(false);
+            if (operation.Code == ResultCode.Success)
+            {
+                foreach (var track in JArray.Parse(operation.Result))
+                {
+                    songs.Add(DiscoveredSongItem.Create(this, (string)track["id"], (string)track["title"], (string)track["user"]?["username"],
+                        null, (long?)track["duration"] ?? 0, (string)track["artwork_url"]));
+                }
+            }
+
+            return new OperationResult<List<DiscoveredSongItem>>(operation.Code, songs);
+        }
+
+        public override Task<OperationResult<string>> GetPlayUri(string uriRetrieverKey, bool fromUser)
+        {
+            return Task.FromResult(String.IsNullOrEmpty(ClientId)
+                ? new OperationResult<string>(ResultCode.Error, null)
+                : new OperationResult<string>(ResultCode.Success, String.Format(FormatStreamUrl, uriRetrieverKey, ClientId)));
+        }
+    }
+}
