@@ -37,6 +37,13 @@ namespace Music.Tests
 
         static string CountText => string.Format(AppResource.String.button_my_library_num_songs, Data.SongCount.ToString("n0"));
 
+        /// <summary>Closes what other tests left open over MainActivity, then shows its playlists screen.</summary>
+        static string ShowPlaylists()
+        {
+            for (int i = 0; i < 5 && ActivityStack.Top is not MainActivity; i++) Host.Input("back");
+            return Host.Input("tap tab_playlists");
+        }
+
         [Fact]
         public void DeviceScan_AddsAndRemoves_SavesOnlyOnChange_PlayUriAndDelete()
         {
@@ -75,7 +82,7 @@ namespace Music.Tests
         {
             Wav(Unique("count"));
             Scan();
-            var screen = Host.Input("tap tab_playlists");
+            var screen = ShowPlaylists();
             Assert.Contains("playlists_my_library_text TextView \"" + CountText + "\"", screen);
             Assert.Contains("Favorites", screen);
 
@@ -97,7 +104,7 @@ namespace Music.Tests
             var name = Unique("lib");
             Wav(name);
             Scan();
-            Host.Input("tap tab_playlists");
+            ShowPlaylists();
             var screen = Host.Input("tap play_music_library");
             Assert.Contains("my_library_title TextView \"My library\"", screen);
             Assert.Contains(name, screen);
@@ -130,7 +137,7 @@ namespace Music.Tests
             foreach (var file in Directory.GetFiles(MusicDir)) File.Delete(file);
             Scan();
             Looper.MainLooper.Run(() => Data.DeleteFromCollection_Save(Data.Songs.Where(k => k.IsAvailableOffline).ToArray(), DeleteIfStorageProviderOption.DoNotDelete, SaveOption.None));
-            Host.Input("tap tab_playlists");
+            ShowPlaylists();
             var screen = Host.Input("tap playlists_playall_offline");
             Assert.Contains("my_library_title TextView \"Offline music\"", screen);
             Host.Input("back");
@@ -140,7 +147,7 @@ namespace Music.Tests
         public void TitleTap_ShowsToast_RescansDeviceMusic()
         {
             var path = Wav(Unique("title"));
-            Host.Input("tap tab_playlists");
+            ShowPlaylists();
             var screen = Host.Input("tap title_layout");
             Assert.Contains("toast: " + AppResource.String.toast_checking_updates, screen);
             Assert.True(InLibrary(path));
@@ -151,7 +158,7 @@ namespace Music.Tests
         public void YouTubeSyncButton_ShownOnlyWhileSignedOut()
         {
             Looper.MainLooper.Invoke(() => GoogleAuthManager.Instance.SignOut());
-            Assert.Contains("playlists_yt_sync", Host.Input("tap tab_playlists"));
+            Assert.Contains("playlists_yt_sync", ShowPlaylists());
             GoogleSignIn.TestAnswer = true;
             try
             {
@@ -172,7 +179,7 @@ namespace Music.Tests
             var name = Unique("row");
             Wav(name);
             Scan();
-            Host.Input("tap tab_playlists");
+            ShowPlaylists();
             Host.Input("tap play_music_library");
             int row = Data.Songs.FindIndex(k => k.Name == name);
             var title = Looper.MainLooper.Invoke(() => ActivityStack.Top.FindViewById<RecyclerView>(Resource.Id.item_list).Rows[row].ItemView.FindViewById<TextView>(Resource.Id.title));

@@ -9,15 +9,15 @@ using Music.D;
 using Plugin.MediaManager;
 using Plugin.MediaManager.Abstractions.Enums;
 using Xunit;
+using static Music.Tests.Play;
 using Status = Plugin.MediaManager.Abstractions.Enums.MediaPlayerStatus;
 
 namespace Music.Tests
 {
-    /// <summary>Plays tiny WAV files through the app's queue and waits on its state.</summary>
     internal static class Play
     {
         public static NowPlayingData Data => NowPlayingData.Store.Instance;
-        public static Status Status => Main(() => CrossMediaManager.Current.Status);
+        public static Status State => Main(() => CrossMediaManager.Current.Status);
         public static string Current => Main(() => Data.CurrentTrack?.Name);
         public static string[] Queue => Main(() => Data.PlayQueue.Cast<SongItem>().Select(k => k.Name).ToArray());
         public static T Main<T>(Func<T> func) => Looper.MainLooper.Invoke(func);
@@ -40,7 +40,7 @@ namespace Music.Tests
         public static void Load(bool shuffle, params SongItem[] songs)
         {
             Looper.MainLooper.Run(() => Data.Reload_Save_Notify(songs, shuffle ? null : 0, songs[0].IsPodcast, "tests"));
-            WaitFor(() => Status == Status.Playing);
+            WaitFor(() => State == Status.Playing);
         }
 
         public static void WaitFor(Func<bool> condition)
@@ -63,59 +63,64 @@ namespace Music.Tests
 
         static void Stop()
         {
-            Play.Main(() => Play.Data.Stop());
-            Play.WaitFor(() => Posted == null && !Service.IsForeground && Locks == "");
+            Main(() => Data.Stop());
+            WaitFor(() => Posted == null && !Service.IsForeground && Locks == "");
         }
 
         [Fact]
         public void Notification_ShowsSongOrPodcast_ServiceHoldsLocksUntilStopped()
         {
-            Play.Load(false, Play.Song("sess-song"));
-            Play.WaitFor(() => Actions == "Previous,Pause,Next,FavoriteOff");
-            Assert.True(Play.Shows("sess-song") && Play.Shows("By sess-song") && Service.IsForeground);
+            Load(false, Song("sess-song"));
+            WaitFor(() => Actions == "Previous,Pause,Next,FavoriteOff");
+            Assert.True(Shows("sess-song") && Shows("By sess-song") && Service.IsForeground);
             Assert.Equal("Partial,Wifi", Locks);
 
-            Play.Tap("Pause");
-            Play.WaitFor(() => Actions == "Previous,Play,Next,Stop" && Locks == "" && !Service.IsForeground);
+            Tap("Pause");
+            WaitFor(() => Actions == "Previous,Play,Next,Stop" && Locks == "" && !Service.IsForeground);
 
-            var video = Play.Song("sess-video");
+            var video = Song("sess-video");
             video.IsYouTube = true;
-            Play.Load(false, Play.Song("sess-song"), video);
-            Play.WaitFor(() => Locks == "Partial,ScreenDim,Wifi");
+            Load(false, Song("sess-song"), video);
+            WaitFor(() => Locks == "Partial,ScreenDim,Wifi");
 
-            Play.Load(false, Play.Song("sess-episode", podcast: true));
-            Play.WaitFor(() => Actions == "Backword,Pause,Forward,SubscribeOff" && Locks == "Partial,Wifi");
+            Load(false, Song("sess-episode", podcast: true));
+            WaitFor(() => Actions == "Backword,Pause,Forward,SubscribeOff" && Locks == "Partial,Wifi");
             Stop();
         }
 
         [Fact]
         public void NotificationActions_DoWhatTheyName_FavouriteFollows()
         {
-            var first = Play.Song("sess-first");
-            Play.Load(false, first, Play.Song("sess-second"));
+            var first = Song("sess-first");
+            Load(false, first, Song("sess-second"));
             // A null, unknown or stale action changes nothing.
-            Play.Main(() => new[] { null, "x", MediaNotificationManager.ActionPlay }.ToList().ForEach(MediaSessionActionHandler.HandleNotificationActions));
+            Main(() => new[] { null, "x", MediaNotificationManager.ActionPlay }.ToList().ForEach(MediaSessionActionHandler.HandleNotificationActions));
             Thread.Sleep(300);
-            Assert.Equal((Status.Playing, "sess-first"), (Play.Status, Play.Current));
+            Assert.Equal((Status.Playing, "sess-first"), (State, Current));
 
-            Play.Tap("Pause");
-            Play.WaitFor(() => Play.Status == Status.Paused);
-            Play.Tap("Play");
-            Play.WaitFor(() => Play.Status == Status.Playing);
-            Play.Tap("Next");
-            Play.WaitFor(() => Play.Current == "sess-second" && Play.Status == Status.Playing);
-            Play.Tap("Previous");
-            Play.WaitFor(() => Play.Current == "sess-first" && Play.Status == Status.Playing);
+            Tap("Pause");
+            WaitFor(() => State == Status.Paused);
+            Tap("Play");
+            WaitFor(() => State == Status.Playing);
+            // The session's media buttons take the same way.
+            Main(() => MediaSessionActionHandler.Instance.OnPause());
+            WaitFor(() => State == Status.Paused);
+            Main(() => MediaSessionActionHandler.Instance.OnPlay());
+            WaitFor(() => State == Status.Playing);
+            Tap("Next");
+            WaitFor(() => Current == "sess-second" && State == Status.Playing);
+            Tap("Previous");
+            WaitFor(() => Current == "sess-first" && State == Status.Playing);
 
-            Play.Tap("FavoriteOff");
-            Play.WaitFor(() => Actions.EndsWith("FavoriteOn") && CollectionData.Store.Instance.IsInFavorites(first));
-            Play.Tap("FavoriteOn");
-            Play.WaitFor(() => Actions.EndsWith("FavoriteOff") && !CollectionData.Store.Instance.IsInFavorites(first));
+            Tap("FavoriteOff");
+            WaitFor(() => Actions.EndsWith("FavoriteOn") && CollectionData.Store.Instance.IsInFavorites(first));
+            Tap("FavoriteOn");
+            WaitFor(() => Actions.EndsWith("FavoriteOff") && !CollectionData.Store.Instance.IsInFavorites(first));
 
-            Play.Tap("Pause");
-            Play.WaitFor(() => Actions.EndsWith("Stop"));
-            Play.Tap("Stop");
-            Play.WaitFor(() => Play.Status == Status.Stopped && Posted == null);
+            Tap("Pause");
+            WaitFor(() => Actions.EndsWith("Stop"));
+            Tap("Stop");
+            WaitFor(() => State == Status.Stopped && Posted == null);
         }
 
         [Fact]
@@ -124,29 +129,29 @@ namespace Music.Tests
             string feed = "https://session-cast.example.com/feed.xml";
             LocalServer.Map("session-cast.example.com").Set("/feed.xml", 200, "<rss><channel><title>Session Cast</title><item><title>One</title>" +
                 "<enclosure url=\"https://session-cast.example.com/1.mp3\" type=\"audio/mpeg\"/></item></channel></rss>");
-            var episode = Play.Song("sess-cast", 120, true);
+            var episode = Song("sess-cast", 120, true);
             episode.PodcastFeedUrl = feed;
-            Play.Load(false, episode);
-            Func<double> position = () => Play.Main(() => Play.Data.PlayingEventArgs.Position.TotalSeconds);
+            Load(false, episode);
+            Func<double> position = () => Main(() => Data.PlayingEventArgs.Position.TotalSeconds);
 
-            Play.Tap("Forward");
-            Play.WaitFor(() => position() >= 30);
-            Play.Tap("Backword");
-            Play.WaitFor(() => position() is >= 20 and < 30);
+            Tap("Forward");
+            WaitFor(() => position() >= 30);
+            Tap("Backword");
+            WaitFor(() => position() is >= 20 and < 30);
 
-            Play.Tap("SubscribeOff");
-            Play.WaitFor(() => Actions.EndsWith("SubscribeOn") && PodcastData.Store.Instance.IsSubscribe(feed));
-            Play.Tap("SubscribeOn");
-            Play.WaitFor(() => Actions.EndsWith("SubscribeOff") && !PodcastData.Store.Instance.IsSubscribe(feed));
+            Tap("SubscribeOff");
+            WaitFor(() => Actions.EndsWith("SubscribeOn") && PodcastData.Store.Instance.IsSubscribe(feed));
+            Tap("SubscribeOn");
+            WaitFor(() => Actions.EndsWith("SubscribeOff") && !PodcastData.Store.Instance.IsSubscribe(feed));
             Stop();
         }
 
         [Fact]
         public void NoisyBroadcast_PausesPlayback()
         {
-            Play.Load(false, Play.Song("sess-noisy"));
-            Play.Main(() => App.Instance.AppContext.SendBroadcast(new Intent { Action = Android.Media.AudioManager.ActionAudioBecomingNoisy }));
-            Play.WaitFor(() => Play.Status == Status.Paused);
+            Load(false, Song("sess-noisy"));
+            Main(() => App.Instance.AppContext.SendBroadcast(new Intent { Action = Android.Media.AudioManager.ActionAudioBecomingNoisy }));
+            WaitFor(() => State == Status.Paused);
             Stop();
         }
 
@@ -156,22 +161,22 @@ namespace Music.Tests
             var states = new List<Status>();
             EventHandler<Status> record = (s, e) => states.Add(e);
             CrossMediaManager.Current.StatusChanged += record;
-            Play.Load(false, Play.Song("sess-states", 30));
-            Play.WaitFor(() => Play.Main(() => Play.Data.PlayingEventArgs.Position) > TimeSpan.Zero);
-            var args = Play.Main(() => Play.Data.PlayingEventArgs);
+            Load(false, Song("sess-states", 30));
+            WaitFor(() => Main(() => Data.PlayingEventArgs.Position) > TimeSpan.Zero);
+            var args = Main(() => Data.PlayingEventArgs);
             Assert.Equal((30d, 30d), (args.Duration.TotalSeconds, args.Buffered.TotalSeconds));
-            Looper.MainLooper.Run(() => Play.Data.Pause(true, true, "test"));
+            Looper.MainLooper.Run(() => Data.Pause(true, true, "test"));
             Stop();
             CrossMediaManager.Current.StatusChanged -= record;
-            Assert.Equal(new[] { Status.Loading, Status.Playing, Status.Paused, Status.Stopped }, Play.Main(() => states.SkipWhile(k => k != Status.Loading).ToArray()));
+            Assert.Equal(new[] { Status.Loading, Status.Playing, Status.Paused, Status.Stopped }, Main(() => states.SkipWhile(k => k != Status.Loading).ToArray()));
 
             var session = (MediaSessionManager)typeof(MediaManagerImplementation)
                 .GetField("sessionManager", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(CrossMediaManager.Current);
-            args = Play.Main(() =>
+            args = Main(() =>
             {
                 session.UpdateDuration(TimeSpan.FromSeconds(90));
                 session.UpdatePositionAndBuffered(TimeSpan.FromSeconds(95), TimeSpan.FromSeconds(120));
-                var reported = Play.Data.PlayingEventArgs;
+                var reported = Data.PlayingEventArgs;
                 session.UpdateDuration(TimeSpan.Zero);
                 session.UpdatePositionAndBuffered(TimeSpan.Zero, TimeSpan.Zero);
                 return reported;
@@ -186,9 +191,9 @@ namespace Music.Tests
             var context = App.Instance.AppContext;
             var receiver = new AndroidBroadcastReceiver(new[] { "session.PING" }, context, false);
             receiver.Received += (s, e) => received++;
-            Play.Main(() => { receiver.Register(); receiver.Register(); context.SendBroadcast(new Intent { Action = "session.PING" }); });
-            Play.WaitFor(() => received == 1);
-            Play.Main(() => { receiver.Unregister(); context.SendBroadcast(new Intent { Action = "session.PING" }); });
+            Main(() => { receiver.Register(); receiver.Register(); context.SendBroadcast(new Intent { Action = "session.PING" }); });
+            WaitFor(() => received == 1);
+            Main(() => { receiver.Unregister(); context.SendBroadcast(new Intent { Action = "session.PING" }); });
             Looper.MainLooper.WaitIdle();
             Assert.Equal(1, received);
         }

@@ -20,7 +20,7 @@ namespace Android.Content
         static readonly Dictionary<string, Java.Lang.Object> systemServices = new Dictionary<string, Java.Lang.Object>();
         static readonly List<(BroadcastReceiver Receiver, IntentFilter Filter)> receivers = new List<(BroadcastReceiver, IntentFilter)>();
         public virtual Context ApplicationContext => Application.Context;
-        public string PackageName => "com.elbetec.music";
+        public string PackageName => "music.d";
 
         /// <summary>The app's files folder: env ANDROID_FILES_DIR, default &lt;temp&gt;/music-app/files.</summary>
         public virtual Java.IO.File FilesDir

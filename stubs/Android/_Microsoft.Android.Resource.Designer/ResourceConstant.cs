@@ -47,18 +47,6 @@ namespace _Microsoft.Android.Resource.Designer
 
         public static partial class Drawable
         {
-            public const int ic_action_close = 0x7f010201;
-            public const int ic_action_favorite_off = 0x7f010202;
-            public const int ic_action_favorite_on = 0x7f010203;
-            public const int ic_action_forward_30 = 0x7f010204;
-            public const int ic_action_pause = 0x7f010205;
-            public const int ic_action_play = 0x7f010206;
-            public const int ic_action_replay_10 = 0x7f010207;
-            public const int ic_action_skip_next = 0x7f010208;
-            public const int ic_action_skip_previous = 0x7f010209;
-            public const int ic_action_subscribe_off = 0x7f01020a;
-            public const int ic_action_subscribe_on = 0x7f01020b;
-            public const int ic_notification_elbetec = 0x7f01020c;
             public const int icon_status_bar_notification = 0x7f01020d;
             public const int icon_subscribe = 0x7f01020e;
             public const int icon_subscribe_filled = 0x7f01020f;
