@@ -1,13 +1,12 @@
 namespace Music
 {
     /// <summary>
-    /// The rules of when a full-screen ad may show, and the mapping of the ad SDK's load errors.
+    /// When a full-screen ad may show; the ad SDK's load errors.
     /// </summary>
     public static class AdHelper
     {
         /// <summary>
-        /// The ad SDK's error codes: 0 internal, 1 invalid request, 2 network, 3 no fill,
-        /// 9 mediation no fill.
+        /// 2 network, 3 and 9 no fill, the rest errors.
         /// </summary>
         public static AdState GetAdMobErrorAdLoadResult(int errorCode)
         {
@@ -21,8 +20,7 @@ namespace Music
 
         public static async Task UpdateNextFullScreenAdShowTime_Save(int minutes)
         {
-            // The time only moves later: the longer wait a watched rewarded ad earned is kept when
-            // the shorter interval after any interruption follows it.
+            // The time only moves later, so a rewarded ad's longer wait is kept.
             var data = AppSettingsData.Store.Instance;
             var next = DateTime.UtcNow.AddMinutes(minutes);
             if (next > data.NextFullScreenAdShowTime) { data.NextFullScreenAdShowTime = next; }

@@ -2,9 +2,6 @@ using Music.D;
 
 namespace Music
 {
-    /// <summary>
-    /// The app's strings (plain English) and drawables chosen by item.
-    /// </summary>
     public static class AppResource
     {
         public static class String

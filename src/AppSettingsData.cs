@@ -1,13 +1,5 @@
-using System;
-using System.Collections.Generic;
-using System.Linq;
-using System.Threading.Tasks;
-
 namespace Music
 {
-    /// <summary>
-    /// The app's persisted settings and counters; AppConfig holds the configured values.
-    /// </summary>
     public class AppSettingsData
     {
         public static readonly StorageInstance<AppSettingsData> Store = new StorageInstance<AppSettingsData>(OnLoaded);
@@ -52,8 +44,7 @@ namespace Music
         }
 
         /// <summary>
-        /// Stores the owned SKUs and the details of the SKUs AppConfig.OneClickSubscriptionSkus names;
-        /// a part that failed keeps its stored value.
+        /// Stores the owned SKUs and the configured SKUs' details; a failed part keeps its value.
         /// </summary>
         public async Task UpdatePurchasesAndSkuDetailsIfNeeded()
         {
@@ -66,8 +57,7 @@ namespace Music
     }
 
     /// <summary>
-    /// Configured values. Keys and client ids are empty by default: a client with an empty key
-    /// makes no request.
+    /// Keys and client ids are empty by default: then no request is made.
     /// </summary>
     public class AppConfig
     {

@@ -11,9 +11,6 @@ namespace Music
         Dropbox,
     }
 
-    /// <summary>
-    /// The signed-in accounts as a whole: whether any is signed in, and who listens for changes.
-    /// </summary>
     public static class AuthManager
     {
         static event EventHandler AnySignInOutChanged;
@@ -29,8 +26,7 @@ namespace Music
         internal static void OnAnySignInOutChanged() => AnySignInOutChanged?.Invoke(null, EventArgs.Empty);
 
         /// <summary>
-        /// A 401 while online means the signed-in account's token no longer holds: it is signed out.
-        /// Offline, a 401 proves nothing and changes nothing.
+        /// A 401 while online signs the account out; offline it changes nothing.
         /// </summary>
         public static async Task InvalidateIfUnauthorized_401WithConnectivity_NonUI_Save(NowPlayingSongItem song, ResultCode code, string caller)
         {
@@ -43,9 +39,6 @@ namespace Music
         }
     }
 
-    /// <summary>
-    /// The Google account, through the Google sign-in service.
-    /// </summary>
     public sealed class GoogleAuthManager
     {
         public static GoogleAuthManager Instance { get; } = new GoogleAuthManager();

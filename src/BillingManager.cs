@@ -2,9 +2,6 @@ using Music.D;
 
 namespace Music
 {
-    /// <summary>
-    /// The platform's subscription purchases.
-    /// </summary>
     public abstract class BillingManager
     {
         public static BillingManager Instance { get; } = new AndroidBillingManager();
@@ -24,9 +21,6 @@ namespace Music
         SubscribeErrorNoSkus,
     }
 
-    /// <summary>
-    /// A subscription product as the store describes it.
-    /// </summary>
     public class SubscriptionSkuDetails
     {
         public SubscriptionSkuDetails()

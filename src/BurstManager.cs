@@ -1,11 +1,7 @@
-using System.Threading;
-using System.Threading.Tasks;
-
 namespace Music
 {
     /// <summary>
-    /// Collapses calls that come within the window of each other: each call waits the window, and
-    /// only the last call of a burst gets false.
+    /// Each call waits the window; only the last call of a burst gets false.
     /// </summary>
     public class BurstManager
     {

@@ -4,8 +4,7 @@ using System.Xml.Serialization;
 namespace Music
 {
     /// <summary>
-    /// The user's music library: its songs (kept in the XML file of the store), the favourites
-    /// playlist and the refined view of the songs.
+    /// The user's music library, its favourites and its refined view.
     /// </summary>
     public class CollectionData
     {
@@ -51,8 +50,7 @@ namespace Music
         }
 
         /// <summary>
-        /// Adds the songs whose UniqueId the library does not have yet. The first scan keeps the
-        /// device's order; songs found by later scans go to the top, newest first.
+        /// Adds the songs not in the library: at the end on the first scan, else at the top.
         /// </summary>
         public Task<bool> AddToCollection_Notify_NotSave_NotSync(SongItem[] songs, bool notFirstScan)
         {
@@ -67,8 +65,7 @@ namespace Music
         }
 
         /// <summary>
-        /// Removes the songs from the library and, unless the option says not to, deletes them from
-        /// their storage. No undo is made for library deletions.
+        /// Removes the songs and, unless the option says not to, deletes them from their storage.
         /// </summary>
         public async Task DeleteFromCollection_Save(IEnumerable<SongItem> songs, DeleteIfStorageProviderOption option, SaveOption saveOption)
         {
@@ -113,9 +110,7 @@ namespace Music
         }
 
         /// <summary>
-        /// Writes the library file. songsData says the songs changed and sync that the change may
-        /// reach the user's other devices; the library is one file and this version syncs
-        /// nothing, so both only record the caller's intent.
+        /// Writes the library file; songsData and sync only state intent, as nothing syncs.
         /// </summary>
         public static Task Save(bool songsData, bool sync)
         {

@@ -1,5 +1,3 @@
-using System;
-using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml;
 using System.Xml.Schema;
@@ -32,8 +30,7 @@ namespace Music
     }
 
     /// <summary>
-    /// A dictionary whose keys ignore case; persisted by XmlSerializer as
-    /// &lt;Item Key="..."&gt;&lt;Value&gt;...&lt;/Value&gt;&lt;/Item&gt; elements.
+    /// A dictionary whose keys ignore case; XML persists it as Item elements.
     /// </summary>
     public class OrdinalIgnoreCaseDictionary<TValue> : Dictionary<string, TValue>, IXmlSerializable
     {

@@ -1,8 +1,4 @@
-using System;
-using System.Collections.Generic;
 using System.Globalization;
-using System.Linq;
-using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -58,8 +54,7 @@ namespace Music
         }
 
         /// <summary>
-        /// Completes when the task does or when the timeout passes, whichever comes first; the task
-        /// itself keeps running.
+        /// Completes with the task or at the timeout; the task keeps running.
         /// </summary>
         public static async Task RunWithTimeout(Task task, int timeoutMs)
         {
@@ -70,8 +65,7 @@ namespace Music
         }
 
         /// <summary>
-        /// A message holding the marker is reduced to the marker, so logged messages that differ only
-        /// in details (hosts, paths) count as one.
+        /// A message holding the marker becomes the marker.
         /// </summary>
         public static bool TrySimplifyExceptionMessage(string message, string marker, out string simplerMessage)
         {
@@ -81,8 +75,7 @@ namespace Music
         }
 
         /// <summary>
-        /// Buckets a count for logging: "0" for none, then ranges that double from firstBucketMax,
-        /// e.g. with 10: "1-10", "11-20", "21-40", "41-80".
+        /// "0", then doubling ranges: with 10, "1-10", "11-20", "21-40".
         /// </summary>
         public static string GetNumberBucket(double value, int firstBucketMax)
         {

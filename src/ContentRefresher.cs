@@ -1,15 +1,11 @@
 namespace Music
 {
-    /// <summary>
-    /// Refreshes the library and the subscribed feeds when the user asks for it.
-    /// </summary>
     public sealed class ContentRefresher
     {
         public static ContentRefresher Instance { get; } = new ContentRefresher();
 
         /// <summary>
-        /// Rescans the device's music into the library. The playlists screen refreshes the
-        /// subscribed playlists itself after this.
+        /// Rescans the device's music into the library.
         /// </summary>
         public async Task SyncFromUser()
         {
@@ -18,9 +14,7 @@ namespace Music
         }
 
         /// <summary>
-        /// Signs in to Google, then subscribes the user's YouTube playlists. They are marked as the
-        /// user's own before subscribing, so they skip the unsynced-change tracking; the private
-        /// ones get a sync time. Without the API key nothing is asked or requested.
+        /// Signs in to Google and subscribes the user's own YouTube playlists; no API key, no request.
         /// </summary>
         public async Task SyncYouTubePlaylistsFromUser()
         {

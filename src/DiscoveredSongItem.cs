@@ -1,11 +1,9 @@
-using System.Linq;
-using System.Threading;
 using System.Xml.Serialization;
 
 namespace Music
 {
     /// <summary>
-    /// A song found by a search; OrderingKey gives the order in which results are listed.
+    /// A song found by a search; OrderingKey orders the results.
     /// </summary>
     public class DiscoveredSongItem : SongItem
     {
@@ -34,10 +32,7 @@ namespace Music
         /// </summary>
         public static DiscoveredSongItem Create(SongItem song)
         {
-            var item = new DiscoveredSongItem();
-            foreach (var property in typeof(SongItem).GetProperties().Where(k => k.CanWrite))
-                property.SetValue(item, property.GetValue(song));
-            return item;
+            return song.CopyTo(new DiscoveredSongItem());
         }
 
         public void ResetOrderingKey()

@@ -1,11 +1,7 @@
 using Music.D;
-using System;
-using System.IO;
-using System.Linq;
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
-using System.Threading.Tasks;
 
 namespace Music
 {
@@ -18,9 +14,7 @@ namespace Music
     }
 
     /// <summary>
-    /// Downloads songs into the app's files folder: a user's download goes to "Offline" and
-    /// stays; a preload (the next song, a podcast being listened to) goes to "Preloaded" and is
-    /// reconciled with the play queue.
+    /// A user's download goes to "Offline"; a preload to "Preloaded", reconciled with the queue.
     /// </summary>
     public class DownloadManager
     {

@@ -1,14 +1,7 @@
-using System;
-using System.IO;
 using System.Net;
-using System.Net.Http;
-using System.Threading.Tasks;
 
 namespace Music
 {
-    /// <summary>
-    /// Sends the requests its callers build and maps the outcome to a ResultCode.
-    /// </summary>
     public static class HttpHelper
     {
         public static Task<OperationResult<string>> HttpGet(string url, string ListenerSourceIdentifier = null, string PolicyDefinitionIdentifier = null)
@@ -17,9 +10,7 @@ namespace Music
         }
 
         /// <summary>
-        /// Success carries the body; with ifModifiedSince an unchanged resource (304) is Success
-        /// with "". A host that cannot be reached gives NoConnectivity, 401 and 404 their codes,
-        /// anything else Error with "".
+        /// A 304 is Success with ""; unreachable host: NoConnectivity; 401, 404: their codes; else Error.
         /// </summary>
         public static async Task<OperationResult<string>> HttpGet(HttpWebRequest request, DateTimeOffset? ifModifiedSince = null, string ListenerSourceIdentifier = null, string HostIdentifier = null)
         {

@@ -2,14 +2,10 @@ using Music.D;
 
 namespace Music
 {
-    /// <summary>
-    /// The actions that screens run on songs: play, search and cache decisions.
-    /// </summary>
     public static class ItemActionHelper
     {
         /// <summary>
-        /// Only songs streamed from elsewhere are cached: not YouTube songs, nor the device's or
-        /// other local files.
+        /// Only streamed songs are cached: not YouTube songs nor local files.
         /// </summary>
         public static bool AllowCache(SongItem song)
         {

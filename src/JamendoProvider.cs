@@ -1,25 +1,17 @@
 using Newtonsoft.Json.Linq;
-using System;
-using System.Collections.Generic;
-using System.Threading.Tasks;
 
 namespace Music
 {
     /// <summary>
     /// Searches Jamendo's public API (v3.0) with the Jamendo client id setting.
     /// </summary>
-    public class JamendoProvider : OnlineMusicSearchProvider
+    public class JamendoProvider : ClientIdMusicProvider
     {
         private const string FormatSearchUrl = "https://api.jamendo.com/v3.0/tracks/?client_id={1}&format=json&limit=50&search={0}";
 
-        private const string FormatStreamUrl = "https://api.jamendo.com/v3.0/tracks/file/?client_id={1}&id={0}&action=stream";
+        protected override string FormatStreamUrl => "https://api.jamendo.com/v3.0/tracks/file/?client_id={1}&id={0}&action=stream";
 
-        private static string ClientId => AppSettingsData.Store.Instance.AppConfig.JamendoClientId;
-
-        public override string GetSongUniqueId(string uriRetrieverKey)
-        {
-            return nameof(JamendoProvider) + "_" + uriRetrieverKey;
-        }
+        protected override string ClientId => AppSettingsData.Store.Instance.AppConfig.JamendoClientId;
 
         /// <summary>
         /// Jamendo answers 200 even for a bad client id; the "headers.status" field tells.
@@ -42,13 +34,6 @@ namespace Music
             }
 
             return new OperationResult<List<DiscoveredSongItem>>(ResultCode.Success, songs);
-        }
-
-        public override Task<OperationResult<string>> GetPlayUri(string uriRetrieverKey, bool fromUser)
-        {
-            return Task.FromResult(String.IsNullOrEmpty(ClientId)
-                ? new OperationResult<string>(ResultCode.Error, null)
-                : new OperationResult<string>(ResultCode.Success, String.Format(FormatStreamUrl, uriRetrieverKey, ClientId)));
         }
     }
 }

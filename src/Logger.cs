@@ -1,10 +1,7 @@
-using System;
-using System.Linq;
-
 namespace Music
 {
     /// <summary>
-    /// Writes to the Android log; the stand-in host has none, so lines go to standard error.
+    /// The host has no Android log: lines go to standard error.
     /// </summary>
     public static class Logger
     {
@@ -20,8 +17,6 @@ namespace Music
 
         public static void LogDebug(string source, string message) => Write("D", source, message);
 
-        public static void LogDebugError(string source, string message) => Write("E", source, message);
-
         public static void LogDebugUnexpectedError(string source, string message) => Write("E", source, "Unexpected: " + message);
 
         public static void LogException(Exception e) => Write("E", "Exception", e?.ToString());
@@ -32,9 +27,6 @@ namespace Music
 
         public static void LogEvent_Message(string name, params (string, string)[] props) => Write("I", "Event", Format(name, props));
 
-        /// <summary>
-        /// Events that are only recorded, never shown.
-        /// </summary>
         public static void LogEvent_Silence(string name, params (string, string)[] props) => Write("V", "Event", Format(name, props));
 
         public static void ShowDebugMessageBox(string text) => ShowDebugToast(text);

@@ -1,10 +1,4 @@
 using Plugin.MediaManager.Abstractions;
-using System;
-using System.Collections.Generic;
-using System.IO;
-using System.Linq;
-using System.Threading;
-using System.Threading.Tasks;
 using System.Xml.Serialization;
 
 namespace Music
@@ -20,13 +14,12 @@ namespace Music
     }
 
     /// <summary>
-    /// One entry of the play queue: a copy of the song with an id of its own, so the same song can
-    /// be queued twice.
+    /// A queue entry: a copy of the song with its own id.
     /// </summary>
     public class NowPlayingSongItem : SongItem, IMediaFile, IOrderingAware<IMediaFile>
     {
         /// <summary>
-        /// New items take rising keys above any earlier ones, so appended items sort last.
+        /// Rising keys, so appended items sort last.
         /// </summary>
         private static long lastOrderingKey = DateTime.UtcNow.Ticks;
         private SongItem songItemImpl;
@@ -57,10 +50,7 @@ namespace Music
 
         public static NowPlayingSongItem Create(SongItem song)
         {
-            var item = new NowPlayingSongItem { songItemImpl = song, CreatedBy = song.GetType().Name, OrderingKey = Interlocked.Increment(ref lastOrderingKey) };
-            foreach (var property in typeof(SongItem).GetProperties().Where(k => k.CanRead && k.CanWrite))
-                property.SetValue(item, property.GetValue(song));
-            return item;
+            return song.CopyTo(new NowPlayingSongItem { songItemImpl = song, CreatedBy = song.GetType().Name, OrderingKey = Interlocked.Increment(ref lastOrderingKey) });
         }
 
         /// <summary>
@@ -75,8 +65,7 @@ namespace Music
         }
 
         /// <summary>
-        /// The uri from the provider named by StorageProviderName, else the key itself as a URL or
-        /// an existing file.
+        /// From the song's provider, else the key as a URL or existing file.
         /// </summary>
         public static Task<OperationResult<string>> GetSourceUri(SongItem song, bool fromUser, bool download)
         {
@@ -96,8 +85,7 @@ namespace Music
     }
 
     /// <summary>
-    /// Ordering keys follow list positions with gaps, so an item put between two others takes a
-    /// key between theirs without renumbering the rest.
+    /// Keys with gaps: a moved item takes a key between its neighbours'.
     /// </summary>
     public static class OrderingAware
     {
@@ -126,9 +114,6 @@ namespace Music
         }
     }
 
-    /// <summary>
-    /// Orders queue items by their ordering keys.
-    /// </summary>
     public class MediaFileComparer : IComparer<IMediaFile>
     {
         public static readonly MediaFileComparer Instance = new MediaFileComparer();
@@ -138,8 +123,7 @@ namespace Music
     }
 
     /// <summary>
-    /// The saved play queue, in its original (unshuffled) order. Loading it restores the queue
-    /// into NowPlayingData.
+    /// The saved queue in its unshuffled order; loading restores it.
     /// </summary>
     public class NowPlayingSongsData
     {

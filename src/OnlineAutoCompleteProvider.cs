@@ -1,12 +1,5 @@
-using System;
-using System.Collections.Generic;
-using System.Threading.Tasks;
-
 namespace Music
 {
-    /// <summary>
-    /// Suggestions for a partly typed query.
-    /// </summary>
     public abstract class OnlineAutoCompleteProvider
     {
         public static readonly OnlineAutoCompleteProvider Current = new BingAutoCompleteProvider();

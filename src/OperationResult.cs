@@ -1,5 +1,3 @@
-using System;
-
 namespace Music
 {
     public enum ResultCode
@@ -14,23 +12,17 @@ namespace Music
         DisplayOverOtherAppsPermissionDenied,
     }
 
-    /// <summary>
-    /// A result code with the value it produced; Result may still be set when Code is not Success.
-    /// </summary>
     public class OperationResult<T>
     {
         public OperationResult(ResultCode code, T result, string message = null)
         {
             Code = code;
             Result = result;
-            Message = message;
         }
 
         public ResultCode Code { get; }
 
         public T Result { get; }
-
-        public string Message { get; }
     }
 
     public class OperationResultException : Exception

@@ -28,8 +28,7 @@ namespace Music
         }
 
         /// <summary>
-        /// Formats the number with numberFormat into format's {0}, e.g. ("{0} removed", 1200, "n0")
-        /// gives "1,200 removed".
+        /// e.g. ("{0} removed", 1200, "n0") gives "1,200 removed".
         /// </summary>
         public static string FormatUnicodeWrap(string format, int value, string numberFormat)
         {

@@ -5,8 +5,7 @@ using Newtonsoft.Json;
 namespace Music
 {
     /// <summary>
-    /// A YouTube playlist; its feed url is the playlist id, and its videos come from the YouTube Data
-    /// API's playlistItems with the YouTubeApiKey setting.
+    /// A YouTube playlist (feed url = playlist id) read from the Data API's playlistItems.
     /// </summary>
     public class CollectionYouTubePlaylistItem : FeedItemBase
     {
@@ -76,8 +75,6 @@ namespace Music
     /// </summary>
     public class YouTubePlaylistDetail
     {
-        public string nextPageToken { get; set; }
-        public PageInfo pageInfo { get; set; }
         public List<YouTubePlaylistDetailItem> items { get; set; }
     }
 
@@ -128,20 +125,6 @@ namespace Music
     {
         public static readonly StorageInstance<CloudPlaylistData> Store = new StorageInstance<CloudPlaylistData>(k => k.DoLoad(".cloudplaylist.xml"));
 
-        protected override Task<OperationResult<CollectionCloudPlaylistItem>> CreateFeedItem(string feedUrl)
-        {
-            return FeedItemBase.CreateFromSource(new CollectionCloudPlaylistItem { FeedUrl = feedUrl });
-        }
-
-        protected override CollectionCloudPlaylistItem CreateFeedItem(IFeedable playlistItem)
-        {
-            return new CollectionCloudPlaylistItem { FeedUrl = playlistItem.FeedUrl };
-        }
-
-        protected override void OnSubscribeChanged(CollectionCloudPlaylistItem playlistItem)
-        {
-        }
-
         protected override Task SaveAsync()
         {
             return Store.SaveAsync();
@@ -175,26 +158,11 @@ namespace Music
     }
 
     /// <summary>
-    /// SoundCloud playlists: the feed url is the playlist id, read from SoundCloud's API with the
-    /// SoundCloudClientId setting; the tracks play through SoundCloudProvider.
+    /// SoundCloud playlists by id, read with the SoundCloudClientId setting.
     /// </summary>
     public class SoundCloudPlaylistData : SubscribableData<CollectionSoundCloudPlaylistItem>
     {
         public static readonly StorageInstance<SoundCloudPlaylistData> Store = new StorageInstance<SoundCloudPlaylistData>(k => k.DoLoad(".soundcloudplaylist.xml"));
-
-        protected override Task<OperationResult<CollectionSoundCloudPlaylistItem>> CreateFeedItem(string feedUrl)
-        {
-            return FeedItemBase.CreateFromSource(new CollectionSoundCloudPlaylistItem { FeedUrl = feedUrl });
-        }
-
-        protected override CollectionSoundCloudPlaylistItem CreateFeedItem(IFeedable playlistItem)
-        {
-            return new CollectionSoundCloudPlaylistItem { FeedUrl = playlistItem.FeedUrl };
-        }
-
-        protected override void OnSubscribeChanged(CollectionSoundCloudPlaylistItem playlistItem)
-        {
-        }
 
         protected override Task SaveAsync()
         {

@@ -4,9 +4,6 @@ using System.Runtime.CompilerServices;
 
 namespace Music
 {
-    /// <summary>
-    /// A named list of songs as the playlist rows show it.
-    /// </summary>
     public class PlaylistItem : INotifyPropertyChanged
     {
         string name, description, songExample, coverArtUri;

@@ -5,9 +5,6 @@ using System.Xml.Serialization;
 
 namespace Music
 {
-    /// <summary>
-    /// The podcasts: subscribed RSS feeds, listed newest first, and the recently played episodes.
-    /// </summary>
     public class PodcastData : SubscribableData<CollectionPodcastItem>
     {
         const int MaxRecentlyPlayed = 20;
@@ -43,7 +40,7 @@ namespace Music
         }
 
         /// <summary>
-        /// Moves the episode to the top of recently played (a copy, so the stored song is a plain one).
+        /// Moves a copy of the episode to the top of recently played.
         /// </summary>
         public async Task RegisterLastPlayed_Save(NowPlayingSongItem song)
         {
@@ -53,12 +50,8 @@ namespace Music
             {
                 songs.Remove(old);
             }
-            songs.Insert(0, new SongItem
-            {
-                UniqueId = song.UniqueId, Name = song.Name, Artist = song.Artist, Album = song.Album, CoverArtUri = song.CoverArtUri,
-                IsPodcast = true, PodcastFeedUrl = song.PodcastFeedUrl, DurationMs = song.DurationMs,
-                StorageProviderName = song.StorageProviderName, UriRetrieverKey = song.UriRetrieverKey, LastPlayed = DateTime.UtcNow,
-            });
+            songs.Insert(0, song.CopyTo(new SongItem()));
+            songs[0].LastPlayed = DateTime.UtcNow;
             while (songs.Count > MaxRecentlyPlayed)
             {
                 songs.RemoveAt(songs.Count - 1);
@@ -94,16 +87,6 @@ namespace Music
             }
         }
 
-        protected override Task<OperationResult<CollectionPodcastItem>> CreateFeedItem(string feedUrl)
-        {
-            return FeedItemBase.CreateFromSource(new CollectionPodcastItem { FeedUrl = feedUrl });
-        }
-
-        protected override CollectionPodcastItem CreateFeedItem(IFeedable playlistItem)
-        {
-            return new CollectionPodcastItem { FeedUrl = playlistItem.FeedUrl };
-        }
-
         protected override void OnSubscribeChanged(CollectionPodcastItem playlistItem)
         {
             UpdateSubscribedPodcastsView();
@@ -116,7 +99,7 @@ namespace Music
     }
 
     /// <summary>
-    /// A podcast: an RSS feed whose items with an enclosure are its episodes, newest first.
+    /// An RSS feed; its items with an enclosure are the episodes.
     /// </summary>
     public class CollectionPodcastItem : FeedItemBase
     {

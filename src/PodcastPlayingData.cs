@@ -1,8 +1,3 @@
-using System;
-using System.Collections.Generic;
-using System.Linq;
-using System.Threading.Tasks;
-
 namespace Music
 {
     /// <summary>
@@ -23,7 +18,6 @@ namespace Music
         public List<PlayingItem> Items { get; set; } = new List<PlayingItem>();
 
         /// <summary>
-        /// Records the position reached and adds stepSeconds to the time listened, then saves.
         /// False, with no record, while the duration is unknown.
         /// </summary>
         public bool RegisterPlaying(string uniqueId, int positionSeconds, int durationSeconds, int stepSeconds, out PlayingItem item)
@@ -40,7 +34,7 @@ namespace Music
         }
 
         /// <summary>
-        /// The saved position; 0 when there is none or the episode was heard to its last 10 seconds.
+        /// 0 when none is saved or the episode was heard to its last 10 s.
         /// </summary>
         public int GetSeekTarget(string uniqueId)
         {
@@ -50,7 +44,7 @@ namespace Music
     }
 
     /// <summary>
-    /// Metadata set for songs, by UniqueId; each entry's Fields say which of its values apply.
+    /// Fields say which values of an entry apply.
     /// </summary>
     public class SongMetadataData
     {
@@ -70,8 +64,7 @@ namespace Music
         public List<SongMetadata> Items { get; set; } = new List<SongMetadata>();
 
         /// <summary>
-        /// Lays the song's set metadata over it before it is shown or played; the cover art only
-        /// when coverArt is true. True when something was set.
+        /// Lays the set metadata over the song (cover art only with coverArt).
         /// </summary>
         public bool OnBeforeBind(SongItem song, bool coverArt)
         {

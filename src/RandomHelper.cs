@@ -1,6 +1,3 @@
-using System;
-using System.Linq;
-
 namespace Plugin.MediaManager.Abstractions
 {
     public static class RandomHelper

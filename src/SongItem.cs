@@ -1,11 +1,9 @@
-using System;
 using System.Xml.Serialization;
 
 namespace Music
 {
     /// <summary>
-    /// A song or podcast episode. StorageProviderName names the provider class that gives its
-    /// play uri from UriRetrieverKey; with none the key itself is a file path or URL.
+    /// StorageProviderName names the provider giving the play uri; without one the key is a path or URL.
     /// </summary>
     public class SongItem
     {
@@ -32,5 +30,15 @@ namespace Music
 
         [XmlIgnore]
         public string ArtistAlbumOrUnknown => ArtistOrUnknown + " - " + AlbumOrUnknown;
+
+        /// <summary>
+        /// Copies this song's settable SongItem properties into item.
+        /// </summary>
+        public T CopyTo<T>(T item) where T : SongItem
+        {
+            foreach (var property in typeof(SongItem).GetProperties().Where(k => k.CanWrite))
+                property.SetValue(item, property.GetValue(this));
+            return item;
+        }
     }
 }

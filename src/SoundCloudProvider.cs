@@ -1,25 +1,36 @@
 using Newtonsoft.Json.Linq;
-using System;
-using System.Collections.Generic;
-using System.Threading.Tasks;
 
 namespace Music
 {
     /// <summary>
-    /// Searches SoundCloud's public API with the SoundCloud client id setting.
+    /// A provider of public tracks read with its client id setting; with none, no request is sent.
     /// </summary>
-    public class SoundCloudProvider : OnlineMusicSearchProvider
+    public abstract class ClientIdMusicProvider : OnlineMusicSearchProvider
     {
-        private const string FormatSearchUrl = "https://api.soundcloud.com/tracks?q={0}&client_id={1}&limit=50";
+        protected abstract string ClientId { get; }
 
-        private const string FormatStreamUrl = "https://api.soundcloud.com/tracks/{0}/stream?client_id={1}";
-
-        private static string ClientId => AppSettingsData.Store.Instance.AppConfig.SoundCloudClientId;
+        protected abstract string FormatStreamUrl { get; }
 
         public override string GetSongUniqueId(string uriRetrieverKey)
         {
-            return nameof(SoundCloudProvider) + "_" + uriRetrieverKey;
+            return GetType().Name + "_" + uriRetrieverKey;
         }
+
+        public override Task<OperationResult<string>> GetPlayUri(string uriRetrieverKey, bool fromUser)
+        {
+            return Task.FromResult(String.IsNullOrEmpty(ClientId)
+                ? new OperationResult<string>(ResultCode.Error, null)
+                : new OperationResult<string>(ResultCode.Success, String.Format(FormatStreamUrl, uriRetrieverKey, ClientId)));
+        }
+    }
+
+    public class SoundCloudProvider : ClientIdMusicProvider
+    {
+        private const string FormatSearchUrl = "https://api.soundcloud.com/tracks?q={0}&client_id={1}&limit=50";
+
+        protected override string FormatStreamUrl => "https://api.soundcloud.com/tracks/{0}/stream?client_id={1}";
+
+        protected override string ClientId => AppSettingsData.Store.Instance.AppConfig.SoundCloudClientId;
 
         public override async Task<OperationResult<List<DiscoveredSongItem>>> Search(string query)
         {
@@ -37,13 +48,6 @@ namespace Music
             }
 
             return new OperationResult<List<DiscoveredSongItem>>(operation.Code, songs);
-        }
-
-        public override Task<OperationResult<string>> GetPlayUri(string uriRetrieverKey, bool fromUser)
-        {
-            return Task.FromResult(String.IsNullOrEmpty(ClientId)
-                ? new OperationResult<string>(ResultCode.Error, null)
-                : new OperationResult<string>(ResultCode.Success, String.Format(FormatStreamUrl, uriRetrieverKey, ClientId)));
         }
     }
 }

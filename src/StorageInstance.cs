@@ -1,14 +1,9 @@
-using System;
-using System.IO;
-using System.Threading;
-using System.Threading.Tasks;
 using System.Xml.Serialization;
 
 namespace Music
 {
     /// <summary>
-    /// Holds one persisted object: loaded from its XML file in the app's files folder on first use
-    /// (a new object when there is no file or it cannot be read), after which onLoaded runs once.
+    /// One persisted object, loaded from its XML file on first use; then onLoaded runs.
     /// </summary>
     public class StorageInstance<T> where T : class, new()
     {
@@ -53,8 +48,7 @@ namespace Music
         }
 
         /// <summary>
-        /// The object is serialised at the call, then written to a temporary file that replaces the
-        /// old one, so a failed write leaves the previous file.
+        /// Written to a temporary file first, so a failed write keeps the old one.
         /// </summary>
         public async Task SaveAsync()
         {

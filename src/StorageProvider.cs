@@ -1,9 +1,5 @@
 namespace Music
 {
-    /// <summary>
-    /// A store that holds songs of the library (the device): it finds them, gives their play uri
-    /// and deletes them.
-    /// </summary>
     public abstract class StorageProvider : IPlayableProvider
     {
         /// <summary>
@@ -17,8 +13,7 @@ namespace Music
         public abstract string GetSongUniqueId(string uriRetrieverKey);
 
         /// <summary>
-        /// Brings the library up to date with the provider's songs; the set holds the UniqueIds
-        /// the library already has from this provider.
+        /// Updates the library; the set holds the UniqueIds it has from this provider.
         /// </summary>
         public abstract Task Fetch(bool fromUser, OrdinalIgnoreCaseStringSet storageProviderSongUniqueIds);
 

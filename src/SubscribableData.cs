@@ -15,10 +15,9 @@ namespace Music
     }
 
     /// <summary>
-    /// Base of the feed stores. The feeds persist with the store; each feed's episodes live in its
-    /// cache file in the files folder and are read back by DoLoad.
+    /// Feed stores; each feed's episodes live in its cache file, read back by DoLoad.
     /// </summary>
-    public abstract class SubscribableData<T> where T : FeedItemBase
+    public abstract class SubscribableData<T> where T : FeedItemBase, new()
     {
         protected OrdinalIgnoreCaseDictionary<T> FeedItems { get; } = new OrdinalIgnoreCaseDictionary<T>();
 
@@ -52,8 +51,7 @@ namespace Music
         }
 
         /// <summary>
-        /// Reloads every subscribed feed together: from source with forceReload, else those whose
-        /// update interval has passed.
+        /// Reloads the subscribed feeds: all with forceReload, else the outdated ones.
         /// </summary>
         public virtual Task RefreshSubscribedItems(bool forceReload)
         {
@@ -79,8 +77,7 @@ namespace Music
         }
 
         /// <summary>
-        /// Subscribes a known feed, or loads a new one from its source first; a feed that cannot be
-        /// loaded is not added.
+        /// A new feed is loaded from its source first; one that fails is not added.
         /// </summary>
         public async Task<OperationResult<T>> Subscribe_Save(string feedUrl)
         {
@@ -125,11 +122,13 @@ namespace Music
             FeedAddedOrDeleted?.Invoke(this, item);
         }
 
-        protected abstract Task<OperationResult<T>> CreateFeedItem(string feedUrl);
+        protected virtual Task<OperationResult<T>> CreateFeedItem(string feedUrl) => FeedItemBase.CreateFromSource(new T { FeedUrl = feedUrl });
 
-        protected abstract T CreateFeedItem(IFeedable playlistItem);
+        protected virtual T CreateFeedItem(IFeedable playlistItem) => new T { FeedUrl = playlistItem.FeedUrl };
 
-        protected abstract void OnSubscribeChanged(T playlistItem);
+        protected virtual void OnSubscribeChanged(T playlistItem)
+        {
+        }
 
         protected abstract Task SaveAsync();
 
@@ -144,8 +143,7 @@ namespace Music
     }
 
     /// <summary>
-    /// A feed: its source is fetched with If-Modified-Since, and the raw feed is kept in a cache
-    /// file so the episodes come back without a request.
+    /// A feed fetched with If-Modified-Since, kept raw in a cache file.
     /// </summary>
     public abstract class FeedItemBase : ISubscribableItem
     {
@@ -257,9 +255,7 @@ namespace Music
         }
 
         /// <summary>
-        /// Without episodes no If-Modified-Since is sent, so an unchanged feed still fills them. An
-        /// unchanged feed (an empty Success) and any failure keep the episodes as they are; the
-        /// result is true when the feed was read anew.
+        /// Without episodes no If-Modified-Since is sent; a 304 or a failure keeps them. True when read anew.
         /// </summary>
         public async Task<OperationResult<bool>> ReloadFromSource_CacheFile_NotSave(bool populateSongs)
         {

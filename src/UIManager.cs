@@ -1,5 +1,3 @@
-using System;
-using System.Threading.Tasks;
 using Android.OS;
 using Android.Widget;
 using Music.D;
@@ -34,35 +32,18 @@ namespace Music
             ShowToast(text, ToastLength.Short);
         }
 
-        /// <summary>
-        /// Runs the action on the main thread; the task completes when it has run.
-        /// </summary>
-        public static Task InvokeUIAsync(Action action)
+        internal static void ShowToast(string text, ToastLength length)
         {
-            var tcs = new TaskCompletionSource();
-            Looper.MainLooper.Post(() =>
-            {
-                try
-                {
-                    action();
-                    tcs.SetResult();
-                }
-                catch (Exception e)
-                {
-                    tcs.SetException(e);
-                }
-            });
-            return tcs.Task;
+            OnMainThread(() => Toast.MakeText(Android.App.Application.Context, text, length).Show());
         }
 
         /// <summary>
-        /// Shows the toast at once on the main thread, or posts it there.
+        /// Runs the action at once on the main thread, or posts it there.
         /// </summary>
-        internal static void ShowToast(string text, ToastLength length)
+        internal static void OnMainThread(Action action)
         {
-            void Show() => Toast.MakeText(Android.App.Application.Context, text, length).Show();
-            if (Looper.MainLooper.IsCurrentThread) Show();
-            else Looper.MainLooper.Post(Show);
+            if (Looper.MainLooper.IsCurrentThread) action();
+            else Looper.MainLooper.Post(action);
         }
     }
 }

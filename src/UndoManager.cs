@@ -2,10 +2,6 @@ using Music.D;
 
 namespace Music
 {
-    /// <summary>
-    /// Hands each removal to the undo snackbar, which undoes it from its button or commits it
-    /// once no undo snackbar is left.
-    /// </summary>
     public sealed class UndoManager
     {
         public static readonly UndoManager Instance = new UndoManager();

@@ -1,5 +1,3 @@
-using System;
-using System.Threading.Tasks;
 using Android.OS;
 using Android.Support.V7.App;
 using Android.Views;
@@ -7,8 +5,7 @@ using Android.Views;
 namespace Music.D
 {
     /// <summary>
-    /// Base of the app's activities: keeps track of the current one and whether it is running
-    /// (resumed), so work that needs a visible activity can check first.
+    /// Tracks the current activity and whether it is resumed.
     /// </summary>
     public class ActivityBase : AppCompatActivity
     {
@@ -60,8 +57,7 @@ namespace Music.D
         }
 
         /// <summary>
-        /// Runs the action on the main thread with the current running activity; false, without
-        /// running it, when there is none.
+        /// Runs the action on the main thread with the running activity; false when there is none.
         /// </summary>
         public static bool ExecuteIfCurrentAndRunning(string text, Action<ActivityBase> action)
         {

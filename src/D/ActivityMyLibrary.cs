@@ -2,8 +2,6 @@ using Android.Content;
 using Android.OS;
 using Android.Support.V7.Widget;
 using Android.Widget;
-using System.Collections.Generic;
-using System.Linq;
 
 namespace Music.D
 {
@@ -29,8 +27,7 @@ namespace Music.D
         }
 
         /// <summary>
-        /// The refined songs as they were when the screen opened; a row refreshes when its song is
-        /// added to or deleted from the library.
+        /// The refined songs as they were when the screen opened.
         /// </summary>
         sealed class SongsFragment : ItemListFragmentBase<CollectionSongItem>
         {

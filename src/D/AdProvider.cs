@@ -1,15 +1,9 @@
-using System;
-using System.Collections.Generic;
-using System.Threading.Tasks;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
 
 namespace Music.D
 {
-	/// <summary>
-	/// Root of the ad providers: keeps the state of the last load and logs the SDK's events.
-	/// </summary>
 	public abstract class AdProvider
 	{
 		protected AdProvider(string instanceSender)
@@ -20,8 +14,6 @@ namespace Music.D
 		public string InstanceSender { get; }
 
 		public AdState State { get; private set; }
-
-		public event EventHandler<AdState> LoadCompleted;
 
 		public void LogEvent(string category, string message, bool unnecessaryInDetailedMode = false)
 		{
@@ -37,15 +29,11 @@ namespace Music.D
 		protected virtual void OnAdLoadCompleted(AdState state)
 		{
 			State = state;
-			LoadCompleted?.Invoke(this, state);
 		}
 
 		protected abstract void ReloadInternal();
 	}
 
-	/// <summary>
-	/// A provider whose ad lives in a view that the activity places in its layout.
-	/// </summary>
 	public abstract class ViewGroupAdProviderBase : AdProvider
 	{
 		protected ViewGroupAdProviderBase(string instanceSender) : base(instanceSender)
@@ -82,8 +70,7 @@ namespace Music.D
 	}
 
 	/// <summary>
-	/// An interstitial or rewarded ad: shown over the activity, then dropped and reloaded for the
-	/// next show.
+	/// A full-screen ad: dropped and reloaded after each show.
 	/// </summary>
 	public abstract class FullScreenAdProviderBase : AdProvider
 	{
@@ -103,8 +90,7 @@ namespace Music.D
 		protected abstract Task<AdResult> ShowInternal();
 
 		/// <summary>
-		/// Runs showAction and, when it showed the ad, waits until the ad is closed and loads the
-		/// next one.
+		/// When showAction showed the ad, waits until it closes and reloads.
 		/// </summary>
 		protected async Task<bool> ShowAdActivityHelper(Func<bool> showAction, IReadOnlyCollection<string> activityNames)
 		{
@@ -125,8 +111,7 @@ namespace Music.D
 		}
 
 		/// <summary>
-		/// Asks the user before a rewarded ad; null when the user agrees to watch it, SomethingShown
-		/// (the question) when the user declines, NothingShown when it cannot be asked.
+		/// Null when the user agrees; SomethingShown when declined, NothingShown when not asked.
 		/// </summary>
 		protected async Task<AdResult?> ShowRewardedAdAskOrNull()
 		{

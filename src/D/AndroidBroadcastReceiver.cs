@@ -1,5 +1,4 @@
 using Android.Content;
-using System;
 
 namespace Music.D
 {
@@ -12,8 +11,7 @@ namespace Music.D
         private readonly Context context;
         private bool registered;
 
-        // exported says whether other apps may send these broadcasts; the system's own
-        // broadcasts reach the receiver either way, so it does not change the registration here.
+        // exported does not matter to the system's broadcasts.
         public AndroidBroadcastReceiver(string[] actions, Context context, bool exported)
         {
             this.actions = actions;
@@ -27,7 +25,7 @@ namespace Music.D
             Received?.Invoke(this, intent);
         }
 
-        // Registering twice would deliver each broadcast twice, so a repeated call does nothing.
+        // A repeated call does nothing.
         public void Register()
         {
             if (registered)

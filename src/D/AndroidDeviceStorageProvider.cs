@@ -1,6 +1,4 @@
 using Android.Provider;
-using System.Collections.Generic;
-using System.Threading.Tasks;
 
 namespace Music.D
 {
@@ -10,7 +8,7 @@ namespace Music.D
     public sealed class AndroidDeviceStorageProvider : DeviceStorageProvider
     {
         /// <summary>
-        /// The host grants storage access up front, so reading and writing are always allowed.
+        /// The host grants storage access up front.
         /// </summary>
         public override bool ReadPermissionGranted => true;
 

@@ -3,9 +3,6 @@ using Android.Content;
 
 namespace Music.D
 {
-    /// <summary>
-    /// The app's Application: the app-wide context, the current activity and system services.
-    /// </summary>
     public class App : Application
     {
         public static App Instance { get; private set; }

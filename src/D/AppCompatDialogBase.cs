@@ -3,7 +3,7 @@ using Android.Support.V4.App;
 namespace Music.D
 {
     /// <summary>
-    /// A dialog shown over the current activity; showing and dismissing never throw.
+    /// Showing and dismissing never throw.
     /// </summary>
     public class AppCompatDialogBase : Android.Support.V7.App.AppCompatDialogFragment
     {

@@ -1,7 +1,4 @@
-using System;
-using System.IO;
 using System.Net;
-using System.Threading.Tasks;
 using Android.Graphics;
 using Android.Widget;
 
@@ -9,9 +6,6 @@ namespace Music.D
 {
     public static class ImageHelper
     {
-        /// <summary>
-        /// The size in pixels of a cover shown next to a song or playlist.
-        /// </summary>
         const int AvatarSize = 256;
 
         /// <summary>
@@ -38,8 +32,7 @@ namespace Music.D
         }
 
         /// <summary>
-        /// Shows the placeholder at once, then the cover once it has loaded, if the owner is still
-        /// added.
+        /// The placeholder, then the cover once loaded if the owner is still added.
         /// </summary>
         public static async void LoadAvartarPlaylist(ImageView view, string coverArtUri, int placeholderResId, Android.Support.V4.App.Fragment owner)
         {

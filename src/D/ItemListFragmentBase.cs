@@ -1,5 +1,3 @@
-using System;
-using System.Collections.Generic;
 using Android.OS;
 using Android.Support.V4.App;
 using Android.Support.V7.Widget;
@@ -13,9 +11,7 @@ namespace Music.D
     }
 
     /// <summary>
-    /// A screen listing Items in a RecyclerView. The header from GetHeaderViewFunc, when there is
-    /// one, sits above the list in header_container, so adapters only deal with items. The adapter
-    /// comes from GetAdapter during OnActivityCreated.
+    /// Items in a RecyclerView under the optional header from GetHeaderViewFunc.
     /// </summary>
     public abstract class ItemListFragmentBase<T> : Fragment, IListFragment
     {

@@ -7,9 +7,8 @@ using Fragment = Android.Support.V4.App.Fragment;
 namespace Music.D
 {
     /// <summary>
-    /// The launcher: tab buttons switch between the now-playing queue, the playlists, the podcasts
-    /// and the search screen (the search box over the three search lists). Each screen's fragments
-    /// are created the first time it is shown, then hidden and shown again.
+    /// The launcher: tabs switch between the queue, playlists, podcasts and search screens,
+    /// whose fragments are made when first shown.
     /// </summary>
     public class MainActivity : ActivityBase
     {
@@ -38,9 +37,9 @@ namespace Music.D
         /// <summary>
         /// Opens the app on the now-playing screen.
         /// </summary>
-        public static PendingIntent CreateLaunchNowPlayingPendingIntent(Context context = null)
+        public static PendingIntent CreateLaunchNowPlayingPendingIntent()
         {
-            context ??= App.Instance.AppContext;
+            var context = App.Instance.AppContext;
             var intent = new Intent(context, typeof(MainActivity));
             intent.PutExtra(LaunchTypeExtra, (int)MainActivityLaunchType.NowPlaying);
             intent.SetFlags(ActivityFlags.SingleTop | ActivityFlags.ClearTop);

@@ -2,10 +2,6 @@ using Android.Support.V4.Media.Session;
 
 namespace Music.D
 {
-    /// <summary>
-    /// Passes the notification's actions and the media session's transport callbacks to
-    /// NowPlayingData.
-    /// </summary>
     public sealed class MediaSessionActionHandler : MediaSessionCompat.Callback
     {
         public static readonly MediaSessionActionHandler Instance = new MediaSessionActionHandler();
@@ -13,8 +9,7 @@ namespace Music.D
         private const RequestFrom From = RequestFrom.FromUser_Notification;
 
         /// <summary>
-        /// For a podcast, previous and next seek back 10 s and forward 30 s, as the notification's
-        /// actions show. A null or unknown action does nothing.
+        /// For a podcast, previous and next seek back 10 s and forward 30 s.
         /// </summary>
         public static void HandleNotificationActions(string action)
         {
@@ -23,8 +18,7 @@ namespace Music.D
             switch (action)
             {
                 case MediaNotificationManager.ActionPlay:
-                    // Play and pause only act when the state differs, so a stale button does not
-                    // toggle the wrong way.
+                    // Acts only when the state differs, so a stale button does not toggle.
                     if (!data.IsPlayingState)
                         CommonUtilities.FireAndForget(data.PlayPause(From));
                     break;

@@ -1,15 +1,12 @@
-using Android.OS;
 using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
 using Plugin.MediaManager.Abstractions;
-using System;
 
 namespace Music.D
 {
     /// <summary>
-    /// Rows of the play queue (item_now_playing_song): the current track is marked, each row has
-    /// its remove button, and a drag and drop moves a track in the queue.
+    /// Queue rows: the current track is marked; each row has its remove button.
     /// </summary>
     public class NowPlayingSongItemViewAdapter : SongItemViewAdapter<IMediaFile>, RecyclerView.IDragDropAdapter
     {
@@ -35,7 +32,7 @@ namespace Music.D
         public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
         {
             var holder = new SongViewHolder(LayoutInflater.From(parent.Context).Inflate(Resource.Layout.item_now_playing_song, parent, false));
-            holder.ItemView.Click += (s, e) => InvokeAction(holder, k => Fragment.ItemAction.InvokeClickAction(k));
+            holder.ItemView.Click += (s, e) => InvokeAction(holder, Fragment.ItemAction.InvokeClickAction);
             holder.ItemView.FindViewById<Button>(Resource.Id.remove).Click += (s, e) =>
                 InvokeAction(holder, k => Fragment.ItemAction.InvokeItemAction(k, NowPlayingSongs_SongItemAction.RemoveActionIndex));
             return holder;
@@ -61,8 +58,7 @@ namespace Music.D
         }
 
         /// <summary>
-        /// Moves the track in the queue, gives it an ordering key between its new neighbours and
-        /// saves the queue.
+        /// Moves the track, re-keys it between its neighbours and saves.
         /// </summary>
         public bool OnItemMove(int from, int to)
         {
@@ -73,19 +69,9 @@ namespace Music.D
             return true;
         }
 
-        private void InvokeAction(RecyclerView.ViewHolder holder, Action<IMediaFile> action)
-        {
-            int position = holder.AdapterPosition;
-            if (position >= 0 && position < Items.Count)
-            {
-                action(Items[position]);
-            }
-        }
-
         private void NowPlayingData_CurrentTrackChanged(object sender, (NowPlayingSongItem oldTrack, NowPlayingSongItem newTrack) e)
         {
-            if (Looper.MainLooper.IsCurrentThread) NotifyDataSetChanged();
-            else Looper.MainLooper.Post(NotifyDataSetChanged);
+            UIManager.OnMainThread(NotifyDataSetChanged);
         }
     }
 }

@@ -2,10 +2,6 @@ using Plugin.MediaManager.Abstractions;
 
 namespace Music.D
 {
-    /// <summary>
-    /// A tap on a queue row plays that track (or restarts the current one); its remove action
-    /// removes it from the queue with undo.
-    /// </summary>
     public class NowPlayingSongs_SongItemAction : ItemActionBase<IMediaFile>
     {
         public const int RemoveActionIndex = 0;

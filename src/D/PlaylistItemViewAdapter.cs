@@ -6,8 +6,7 @@ using System.ComponentModel;
 namespace Music.D
 {
     /// <summary>
-    /// Rows of playlists (item_playlist: cover, name, description, song examples, play button); a
-    /// row refreshes when its playlist's properties change while the list is attached.
+    /// Playlist rows; a row refreshes when its playlist changes.
     /// </summary>
     public class PlaylistItemViewAdapter : SongItemViewAdapter<PlaylistItem>
     {
@@ -31,10 +30,18 @@ namespace Music.D
 
         public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
         {
-            var holder = new PlaylistViewHolder(LayoutInflater.From(parent.Context).Inflate(Resource.Layout.item_playlist, parent, false));
-            holder.ItemView.Click += (s, e) => Fragment.ItemAction.InvokeClickAction(Items[holder.AdapterPosition]);
+            return CreateRow(parent, Fragment);
+        }
+
+        /// <summary>
+        /// An item_playlist row whose tap and play button run the fragment's actions.
+        /// </summary>
+        internal static RecyclerView.ViewHolder CreateRow<T>(ViewGroup parent, ItemListFragmentBase<T> fragment)
+        {
+            var holder = new RecyclerView.ViewHolder(LayoutInflater.From(parent.Context).Inflate(Resource.Layout.item_playlist, parent, false));
+            holder.ItemView.Click += (s, e) => fragment.ItemAction.InvokeClickAction(fragment.Items[holder.AdapterPosition]);
             holder.ItemView.FindViewById<View>(Resource.Id.playlist_play).Click += (s, e) =>
-                Fragment.ItemAction.InvokeItemAction(Items[holder.AdapterPosition], (int)PlaylistItemActionType.PlayClick);
+                fragment.ItemAction.InvokeItemAction(fragment.Items[holder.AdapterPosition], (int)PlaylistItemActionType.PlayClick);
             return holder;
         }
 
@@ -53,13 +60,6 @@ namespace Music.D
             int position = Items.IndexOf((PlaylistItem)sender);
             if (position >= 0)
                 NotifyItemChanged(position);
-        }
-
-        sealed class PlaylistViewHolder : RecyclerView.ViewHolder
-        {
-            public PlaylistViewHolder(View itemView) : base(itemView)
-            {
-            }
         }
     }
 }

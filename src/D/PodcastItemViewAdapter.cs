@@ -4,9 +4,6 @@ using Android.Widget;
 
 namespace Music.D
 {
-    /// <summary>
-    /// Rows of feeds (item_playlist: name, description, newest episode, play button).
-    /// </summary>
     public class PodcastItemViewAdapter<T> : SongItemViewAdapter<T> where T : FeedItemBase
     {
         public PodcastItemViewAdapter(ItemListFragmentBase<T> fragment, RecyclerView recyclerView) : base(fragment, recyclerView)
@@ -15,11 +12,7 @@ namespace Music.D
 
         public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
         {
-            var holder = new RecyclerView.ViewHolder(LayoutInflater.From(parent.Context).Inflate(Resource.Layout.item_playlist, parent, false));
-            holder.ItemView.Click += (s, e) => Fragment.ItemAction.InvokeClickAction(Items[holder.AdapterPosition]);
-            holder.ItemView.FindViewById<View>(Resource.Id.playlist_play).Click += (s, e) =>
-                Fragment.ItemAction.InvokeItemAction(Items[holder.AdapterPosition], (int)PlaylistItemActionType.PlayClick);
-            return holder;
+            return PlaylistItemViewAdapter.CreateRow(parent, Fragment);
         }
 
         public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)
@@ -32,8 +25,7 @@ namespace Music.D
     }
 
     /// <summary>
-    /// A tap or the play button plays the feed's episodes from the newest; ToggleSubscribe
-    /// subscribes or unsubscribes it.
+    /// A tap or the play button plays the feed's episodes from the newest.
     /// </summary>
     public class PodcastItemAction<T> : ItemActionBase<T> where T : FeedItemBase
     {
@@ -44,14 +36,9 @@ namespace Music.D
 
         public override async void InvokeItemAction(T item, int actionIndex)
         {
-            switch ((PlaylistItemActionType)actionIndex)
+            if ((PlaylistItemActionType)actionIndex == PlaylistItemActionType.PlayClick)
             {
-                case PlaylistItemActionType.PlayClick:
-                    await NowPlayingData.Store.Instance.Reload_Save_Notify(item.Songs.ToArray(), 0, item.FeedType == FeedType.Podcast, item.Name);
-                    break;
-                case PlaylistItemActionType.ToggleSubscribe:
-                    item.ToggleSubscribe_SaveSync(false);
-                    break;
+                await NowPlayingData.Store.Instance.Reload_Save_Notify(item.Songs.ToArray(), 0, item.FeedType == FeedType.Podcast, item.Name);
             }
         }
     }

@@ -1,7 +1,4 @@
-using System;
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Threading.Tasks;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
@@ -9,9 +6,7 @@ using Android.Widget;
 namespace Music.D
 {
     /// <summary>
-    /// A list of search results under the search box of the search screen. Every shown search list
-    /// runs its PerformSearch when the user submits the box (the keyboard's action or a tapped
-    /// suggestion); the title shows DefaultTextViewTitle until then.
+    /// Search results; every shown search list runs PerformSearch when the search box is submitted.
     /// </summary>
     public abstract class SearchFragmentBase<T> : ItemListFragmentBase<T>
     {

@@ -1,6 +1,4 @@
-using System.Collections.Generic;
 using System.Collections.Specialized;
-using Android.OS;
 using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
@@ -8,9 +6,7 @@ using Android.Widget;
 namespace Music.D
 {
     /// <summary>
-    /// Rows of songs from the fragment's Items (item_song: title, subtitle). Tapping a row runs the
-    /// fragment's click action; a change of Items reported through INotifyCollectionChanged
-    /// refreshes the list while it is attached.
+    /// Song rows; a tap runs the click action, and Items' changes refresh the list.
     /// </summary>
     public class SongItemViewAdapter<T> : RecyclerView.Adapter
     {
@@ -40,14 +36,7 @@ namespace Music.D
         public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
         {
             var holder = new SongViewHolder(LayoutInflater.From(parent.Context).Inflate(Resource.Layout.item_song, parent, false));
-            holder.ItemView.Click += (s, e) =>
-            {
-                int position = holder.AdapterPosition;
-                if (position >= 0 && position < Items.Count)
-                {
-                    Fragment.ItemAction.InvokeClickAction(Items[position]);
-                }
-            };
+            holder.ItemView.Click += (s, e) => InvokeAction(holder, Fragment.ItemAction.InvokeClickAction);
             return holder;
         }
 
@@ -64,10 +53,21 @@ namespace Music.D
             NotifyItemChanged(position);
         }
 
+        /// <summary>
+        /// Runs the action on the item of the holder's row while the row is in Items.
+        /// </summary>
+        protected void InvokeAction(RecyclerView.ViewHolder holder, Action<T> action)
+        {
+            int position = holder.AdapterPosition;
+            if (position >= 0 && position < Items.Count)
+            {
+                action(Items[position]);
+            }
+        }
+
         void Items_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            if (Looper.MainLooper.IsCurrentThread) NotifyDataSetChanged();
-            else Looper.MainLooper.Post(NotifyDataSetChanged);
+            UIManager.OnMainThread(NotifyDataSetChanged);
         }
 
         public class SongViewHolder : RecyclerView.ViewHolder

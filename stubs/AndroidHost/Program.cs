@@ -6,16 +6,11 @@ using Android.Content.Res;
 using Android.OS;
 using Android.Support.V7.Widget;
 using Android.Views;
-using Android.Views.InputMethods;
 using Android.Widget;
 
 namespace AndroidHost
 {
-    /// <summary>
-    /// Host settings: env ANDROID_FILES_DIR (the app's files folder) and ANDROID_MUSIC_DIR (the device music folder).
-    /// Commands: tap ID | tap ID ROW | tap TEXT | type ID TEXT | enter ID | move ID FROM TO | back | screen | quit.
-    /// Rows are numbered from 0 (adapter positions).
-    /// </summary>
+    /// <summary>Commands: tap ID | tap ID ROW (from 0) | tap TEXT | type ID TEXT | enter ID | move ID FROM TO | back | screen | quit.</summary>
     public static class Host
     {
         static readonly object gate = new object();
@@ -117,7 +112,7 @@ namespace AndroidHost
                     if (verb == "type")
                         edit.Text = rest.Substring(parts[1].Length).Trim();
                     else
-                        edit.OnEditorAction(edit.ImeOptions);
+                        edit.OnEditorAction();
                     return null;
                 case "move":
                     if (parts.Length < 4 || FindList(parts[1]) is not RecyclerView list || list.GetAdapter() is not RecyclerView.IDragDropAdapter dragDrop)
@@ -148,12 +143,10 @@ namespace AndroidHost
                 return "no view " + rest;
             // A touch that the view does not handle goes to the nearest clickable parent.
             var clicked = target;
-            while (clicked != null && !clicked.IsClickable && clicked is not CheckBox)
+            while (clicked != null && !clicked.IsClickable)
                 clicked = clicked.Parent;
             if (clicked == null)
                 return "nothing handles a tap on " + rest;
-            if (!clicked.Enabled)
-                return "disabled " + rest;
             clicked.PerformClick();
             return null;
         }
@@ -204,17 +197,13 @@ namespace AndroidHost
                 return;
             string name = NameOf(view);
             var text = view as TextView;
-            if (name != null || !string.IsNullOrEmpty(text?.Text) || view.IsClickable || view is RecyclerView || view is CheckBox || view is EditText)
+            if (name != null || !string.IsNullOrEmpty(text?.Text) || view.IsClickable || view is RecyclerView || view is EditText)
             {
                 sb.Append(' ', depth * 2).Append(name ?? "-").Append(' ').Append(view.GetType().Name);
                 if (!string.IsNullOrEmpty(text?.Text))
                     sb.Append(" \"").Append(text.Text.Replace("\n", "\\n")).Append('"');
                 else if (!string.IsNullOrEmpty(text?.Hint))
                     sb.Append(" (hint: ").Append(text.Hint).Append(')');
-                if (view is CheckBox check)
-                    sb.Append(check.Checked ? " [x]" : " [ ]");
-                if (!view.Enabled)
-                    sb.Append(" [disabled]");
                 sb.AppendLine();
                 depth++;
             }

@@ -18,11 +18,11 @@ namespace Music.Tests
 
         static string MusicDir => Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryMusic).AbsolutePath;
 
-        /// <summary>A 0.1 s silent WAV file in the device's music folder; its path is the song's UniqueId.</summary>
-        static string Wav(string name)
+        /// <summary>A silent WAV file (0.1 s by default) in the device's music folder; its path is the song's UniqueId.</summary>
+        static string Wav(string name, int ms = 100)
         {
             string path = Path.Combine(MusicDir, name + ".wav");
-            var data = new byte[800];
+            var data = new byte[8 * ms];
             using var w = new BinaryWriter(File.Create(path));
             w.Write("RIFF"u8); w.Write(36 + data.Length); w.Write("WAVEfmt "u8); w.Write(16); w.Write((short)1); w.Write((short)1);
             w.Write(8000); w.Write(8000); w.Write((short)1); w.Write((short)8); w.Write("data"u8); w.Write(data.Length); w.Write(data);
@@ -102,7 +102,7 @@ namespace Music.Tests
         public void LibraryButtons_OpenTheList_TapPlaysFromSong_PlayAllShuffles()
         {
             var name = Unique("lib");
-            Wav(name);
+            Wav(name, 10000); // long enough not to end (moving on to the next song) before the check
             Scan();
             ShowPlaylists();
             var screen = Host.Input("tap play_music_library");
@@ -177,7 +177,7 @@ namespace Music.Tests
         public void SongRows_RefreshWhenTheirSongIsDeletedOrAdded()
         {
             var name = Unique("row");
-            Wav(name);
+            Wav(name); Wav(Unique("row")); // a second row, for a test run alone
             Scan();
             ShowPlaylists();
             Host.Input("tap play_music_library");

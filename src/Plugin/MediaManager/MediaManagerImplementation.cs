@@ -6,9 +6,6 @@ using Plugin.MediaManager.Abstractions;
 using Plugin.MediaManager.Abstractions.Enums;
 using Plugin.MediaManager.Abstractions.EventArguments;
 using Plugin.MediaManager.Abstractions.Implementations;
-using System;
-using System.Linq;
-using System.Threading.Tasks;
 
 namespace Plugin.MediaManager
 {
@@ -18,9 +15,7 @@ namespace Plugin.MediaManager
     }
 
     /// <summary>
-    /// Plays the queue through one MediaPlayer on the main thread. Status, StatusChanged and
-    /// PlayingChanged come from the one MediaSessionManager it keeps current, and the playback
-    /// notification follows each track and status change.
+    /// Plays the queue through one MediaPlayer; its state lives in the MediaSessionManager.
     /// </summary>
     public class MediaManagerImplementation : IPlaybackManager
     {
@@ -48,9 +43,9 @@ namespace Plugin.MediaManager
             PlaybackController = new PlaybackController(this);
             sessionManager.StatusChanged += OnSessionStatusChanged;
             sessionManager.PlayingChanged += (s, e) => PlayingChanged?.Invoke(this, e);
-            player.Prepared += (s, e) => OnMainThread(OnPrepared);
-            player.Completion += (s, e) => OnMainThread(OnCompletion);
-            player.Error += (s, e) => OnMainThread(() => OnError($"MediaPlayer error {e.What} {e.Extra}"));
+            player.Prepared += (s, e) => UIManager.OnMainThread(OnPrepared);
+            player.Completion += (s, e) => UIManager.OnMainThread(OnCompletion);
+            player.Error += (s, e) => UIManager.OnMainThread(() => OnError($"MediaPlayer error {e.What} {e.Extra}"));
             player.BufferingUpdate += (s, e) => bufferedPercent = e.Percent;
         }
 
@@ -152,8 +147,7 @@ namespace Plugin.MediaManager
         }
 
         /// <summary>
-        /// The next index by the Repeat rule; at the end of a track RepeatOne keeps the same one.
-        /// Null when the queue ends.
+        /// The next index by the Repeat rule; null when the queue ends.
         /// </summary>
         internal int? NextIndex(bool trackEnded)
         {
@@ -173,8 +167,7 @@ namespace Plugin.MediaManager
             bufferedPercent = file.Url.StartsWith("http", StringComparison.OrdinalIgnoreCase) ? 0 : 100;
             tickSession++;
 
-            // The status changes first, so the positions of the old track are never taken as
-            // Playing positions of the new one.
+            // Status first, so old positions are not taken as the new track's.
             sessionManager.UpdatePlaybackState(MediaPlayerStatus.Loading);
             sessionManager.UpdateDuration(TimeSpan.Zero);
             sessionManager.UpdatePositionAndBuffered(TimeSpan.Zero, TimeSpan.Zero);
@@ -272,17 +265,8 @@ namespace Plugin.MediaManager
             prepared = false;
             MediaFailed?.Invoke(this, new MediaFailedEventArgs(new Exception(message), file));
         }
-
-        private static void OnMainThread(Action action)
-        {
-            if (Looper.MainLooper.IsCurrentThread) action();
-            else Looper.MainLooper.Post(action);
-        }
     }
 
-    /// <summary>
-    /// The transport controls of the media manager.
-    /// </summary>
     public class PlaybackController
     {
         private readonly MediaManagerImplementation manager;
@@ -291,9 +275,6 @@ namespace Plugin.MediaManager
 
         public Task Play(bool fromUser) => manager.Resume(fromUser);
 
-        /// <summary>
-        /// caller names who paused, for diagnostics.
-        /// </summary>
         public Task Pause(bool stopForeground, string caller) => manager.Pause(stopForeground);
 
         public void Stop() => manager.Stop();

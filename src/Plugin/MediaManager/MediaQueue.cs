@@ -1,22 +1,17 @@
 using Plugin.MediaManager.Abstractions.Enums;
-using System;
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
-using System.Linq;
 
 namespace Plugin.MediaManager.Abstractions.Implementations
 {
     /// <summary>
-    /// The play queue. The current track is held by reference, so inserts and moves keep it;
-    /// removing it makes the track that takes its place (or the first) current.
+    /// The current track is held by reference; removing it makes the next (or first) current.
     /// </summary>
     public class MediaQueue : ObservableCollection<IMediaFile>, IMediaQueue
     {
         /// <summary>
-        /// The original order while shuffled, null otherwise. NowPlayingData reads it by
-        /// reflection to save and clear in the original order.
+        /// The order before shuffle; NowPlayingData reads it by reflection.
         /// </summary>
         private List<IMediaFile> unshuffledQueue;
         private IMediaFile current;
@@ -75,8 +70,7 @@ namespace Plugin.MediaManager.Abstractions.Implementations
         public void SetTrackAsCurrent(IMediaFile item) => current = item;
 
         /// <summary>
-        /// Inserts before the first item that sorts after it, in the queue and in the original
-        /// order.
+        /// Inserts in order, in the queue and in the original order.
         /// </summary>
         public void InsertInOrder(IMediaFile item, bool descending, IComparer<IMediaFile> comparer)
         {

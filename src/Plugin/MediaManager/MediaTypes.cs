@@ -1,9 +1,6 @@
 using Plugin.MediaManager.Abstractions.Enums;
-using System;
-using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.ComponentModel;
-using System.Threading.Tasks;
 
 namespace Plugin.MediaManager.Abstractions
 {
@@ -34,8 +31,6 @@ namespace Plugin.MediaManager.Abstractions
 
     public interface IPlaybackManager
     {
-        MediaPlayerStatus Status { get; }
-
         /// <summary>
         /// Makes the file current and starts it after the before-play step.
         /// </summary>

@@ -1,4 +1,4 @@
-// Plain stand-in of the Android API (Android.App: application, activities, services, dialogs, host screen) for this build.
+// Plain stand-in of the Android API (Android.App: application, activities, services, host screen) for this build.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -25,7 +25,7 @@ namespace Android.App
 
     public class Activity : ContextThemeWrapper
     {
-        /// <summary>0 none, 2 created, 3 started, 4 resumed (the fragment levels).</summary>
+        /// <summary>0 none, 2 created, 3 paused, 4 resumed (the fragment levels).</summary>
         internal int State;
         public Intent Intent { get; set; }
 
@@ -33,22 +33,15 @@ namespace Android.App
         public View ContentView { get; private set; }
         public bool IsFinishing { get; internal set; }
         public bool IsDestroyed { get; private set; }
-        public Application Application => Application.Context as Application;
         public IWindowManager WindowManager => Android.Views.WindowManager.Instance;
-        public LayoutInflater LayoutInflater => LayoutInflater.From(this);
         protected virtual void OnCreate(Bundle savedInstanceState) { }
-        protected virtual void OnStart() { }
-        protected virtual void OnRestart() { }
         protected virtual void OnResume() { }
         protected virtual void OnPause() { }
-        protected virtual void OnStop() { }
         protected virtual void OnDestroy() { }
-        protected virtual void OnNewIntent(Intent intent) { }
-        public virtual void OnBackPressed() => Finish();
-        public void SetContentView(int layoutResID) => SetContentView(LayoutInflater.Inflate(layoutResID, null, false));
-        public virtual void SetContentView(View view) => ContentView = view;
+        protected internal virtual void OnNewIntent(Intent intent) { }
+        public void OnBackPressed() => Finish();
+        public void SetContentView(int layoutResID) => ContentView = LayoutInflater.From(this).Inflate(layoutResID, null, false);
         public T FindViewById<T>(int id) where T : View => ContentView?.FindViewById<T>(id);
-        public View FindViewById(int id) => FindViewById<View>(id);
 
         public void Finish()
         {
@@ -58,8 +51,6 @@ namespace Android.App
                 Looper.MainLooper.Post(() => ActivityStack.Remove(this));
             }
         }
-
-        public void RunOnUiThread(Action action) => Looper.MainLooper.Post(action);
 
         /// <summary>Lets the fragment manager of a FragmentActivity follow the activity's state.</summary>
         internal virtual void OnStateChanged() { }
@@ -72,12 +63,9 @@ namespace Android.App
         }
 
         internal void PerformCreate() => Move(2, () => OnCreate(null));
-        internal void PerformStart(bool restart) => Move(3, () => { if (restart) OnRestart(); OnStart(); });
         internal void PerformResume() => Move(4, OnResume);
         internal void PerformPause() => Move(3, OnPause);
-        internal void PerformStop() => Move(2, OnStop);
         internal void PerformDestroy() => Move(0, () => { OnDestroy(); IsDestroyed = true; });
-        internal void PerformNewIntent(Intent intent) => OnNewIntent(intent);
     }
 
     /// <summary>Stand-in extra: the activities, bottom to top. Start and finish run on the main thread.</summary>
@@ -107,7 +95,7 @@ namespace Android.App
                         above.IsFinishing = true;
                         Remove(above);
                     }
-                    existing.PerformNewIntent(intent);
+                    existing.OnNewIntent(intent);
                     return;
                 }
                 var previous = Top;
@@ -117,10 +105,7 @@ namespace Android.App
                 activity.Intent = intent;
                 stack.Add(activity);
                 activity.PerformCreate();
-                activity.PerformStart(false);
                 activity.PerformResume();
-                if (previous?.State == 3)
-                    previous.PerformStop();
             });
         }
 
@@ -134,13 +119,7 @@ namespace Android.App
             stack.Remove(activity);
             var next = Top;
             if (wasTop && next != null)
-            {
-                if (next.State == 2)
-                    next.PerformStart(true);
                 next.PerformResume();
-            }
-            if (activity.State == 3)
-                activity.PerformStop();
             activity.PerformDestroy();
         }
     }
@@ -152,7 +131,7 @@ namespace Android.App
         public static List<string> Toasts { get; } = new List<string>();
         static readonly Dictionary<View, Action> backActions = new Dictionary<View, Action>();
 
-        /// <summary>Adds a view tree on top; onBack (e.g. cancelling a dialog) runs when the host's back reaches it.</summary>
+        /// <summary>Adds a view tree on top; onBack (e.g. dismissing a dialog) runs when the host's back reaches it.</summary>
         public static void AddOverlay(View view, Action onBack = null)
         {
             lock (Overlays)
@@ -173,14 +152,6 @@ namespace Android.App
             }
         }
 
-        public static void AddToast(string text)
-        {
-            lock (Toasts)
-            {
-                Toasts.Add(text);
-            }
-        }
-
         /// <summary>The back action of the top-most overlay that has one.</summary>
         public static Action TopBackAction()
         {
@@ -193,9 +164,7 @@ namespace Android.App
 
     public class Service : ContextWrapper
     {
-        public virtual void OnCreate() { }
         public virtual IBinder OnBind(Intent intent) => null;
-        public virtual bool OnUnbind(Intent intent) => false;
         public virtual StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId) => StartCommandResult.Sticky;
         public virtual void OnDestroy() { }
 
@@ -216,8 +185,6 @@ namespace Android.App
             if (removeNotification)
                 ((NotificationManager)GetSystemService(NotificationService)).Cancel(foregroundId);
         }
-
-        public void StopSelf() => ServiceRegistry.Stop(GetType());
     }
 
     /// <summary>The running services: one instance per class, created on the first start or bind; calls run on the main thread.</summary>
@@ -226,10 +193,8 @@ namespace Android.App
         sealed class Record
         {
             public Service Service;
-            public bool Started;
             public IBinder Binder;
             public int StartId;
-            public readonly List<IServiceConnection> Connections = new List<IServiceConnection>();
         }
 
         static readonly Dictionary<Type, Record> records = new Dictionary<Type, Record>();
@@ -237,99 +202,39 @@ namespace Android.App
         static Record Get(Type type)
         {
             if (!records.TryGetValue(type, out var record))
-            {
                 record = records[type] = new Record { Service = (Service)Activator.CreateInstance(type) };
-                record.Service.OnCreate();
-            }
             return record;
         }
 
-        static ComponentName Name(Type type) => new ComponentName(Application.Context.PackageName, type.FullName);
-
-        internal static ComponentName Start(Intent intent)
+        internal static void Start(Intent intent)
         {
             var type = intent.ComponentType;
             Looper.MainLooper.Post(() =>
             {
                 var record = Get(type);
-                record.Started = true;
                 record.Service.OnStartCommand(intent, 0, ++record.StartId);
             });
-            return Name(type);
         }
 
-        internal static bool Bind(Intent intent, IServiceConnection connection)
+        internal static void Bind(Intent intent, IServiceConnection connection)
         {
             var type = intent.ComponentType;
             Looper.MainLooper.Post(() =>
             {
                 var record = Get(type);
                 record.Binder ??= record.Service.OnBind(intent);
-                record.Connections.Add(connection);
-                connection.OnServiceConnected(Name(type), record.Binder);
+                connection.OnServiceConnected(null, record.Binder);
             });
-            return true;
         }
-
-        internal static bool Stop(Type type)
-        {
-            Looper.MainLooper.Post(() =>
-            {
-                if (records.TryGetValue(type, out var record))
-                {
-                    record.Started = false;
-                    StopIfUnused(type, record);
-                }
-            });
-            return true;
-        }
-
-        static void StopIfUnused(Type type, Record record)
-        {
-            if (record.Started || record.Connections.Count > 0)
-                return;
-            records.Remove(type);
-            if (record.Binder != null)
-                record.Service.OnUnbind(null);
-            record.Service.OnDestroy();
-        }
-
-        /// <summary>Stand-in extra for the host and tests: the running instance of a service class, or null.</summary>
-        public static Service Find(Type type) => records.TryGetValue(type, out var r) ? r.Service : null;
     }
 
-    [Flags]
     public enum StartCommandFlags
     {
-        Redelivery = 1,
-        Retry = 2,
     }
 
     public enum StartCommandResult
     {
-        StickyCompatibility = 0,
         Sticky = 1,
-        NotSticky = 2,
-        RedeliverIntent = 3,
-    }
-
-    public class Dialog : Java.Lang.Object, IDialogInterface
-    {
-        readonly Action cancel;
-        readonly Action dismiss;
-        public Dialog(Context context) : this(context, null, null) { }
-
-        internal Dialog(Context context, Action cancel, Action dismiss)
-        {
-            Context = context;
-            this.cancel = cancel;
-            this.dismiss = dismiss;
-        }
-
-        public Context Context { get; }
-        public bool IsShowing { get; internal set; }
-        public void Cancel() => cancel?.Invoke();
-        public void Dismiss() => dismiss?.Invoke();
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -345,10 +250,6 @@ namespace Android.App
     {
         public IntentFilterAttribute(string[] actions)
         {
-            Actions = actions;
         }
-
-        public string[] Actions { get; }
-        public string[] Categories { get; set; }
     }
 }

@@ -1,5 +1,4 @@
 // Plain stand-in of the Android API (Android.App notifications and pending intents) for this build.
-using System;
 using System.Collections.Generic;
 using Android.Content;
 using Android.Views;
@@ -9,38 +8,20 @@ namespace Android.App
     public enum NotificationImportance
     {
         Low = 2,
-        Default = 3,
     }
 
     public enum NotificationVisibility
     {
-        Private = 0,
         Public = 1,
     }
 
     public class Notification : Java.Lang.Object
     {
-        public string ChannelId { get; internal set; }
-        public PendingIntent ContentIntent { get; internal set; }
-        public Action[] Actions { get; internal set; } = new Action[0];
+        public AndroidX.Core.App.NotificationCompat.Action[] Actions { get; internal set; }
 
         /// <summary>Stand-in extra: the title and text the real notification keeps in its extras.</summary>
         public string ContentTitle { get; internal set; }
         public string ContentText { get; internal set; }
-
-        public class Action : Java.Lang.Object
-        {
-            public Action(int icon, string title, PendingIntent intent)
-            {
-                Icon = icon;
-                Title = title;
-                ActionIntent = intent;
-            }
-
-            public int Icon { get; }
-            public string Title { get; }
-            public PendingIntent ActionIntent { get; }
-        }
     }
 
     public sealed class NotificationChannel : Java.Lang.Object
@@ -106,25 +87,15 @@ namespace Android.App
                     HostScreen.RemoveOverlay(p.View);
             }
         }
-
-        public void CancelAll()
-        {
-            lock (posted)
-            {
-                foreach (var id in new List<int>(posted.Keys))
-                    Cancel(id);
-            }
-        }
     }
 
-    [Flags]
     public enum PendingIntentFlags
     {
         UpdateCurrent = 0x08000000,
         Immutable = 0x04000000,
     }
 
-    /// <summary>Sending it starts the service with its intent, starts the activity or sends the broadcast.</summary>
+    /// <summary>Sending it starts the service with its intent or starts the activity.</summary>
     public sealed class PendingIntent : Java.Lang.Object
     {
         readonly System.Action send;
@@ -137,8 +108,6 @@ namespace Android.App
         public static PendingIntent GetService(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent(() => context.StartService(intent));
 
         public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent(() => context.StartActivity(intent));
-
-        public static PendingIntent GetBroadcast(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent(() => context.SendBroadcast(intent));
 
         public void Send() => ServiceOverlays.OnMain(send);
     }

@@ -10,15 +10,9 @@ namespace Android.BillingClient.Api
 {
     public enum BillingResponseCode
     {
-        ServiceTimeout = -3,
-        FeatureNotSupported = -2,
-        ServiceDisconnected = -1,
         Ok = 0,
         UserCancelled = 1,
-        ServiceUnavailable = 2,
         BillingUnavailable = 3,
-        ItemUnavailable = 4,
-        DeveloperError = 5,
         Error = 6,
         ItemAlreadyOwned = 7,
         ItemNotOwned = 8,
@@ -26,9 +20,7 @@ namespace Android.BillingClient.Api
 
     public enum PurchaseState
     {
-        UnspecifiedState = 0,
         Purchased = 1,
-        Pending = 2,
     }
 
     public sealed class BillingResult : Java.Lang.Object
@@ -136,10 +128,7 @@ namespace Android.BillingClient.Api
         public BillingFlowParams Build() => this;
     }
 
-    /// <summary>
-    /// The billing service of a user who owns nothing (subscriptions only): it knows the catalogue below, and every
-    /// purchase flow ends cancelled by the user. Only the Test* calls of a test change that. Listeners run on the main thread.
-    /// </summary>
+    /// <summary>The billing service of a user who owns nothing: every purchase flow ends cancelled unless a test's Test* call says otherwise; listeners run on the main thread.</summary>
     public class BillingClient : Java.Lang.Object
     {
         static readonly SkuDetails[] catalogue =
@@ -159,8 +148,6 @@ namespace Android.BillingClient.Api
         {
             this.listener = listener;
         }
-
-        public bool IsReady { get; private set; }
 
         /// <summary>Stand-in knob for tests: the next StartConnection reports BillingUnavailable.</summary>
         public static void TestNextConnectionFails() => nextConnectionFails = true;
@@ -183,13 +170,12 @@ namespace Android.BillingClient.Api
 
         public void StartConnection(IBillingClientStateListener listener)
         {
-            IsReady = !nextConnectionFails;
+            var result = new BillingResult(nextConnectionFails ? BillingResponseCode.BillingUnavailable : BillingResponseCode.Ok);
             nextConnectionFails = false;
-            var result = new BillingResult(IsReady ? BillingResponseCode.Ok : BillingResponseCode.BillingUnavailable);
             Looper.MainLooper.Post(() => listener.OnBillingSetupFinished(result));
         }
 
-        public void EndConnection() => IsReady = false;
+        public void EndConnection() { }
 
         public void QuerySkuDetails(SkuDetailsParams @params, ISkuDetailsResponseListener listener)
         {

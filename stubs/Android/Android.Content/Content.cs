@@ -16,27 +16,14 @@ namespace Android.Content
         public const string NotificationService = "notification";
         public const string PowerService = "power";
         public const string WifiService = "wifi";
-        public const string AudioService = "audio";
         static readonly Dictionary<string, Java.Lang.Object> systemServices = new Dictionary<string, Java.Lang.Object>();
         static readonly List<(BroadcastReceiver Receiver, IntentFilter Filter)> receivers = new List<(BroadcastReceiver, IntentFilter)>();
-        public virtual Context ApplicationContext => Application.Context;
-        public string PackageName => "music.d";
 
         /// <summary>The app's files folder: env ANDROID_FILES_DIR, default &lt;temp&gt;/music-app/files.</summary>
-        public virtual Java.IO.File FilesDir
-        {
-            get
-            {
-                string dir = System.Environment.GetEnvironmentVariable("ANDROID_FILES_DIR");
-                if (string.IsNullOrEmpty(dir))
-                    dir = Path.Combine(Path.GetTempPath(), "music-app", "files");
-                Directory.CreateDirectory(dir);
-                return new Java.IO.File(dir);
-            }
-        }
+        public Java.IO.File FilesDir => Android.OS.Environment.Folder("ANDROID_FILES_DIR", "files");
 
-        public virtual Res.AssetManager Assets => new Res.AssetManager();
-        public virtual ContentResolver ContentResolver => new ContentResolver();
+        public Res.AssetManager Assets => new Res.AssetManager();
+        public ContentResolver ContentResolver => new ContentResolver();
 
         public Java.Lang.Object GetSystemService(string name)
         {
@@ -49,7 +36,6 @@ namespace Android.Content
                         NotificationService => new NotificationManager(),
                         PowerService => new PowerManager(),
                         WifiService => new Android.Net.Wifi.WifiManager(),
-                        AudioService => new Android.Media.AudioManager(),
                         _ => null,
                     };
                     systemServices[name] = service;
@@ -67,20 +53,19 @@ namespace Android.Content
             return (int)Convert.ToUInt32(value.Length == 6 ? "FF" + value : value, 16);
         }
 
-        public virtual void StartActivity(Intent intent) => ActivityStack.Start(intent);
-        public virtual ComponentName StartService(Intent service) => ServiceRegistry.Start(service);
-        public virtual bool BindService(Intent service, IServiceConnection conn, Bind flags) => ServiceRegistry.Bind(service, conn);
+        public void StartActivity(Intent intent) => ActivityStack.Start(intent);
+        public void StartService(Intent service) => ServiceRegistry.Start(service);
+        public void BindService(Intent service, IServiceConnection conn, Bind flags) => ServiceRegistry.Bind(service, conn);
 
-        public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
+        public void RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
         {
             lock (receivers)
             {
                 receivers.Add((receiver, filter));
             }
-            return null;
         }
 
-        public virtual void UnregisterReceiver(BroadcastReceiver receiver)
+        public void UnregisterReceiver(BroadcastReceiver receiver)
         {
             lock (receivers)
             {
@@ -89,14 +74,14 @@ namespace Android.Content
         }
 
         /// <summary>Delivers OnReceive on the main thread to each receiver whose filter has the action.</summary>
-        public virtual void SendBroadcast(Intent intent)
+        public void SendBroadcast(Intent intent)
         {
             Looper.MainLooper.Post(() =>
             {
                 BroadcastReceiver[] targets;
                 lock (receivers)
                 {
-                    targets = receivers.Where(r => r.Filter.HasAction(intent.Action)).Select(r => r.Receiver).Distinct().ToArray();
+                    targets = receivers.Where(r => r.Filter.actions.Contains(intent.Action)).Select(r => r.Receiver).Distinct().ToArray();
                 }
                 foreach (var receiver in targets)
                     receiver.OnReceive(this, intent);
@@ -135,76 +120,42 @@ namespace Android.Content
         }
 
         public string Action { get; set; }
-        public Android.Net.Uri Data { get; set; }
-        public ActivityFlags Flags { get; set; }
+        public Android.Net.Uri Data { get; }
+        public ActivityFlags Flags { get; private set; }
 
         /// <summary>Stand-in extra: the class the intent names.</summary>
-        public Type ComponentType { get; set; }
+        public Type ComponentType { get; }
 
-        public Intent SetAction(string action)
-        {
-            Action = action;
-            return this;
-        }
-
-        public Intent AddFlags(ActivityFlags flags)
-        {
-            Flags |= flags;
-            return this;
-        }
-
-        public Intent SetFlags(ActivityFlags flags)
-        {
-            Flags = flags;
-            return this;
-        }
-
-        public Intent PutExtra(string name, int value)
-        {
-            extras[name] = value;
-            return this;
-        }
+        public void SetAction(string action) => Action = action;
+        public void AddFlags(ActivityFlags flags) => Flags |= flags;
+        public void SetFlags(ActivityFlags flags) => Flags = flags;
+        public void PutExtra(string name, int value) => extras[name] = value;
 
         public int GetIntExtra(string name, int defaultValue) => extras.TryGetValue(name, out var v) ? v : defaultValue;
     }
 
     public class IntentFilter : Java.Lang.Object
     {
-        readonly List<string> actions = new List<string>();
-        public IntentFilter() { }
+        internal readonly List<string> actions = new List<string>();
         public void AddAction(string action) => actions.Add(action);
-        public bool HasAction(string action) => actions.Contains(action);
     }
 
     public sealed class ComponentName : Java.Lang.Object
     {
-        public ComponentName(string pkg, string cls)
-        {
-            PackageName = pkg;
-            ClassName = cls;
-        }
-
-        public string PackageName { get; }
-        public string ClassName { get; }
     }
 
     public interface IServiceConnection : Android.Runtime.IJavaObject
     {
         void OnServiceConnected(ComponentName name, IBinder service);
-        void OnServiceDisconnected(ComponentName name);
     }
 
-    [Flags]
     public enum Bind
     {
-        None = 0,
         AutoCreate = 1,
     }
 
     public interface IDialogInterface : Android.Runtime.IJavaObject
     {
-        void Cancel();
-        void Dismiss();
     }
 
     public abstract class BroadcastReceiver : Java.Lang.Object
@@ -215,20 +166,14 @@ namespace Android.Content
     /// <summary>Answers MediaStore audio queries from the files of the device music folder.</summary>
     public class ContentResolver : Java.Lang.Object
     {
-        public Android.Database.ICursor Query(Android.Net.Uri uri, string[] projection, string selection, string[] selectionArgs, string sortOrder)
-        {
-            return Android.Provider.MediaStore.Audio.Media.QueryMusicFolder();
-        }
+        public Android.Database.ICursor Query(Android.Net.Uri uri, string[] projection, string selection, string[] selectionArgs, string sortOrder) => Android.Provider.MediaStore.Audio.Media.QueryMusicFolder();
     }
 }
 
 namespace Android.Content.PM
 {
-    [Flags]
     public enum ForegroundService
     {
-        TypeNone = 0,
-        TypeDataSync = 1,
         TypeMediaPlayback = 2,
     }
 }
@@ -260,50 +205,26 @@ namespace Android.Content.Res
         public long Length { get; }
     }
 
-    /// <summary>Stand-in extra: names and values of the ResourceConstant fields (ids not declared there get values of their own).</summary>
+    /// <summary>Stand-in extra: names and values of the ResourceConstant fields.</summary>
     public static class ResourceTable
     {
         static readonly Dictionary<(string, string), int> byName = new Dictionary<(string, string), int>();
         static readonly Dictionary<(string, int), string> byValue = new Dictionary<(string, int), string>();
-        static int nextExtra = 0x7f0f0001;
 
         static ResourceTable()
         {
             foreach (var kind in typeof(_Microsoft.Android.Resource.Designer.ResourceConstant).GetNestedTypes())
             {
                 foreach (var field in kind.GetFields(BindingFlags.Public | BindingFlags.Static).Where(f => f.IsLiteral))
-                    Add(kind.Name, field.Name, (int)field.GetRawConstantValue());
-            }
-        }
-
-        static void Add(string kind, string name, int value)
-        {
-            byName[(kind, name)] = value;
-            byValue[(kind, value)] = name;
-        }
-
-        public static string GetName(string kind, int value)
-        {
-            lock (byName)
-            {
-                return byValue.TryGetValue((kind, value), out var name) ? name : null;
-            }
-        }
-
-        /// <summary>The value of a name; an Id name the constants lack gets a new value.</summary>
-        public static int GetValue(string kind, string name)
-        {
-            lock (byName)
-            {
-                if (!byName.TryGetValue((kind, name), out var value))
                 {
-                    if (kind != "Id")
-                        return 0;
-                    value = nextExtra++;
-                    Add(kind, name, value);
+                    int value = (int)field.GetRawConstantValue();
+                    byName[(kind.Name, field.Name)] = value;
+                    byValue[(kind.Name, value)] = field.Name;
                 }
-                return value;
             }
         }
+
+        public static string GetName(string kind, int value) => byValue.TryGetValue((kind, value), out var name) ? name : null;
+        public static int GetValue(string kind, string name) => byName[(kind, name)];
     }
 }

@@ -32,6 +32,11 @@ namespace Android.Gms.Ads
             });
         }
 
+        /// <summary>Answers OnAdLoaded(ad) of the callback's class (the real SDK calls it through JNI), or OnAdFailedToLoad.</summary>
+        internal static void Load(AdLoadCallback callback, Java.Lang.Object ad) => Answer(
+            () => callback.GetType().GetMethod("OnAdLoaded", new[] { ad.GetType() })?.Invoke(callback, new object[] { ad }),
+            callback.OnAdFailedToLoad);
+
         /// <summary>A full-screen ad: an overlay reporting shown and impression; closing it (its button or back) reports dismissed.</summary>
         internal static void ShowFullScreen(string title, Func<FullScreenContentCallback> callback, Action watched)
         {
@@ -64,7 +69,6 @@ namespace Android.Gms.Ads
     public class AdRequest : Java.Lang.Object
     {
         public const int ErrorCodeInternalError = 0;
-        public const int ErrorCodeInvalidRequest = 1;
         public const int ErrorCodeNetworkError = 2;
         public const int ErrorCodeNoFill = 3;
 
@@ -192,10 +196,7 @@ namespace Android.Gms.Ads.Interstitial
 
         public FullScreenContentCallback FullScreenContentCallback { get; set; }
 
-        /// <summary>Answers OnAdLoaded(InterstitialAd) of the callback's class (the real SDK calls it through JNI), or OnAdFailedToLoad.</summary>
-        public static void Load(Context context, string adUnitId, AdRequest adRequest, InterstitialAdLoadCallback loadCallback) => MobileAds.Answer(
-            () => loadCallback.GetType().GetMethod("OnAdLoaded", new[] { typeof(InterstitialAd) })?.Invoke(loadCallback, new object[] { new InterstitialAd() }),
-            loadCallback.OnAdFailedToLoad);
+        public static void Load(Context context, string adUnitId, AdRequest adRequest, InterstitialAdLoadCallback loadCallback) => MobileAds.Load(loadCallback, new InterstitialAd());
 
         public void Show(Activity activity)
         {
@@ -212,8 +213,6 @@ namespace Android.Gms.Ads.Rewarded
 {
     public interface IRewardItem
     {
-        int Amount { get; }
-        string Type { get; }
     }
 
     public class RewardedAd : Java.Lang.Object
@@ -224,21 +223,12 @@ namespace Android.Gms.Ads.Rewarded
 
         public FullScreenContentCallback FullScreenContentCallback { get; set; }
 
-        /// <summary>Answers OnAdLoaded(RewardedAd) of the callback's class (the real SDK calls it through JNI), or OnAdFailedToLoad.</summary>
-        public static void Load(Context context, string adUnitId, AdRequest adRequest, RewardedAdLoadCallback loadCallback) => MobileAds.Answer(
-            () => loadCallback.GetType().GetMethod("OnAdLoaded", new[] { typeof(RewardedAd) })?.Invoke(loadCallback, new object[] { new RewardedAd() }),
-            loadCallback.OnAdFailedToLoad);
+        public static void Load(Context context, string adUnitId, AdRequest adRequest, RewardedAdLoadCallback loadCallback) => MobileAds.Load(loadCallback, new RewardedAd());
 
         /// <summary>The overlay offers "Watch to end" (grants the reward) and "Close".</summary>
         public void Show(Activity activity, IOnUserEarnedRewardListener onUserEarnedRewardListener)
         {
-            MobileAds.ShowFullScreen("Test ad: rewarded", () => FullScreenContentCallback, () => onUserEarnedRewardListener.OnUserEarnedReward(new RewardItem()));
-        }
-
-        sealed class RewardItem : Java.Lang.Object, IRewardItem
-        {
-            public int Amount => 1;
-            public string Type => "reward";
+            MobileAds.ShowFullScreen("Test ad: rewarded", () => FullScreenContentCallback, () => onUserEarnedRewardListener.OnUserEarnedReward(null));
         }
     }
 
@@ -296,8 +286,7 @@ namespace Android.Gms.Ads.NativeAd
         public View CallToActionView { get; set; }
         public View HeadlineView { get; set; }
         public View ImageView { get; set; }
-        public NativeAd NativeAd { get; private set; }
 
-        public void SetNativeAd(NativeAd nativeAd) => NativeAd = nativeAd;
+        public void SetNativeAd(NativeAd nativeAd) { }
     }
 }

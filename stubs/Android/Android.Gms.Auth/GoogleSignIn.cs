@@ -1,16 +1,12 @@
-// Plain stand-in of the Google sign-in service: signing in gives a fixed test account with an access
-// token only when the user confirms on the host screen, or when a test's own call says so.
+// Plain stand-in of the Google sign-in service: a fixed test account, given when the user confirms on the host screen or a test says so.
 using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
-using Android.Widget;
 
 namespace Android.Gms.Auth.Api.SignIn
 {
     public sealed class GoogleSignInAccount
     {
-        public string Email => "test.user@example.com";
-
         /// <summary>Stand-in extra: the OAuth access token of the account.</summary>
         public string AccessToken => "test-access-token";
     }
@@ -28,7 +24,7 @@ namespace Android.Gms.Auth.Api.SignIn
         public static Task<GoogleSignInAccount> SignInAsync(Context context)
         {
             var tcs = new TaskCompletionSource<GoogleSignInAccount>();
-            var panel = new LinearLayout(context);
+            var panel = ServiceOverlays.Panel(ServiceOverlays.Text("Google: sign in as test.user@example.com?"));
             void Answer(bool ok)
             {
                 HostScreen.RemoveOverlay(panel);
@@ -40,13 +36,8 @@ namespace Android.Gms.Auth.Api.SignIn
                 Answer(TestAnswer.Value);
                 return tcs.Task;
             }
-            var signIn = new Button(context) { Text = "Sign in" };
-            var cancel = new Button(context) { Text = "Cancel" };
-            signIn.Click += (s, e) => Answer(true);
-            cancel.Click += (s, e) => Answer(false);
-            panel.AddView(new TextView(context) { Text = "Google: sign in as test.user@example.com?" });
-            panel.AddView(signIn);
-            panel.AddView(cancel);
+            panel.AddView(ServiceOverlays.Button("Sign in", () => Answer(true)));
+            panel.AddView(ServiceOverlays.Button("Cancel", () => Answer(false)));
             HostScreen.AddOverlay(panel, () => Answer(false));
             return tcs.Task;
         }

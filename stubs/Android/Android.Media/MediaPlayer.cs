@@ -5,7 +5,6 @@ using System.IO;
 using System.Net;
 using System.Text;
 using System.Threading.Tasks;
-using Android.Content;
 using Android.OS;
 
 namespace Android.Media
@@ -13,10 +12,6 @@ namespace Android.Media
     public class AudioManager : Java.Lang.Object
     {
         public const string ActionAudioBecomingNoisy = "android.media.AUDIO_BECOMING_NOISY";
-
-        internal AudioManager()
-        {
-        }
     }
 
     public enum MediaError
@@ -26,14 +21,10 @@ namespace Android.Media
         Unsupported = -1010,
     }
 
-    /// <summary>
-    /// The device: no sound leaves it. The source must be a WAV file (a path, a file: or http(s) URL, or a file
-    /// descriptor range), whose header gives the duration; while started the position runs with the clock, and
-    /// Completion comes when it reaches the duration. Events arrive on the main looper.
-    /// </summary>
+    /// <summary>The device, silent: a WAV source's header gives the duration, the position runs with the clock while started; events come on the main looper.</summary>
     public class MediaPlayer : Java.Lang.Object
     {
-        enum State { Idle, Initialized, Preparing, Prepared, Started, Paused, Completed, Stopped, Error, End }
+        enum State { Idle, Initialized, Preparing, Prepared, Started, Paused, Completed, Error, End }
 
         readonly object gate = new object();
         readonly Stopwatch clock = new Stopwatch();
@@ -68,8 +59,6 @@ namespace Android.Media
         public void SetDataSource(string path) => SetSource(path, 0, -1);
 
         public void SetDataSource(Java.IO.FileDescriptor fd, long offset, long length) => SetSource(fd.Path, offset, length);
-
-        public void SetWakeMode(Context context, WakeLockFlags mode) { }
 
         void SetSource(string path, long offset, long length)
         {
@@ -130,7 +119,7 @@ namespace Android.Media
                     {
                         Prepared?.Invoke(this, EventArgs.Empty);
                         if (IsUrl(out _))
-                            BufferingUpdate?.Invoke(this, new BufferingUpdateEventArgs(this, 100));
+                            BufferingUpdate?.Invoke(this, new BufferingUpdateEventArgs(100));
                     }
                 });
             });
@@ -160,15 +149,6 @@ namespace Android.Media
             {
                 if (state == State.Started)
                     Hold(State.Paused);
-            }
-        }
-
-        public void Stop()
-        {
-            lock (gate)
-            {
-                Hold(State.Stopped);
-                basePosition = 0;
             }
         }
 
@@ -203,7 +183,7 @@ namespace Android.Media
         {
             lock (gate)
             {
-                if (state != State.Initialized && state != State.Stopped)
+                if (state != State.Initialized)
                     throw new InvalidOperationException("prepare in state " + state);
                 state = State.Preparing;
                 return generation;
@@ -236,14 +216,7 @@ namespace Android.Media
             state = next;
         }
 
-        /// <summary>As on the device, an error a subscriber leaves unhandled is followed by Completion.</summary>
-        void RaiseError(int extra)
-        {
-            var e = new ErrorEventArgs(true, this, MediaError.Unknown, extra);
-            Error?.Invoke(this, e);
-            if (!e.Handled)
-                Completion?.Invoke(this, EventArgs.Empty);
-        }
+        void RaiseError(int extra) => Error?.Invoke(this, new ErrorEventArgs(MediaError.Unknown, extra));
 
         bool IsUrl(out Uri uri) => Uri.TryCreate(source, UriKind.Absolute, out uri) && (uri.Scheme == "http" || uri.Scheme == "https");
 
@@ -263,7 +236,7 @@ namespace Android.Media
         }
 
         /// <summary>Walks the RIFF chunks: fmt gives the byte rate, data (cut to what the source holds) the length.</summary>
-        static int WavDuration(System.IO.Stream stream, long available)
+        internal static int WavDuration(System.IO.Stream stream, long available)
         {
             var head = new byte[12];
             stream.ReadExactly(head);
@@ -293,25 +266,22 @@ namespace Android.Media
 
         public class ErrorEventArgs : EventArgs
         {
-            public ErrorEventArgs(bool handled, MediaPlayer mp, MediaError what, int extra)
+            public ErrorEventArgs(MediaError what, int extra)
             {
-                (Handled, Mp, What, Extra) = (handled, mp, what, extra);
+                (What, Extra) = (what, extra);
             }
 
-            public bool Handled { get; set; }
-            public MediaPlayer Mp { get; }
             public MediaError What { get; }
             public int Extra { get; }
         }
 
         public class BufferingUpdateEventArgs : EventArgs
         {
-            public BufferingUpdateEventArgs(MediaPlayer mp, int percent)
+            public BufferingUpdateEventArgs(int percent)
             {
-                (Mp, Percent) = (mp, percent);
+                Percent = percent;
             }
 
-            public MediaPlayer Mp { get; }
             public int Percent { get; }
         }
     }

@@ -7,8 +7,6 @@ namespace Android.Net.Wifi
     public enum WifiMode
     {
         Full = 1,
-        ScanOnly = 2,
-        FullHighPerf = 3,
     }
 
     public class WifiManager : Java.Lang.Object
@@ -27,34 +25,16 @@ namespace Android.Net.Wifi
 
         public WifiLock CreateWifiLock(WifiMode lockType, string tag)
         {
-            var wifiLock = new WifiLock(lockType, tag);
+            var wifiLock = new WifiLock { Tag = tag };
             lock (locks)
                 locks.Add(wifiLock);
             return wifiLock;
         }
 
-        /// <summary>Reference counted, as by default: each Acquire needs its Release.</summary>
-        public class WifiLock : Java.Lang.Object
+        public class WifiLock : Android.OS.CountedLock
         {
-            int count;
-
-            internal WifiLock(WifiMode mode, string tag)
+            internal WifiLock()
             {
-                Mode = mode;
-                Tag = tag;
-            }
-
-            public WifiMode Mode { get; }
-            public string Tag { get; }
-            public bool IsHeld => count > 0;
-
-            public void Acquire() => count++;
-
-            public void Release()
-            {
-                if (count == 0)
-                    throw new Java.Lang.RuntimeException("WifiLock under-locked " + Tag);
-                count--;
             }
         }
     }

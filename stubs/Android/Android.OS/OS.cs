@@ -71,10 +71,7 @@ namespace Android.OS
 
         public void Run(Func<Task> func) => Run<object>(async () => { await func(); return null; });
 
-        /// <summary>
-        /// Blocks until nothing runs, the queue is empty, nothing delayed is due within 50 ms and no async void
-        /// method started on the main thread (e.g. an async click handler) is still running (those for at most 10 s).
-        /// </summary>
+        /// <summary>Blocks until nothing runs or is due within 50 ms and no async void method started here runs (at most 10 s for those).</summary>
         public void WaitIdle()
         {
             if (IsCurrentThread)
@@ -148,29 +145,6 @@ namespace Android.OS
         }
     }
 
-    public class Handler : Java.Lang.Object
-    {
-        readonly Looper looper;
-        public Handler() : this(Looper.MainLooper) { }
-
-        public Handler(Looper looper)
-        {
-            this.looper = looper;
-        }
-
-        public bool Post(Action action)
-        {
-            looper.Post(action);
-            return true;
-        }
-
-        public bool PostDelayed(Action action, long delayMillis)
-        {
-            looper.PostDelayed(action, delayMillis);
-            return true;
-        }
-    }
-
     public sealed class Bundle : Java.Lang.Object
     {
         readonly Dictionary<string, string> values = new Dictionary<string, string>();
@@ -181,13 +155,7 @@ namespace Android.OS
 
     public enum BuildVersionCodes
     {
-        M = 23,
-        N = 24,
         O = 26,
-        P = 28,
-        Q = 29,
-        R = 30,
-        S = 31,
         Tiramisu = 33,
     }
 
@@ -212,11 +180,14 @@ namespace Android.OS
         public static string DirectoryMusic => "Music";
 
         /// <summary>The device music folder: env ANDROID_MUSIC_DIR, default &lt;temp&gt;/music-app/Music.</summary>
-        public static Java.IO.File GetExternalStoragePublicDirectory(string type)
+        public static Java.IO.File GetExternalStoragePublicDirectory(string type) => Folder("ANDROID_MUSIC_DIR", type);
+
+        /// <summary>Stand-in helper: the folder the environment variable names, default &lt;temp&gt;/music-app/NAME; created if missing.</summary>
+        internal static Java.IO.File Folder(string variable, string name)
         {
-            string dir = System.Environment.GetEnvironmentVariable("ANDROID_MUSIC_DIR");
+            string dir = System.Environment.GetEnvironmentVariable(variable);
             if (string.IsNullOrEmpty(dir))
-                dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "music-app", type);
+                dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "music-app", name);
             System.IO.Directory.CreateDirectory(dir);
             return new Java.IO.File(dir);
         }

@@ -1,17 +1,13 @@
 // Plain stand-in of the Android API (Android.OS.PowerManager and its wake locks) for this build.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace Android.OS
 {
-    [Flags]
     public enum WakeLockFlags
     {
         Partial = 1,
         ScreenDim = 6,
-        ScreenBright = 10,
-        Full = 26,
     }
 
     public sealed class PowerManager : Java.Lang.Object
@@ -30,35 +26,35 @@ namespace Android.OS
 
         public WakeLock NewWakeLock(WakeLockFlags levelAndFlags, string tag)
         {
-            var wakeLock = new WakeLock(levelAndFlags, tag);
+            var wakeLock = new WakeLock { Flags = levelAndFlags, Tag = tag };
             lock (locks)
                 locks.Add(wakeLock);
             return wakeLock;
         }
 
-        /// <summary>Reference counted, as by default: each Acquire needs its Release.</summary>
-        public sealed class WakeLock : Java.Lang.Object
+        public sealed class WakeLock : CountedLock
         {
-            int count;
-
-            internal WakeLock(WakeLockFlags flags, string tag)
+            internal WakeLock()
             {
-                Flags = flags;
-                Tag = tag;
             }
 
-            public WakeLockFlags Flags { get; }
-            public string Tag { get; }
-            public bool IsHeld => count > 0;
+            public WakeLockFlags Flags { get; internal set; }
+        }
+    }
 
-            public void Acquire() => count++;
+    /// <summary>Stand-in helper: a lock counted as wake and Wi-Fi locks are by default, each Acquire needing its Release.</summary>
+    public abstract class CountedLock : Java.Lang.Object
+    {
+        int count;
+        internal string Tag;
+        public bool IsHeld => count > 0;
+        public void Acquire() => count++;
 
-            public void Release()
-            {
-                if (count == 0)
-                    throw new Java.Lang.RuntimeException("WakeLock under-locked " + Tag);
-                count--;
-            }
+        public void Release()
+        {
+            if (count == 0)
+                throw new Java.Lang.RuntimeException(GetType().Name + " under-locked " + Tag);
+            count--;
         }
     }
 }

@@ -5,21 +5,17 @@ namespace Android.Runtime
 {
     public interface IJavaObject : IDisposable
     {
-        IntPtr Handle { get; }
     }
 
     public enum JniHandleOwnership
     {
         DoNotTransfer = 0,
-        TransferLocalRef = 1,
     }
 
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Interface | AttributeTargets.Method | AttributeTargets.Property | AttributeTargets.Constructor | AttributeTargets.Field)]
     public sealed class RegisterAttribute : Attribute
     {
-        public RegisterAttribute(string name) { Name = name; }
-        public RegisterAttribute(string name, string signature, string connector) { Name = name; }
-        public string Name { get; }
+        public RegisterAttribute(string name, string signature, string connector) { }
     }
 
     [AttributeUsage(AttributeTargets.ReturnValue | AttributeTargets.Parameter)]

@@ -1,7 +1,6 @@
 // Plain stand-in of the Android API (Android.Support.V4.App fragments, Android.Support.V7.App, Android.Support.Design.Widget) for this build.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Android.App;
 using Android.Content;
 using Android.OS;
@@ -19,31 +18,17 @@ namespace Android.Support.V4.App
         internal bool Hidden;
         internal int ContainerId;
         internal FragmentManager Manager;
-        FragmentManager childManager;
 
         public Bundle Arguments { get; set; }
         public View View { get; internal set; }
-        public string Tag { get; internal set; }
-        public int Id => ContainerId;
         public FragmentActivity Activity => Manager?.Activity;
         public Context Context => Activity;
-        public FragmentManager FragmentManager => Manager;
-        public FragmentManager ChildFragmentManager => childManager ??= new FragmentManager(null, this);
-        internal FragmentManager ChildManagerOrNull => childManager;
         public bool IsAdded => Manager != null;
-        public bool IsResumed => State == 4;
-        public bool IsVisible => IsAdded && !Hidden && View != null && View.Visibility == ViewStates.Visible;
-        public LayoutInflater LayoutInflater => LayoutInflater.From(Context);
         public virtual void OnCreate(Bundle savedInstanceState) { }
         public virtual View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) => null;
-        public virtual void OnViewCreated(View view, Bundle savedInstanceState) { }
         public virtual void OnActivityCreated(Bundle savedInstanceState) { }
-        public virtual void OnStart() { }
         public virtual void OnResume() { }
         public virtual void OnPause() { }
-        public virtual void OnStop() { }
-        public virtual void OnDestroyView() { }
-        public virtual void OnDestroy() { }
         internal virtual void AfterViewCreated() { }
         internal virtual void BeforeViewDestroyed() { }
     }
@@ -52,30 +37,26 @@ namespace Android.Support.V4.App
     {
         FragmentManager manager;
 
-        public FragmentManager SupportFragmentManager => manager ??= new FragmentManager(this, null);
+        public FragmentManager SupportFragmentManager => manager ??= new FragmentManager(this);
         internal override void OnStateChanged() => manager?.DispatchState();
     }
 
     public class FragmentManager : Java.Lang.Object
     {
-        internal enum Cmd { Add, Remove, Show, Hide, Replace }
-        internal sealed record Op(Cmd Cmd, Fragment Fragment, int ContainerId, string Tag);
-        readonly FragmentActivity activity;
+        internal enum Cmd { Add, Remove, Show, Hide }
+        internal sealed record Op(Cmd Cmd, Fragment Fragment, int ContainerId);
         readonly List<Fragment> added = new List<Fragment>();
         readonly Queue<FragmentTransaction> pending = new Queue<FragmentTransaction>();
         bool executing;
 
-        internal FragmentManager(FragmentActivity activity, Fragment parent)
+        internal FragmentManager(FragmentActivity activity)
         {
-            this.activity = activity;
-            Parent = parent;
+            Activity = activity;
         }
 
-        internal Fragment Parent { get; }
-        internal FragmentActivity Activity => activity ?? Parent?.Activity;
-        int HostState => Parent?.State ?? (activity.IsDestroyed ? 0 : activity.State);
+        internal FragmentActivity Activity { get; }
+        int HostState => Activity.IsDestroyed ? 0 : Activity.State;
         public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
-        public Fragment FindFragmentByTag(string tag) => added.LastOrDefault(f => f.Tag == tag);
 
         void ExecutePendingTransactions()
         {
@@ -110,15 +91,9 @@ namespace Android.Support.V4.App
             var f = op.Fragment;
             switch (op.Cmd)
             {
-                case Cmd.Replace:
-                    foreach (var old in added.Where(a => a.ContainerId == op.ContainerId && a != f).ToArray())
-                        Apply(new Op(Cmd.Remove, old, old.ContainerId, old.Tag));
-                    Apply(op with { Cmd = Cmd.Add });
-                    return;
                 case Cmd.Add:
                     f.Manager = this;
                     f.ContainerId = op.ContainerId;
-                    f.Tag = op.Tag ?? f.Tag;
                     added.Add(f);
                     break;
                 case Cmd.Remove:
@@ -148,8 +123,7 @@ namespace Android.Support.V4.App
 
         ViewGroup FindContainer(int id)
         {
-            var root = Parent != null ? Parent.View : activity.ContentView;
-            return root?.FindViewById<ViewGroup>(id) ?? throw new Java.Lang.IllegalArgumentException("No view found for id 0x" + id.ToString("x") + " for fragment");
+            return Activity.ContentView?.FindViewById<ViewGroup>(id) ?? throw new Java.Lang.IllegalArgumentException("No view found for id 0x" + id.ToString("x") + " for fragment");
         }
 
         void MoveTo(Fragment f, int target)
@@ -169,41 +143,28 @@ namespace Android.Support.V4.App
                             container?.AddView(f.View);
                             if (f.Hidden)
                                 f.View.Visibility = ViewStates.Gone;
-                            f.OnViewCreated(f.View, null);
                         }
                         f.OnActivityCreated(null);
                         f.AfterViewCreated();
-                        break;
-                    case 2:
-                        f.OnStart();
                         break;
                     case 3:
                         f.OnResume();
                         break;
                 }
                 f.State++;
-                f.ChildManagerOrNull?.DispatchState();
             }
             while (f.State > target)
             {
                 f.State--;
-                f.ChildManagerOrNull?.DispatchState();
                 switch (f.State)
                 {
                     case 3:
                         f.OnPause();
                         break;
-                    case 2:
-                        f.OnStop();
-                        break;
                     case 1:
                         f.BeforeViewDestroyed();
-                        f.OnDestroyView();
                         f.View?.Parent?.RemoveView(f.View);
                         f.View = null;
-                        break;
-                    case 0:
-                        f.OnDestroy();
                         break;
                 }
             }
@@ -220,83 +181,54 @@ namespace Android.Support.V4.App
             this.manager = manager;
         }
 
-        FragmentTransaction With(FragmentManager.Cmd cmd, Fragment fragment, int containerId = 0, string tag = null)
+        FragmentTransaction With(FragmentManager.Cmd cmd, Fragment fragment, int containerId = 0)
         {
-            Ops.Add(new FragmentManager.Op(cmd, fragment, containerId, tag));
+            Ops.Add(new FragmentManager.Op(cmd, fragment, containerId));
             return this;
         }
 
-        public FragmentTransaction Add(int containerViewId, Fragment fragment) => With(FragmentManager.Cmd.Add, fragment, containerViewId);
-        public FragmentTransaction Add(int containerViewId, Fragment fragment, string tag) => With(FragmentManager.Cmd.Add, fragment, containerViewId, tag);
-        public FragmentTransaction Add(Fragment fragment, string tag) => With(FragmentManager.Cmd.Add, fragment, 0, tag);
-        public FragmentTransaction Replace(int containerViewId, Fragment fragment) => With(FragmentManager.Cmd.Replace, fragment, containerViewId);
-        public FragmentTransaction Replace(int containerViewId, Fragment fragment, string tag) => With(FragmentManager.Cmd.Replace, fragment, containerViewId, tag);
+        public FragmentTransaction Add(int containerViewId, Fragment fragment, string tag) => With(FragmentManager.Cmd.Add, fragment, containerViewId);
         public FragmentTransaction Remove(Fragment fragment) => With(FragmentManager.Cmd.Remove, fragment);
         public FragmentTransaction Show(Fragment fragment) => With(FragmentManager.Cmd.Show, fragment);
         public FragmentTransaction Hide(Fragment fragment) => With(FragmentManager.Cmd.Hide, fragment);
 
         /// <summary>Runs at once on the main thread (posted from other threads or while the manager is busy).</summary>
-        public int Commit()
-        {
-            manager.Enqueue(this);
-            return 0;
-        }
-
-        public int CommitAllowingStateLoss() => Commit();
+        public void Commit() => manager.Enqueue(this);
     }
 
-    /// <summary>Its view is shown as an overlay of the host's screen; the host's back cancels it when Cancelable.</summary>
+    /// <summary>Its view is shown as an overlay of the host's screen; the host's back dismisses it.</summary>
     public class DialogFragment : Fragment
     {
         bool dismissed = true;
-        public Dialog Dialog { get; private set; }
-        public bool Cancelable { get; set; } = true;
 
-        public virtual void Show(FragmentManager manager, string tag)
+        public void Show(FragmentManager manager, string tag)
         {
             dismissed = false;
-            manager.BeginTransaction().Add(this, tag).Commit();
+            manager.BeginTransaction().Add(0, this, tag).Commit();
         }
 
-        public virtual void Dismiss()
+        public void Dismiss()
         {
             if (dismissed)
                 return;
             dismissed = true;
             CloseDialog();
-            OnDismiss(Dialog);
-            FragmentManager?.BeginTransaction().Remove(this).Commit();
+            OnDismiss(null);
+            Manager?.BeginTransaction().Remove(this).Commit();
         }
 
-        public virtual void OnCancel(IDialogInterface dialog) { }
         public virtual void OnDismiss(IDialogInterface dialog) { }
-
-        void CancelDialog()
-        {
-            OnCancel(Dialog);
-            Dismiss();
-        }
 
         void CloseDialog()
         {
             if (View != null)
                 HostScreen.RemoveOverlay(View);
-            if (Dialog != null)
-                Dialog.IsShowing = false;
         }
 
         internal override void AfterViewCreated()
         {
-            Dialog = new Dialog(Context, CancelDialog, Dismiss);
-            Dialog.IsShowing = true;
             if (View != null)
-            {
-                HostScreen.AddOverlay(View, () =>
-                {
-                    if (Cancelable)
-                        CancelDialog();
-                });
-            }
+                HostScreen.AddOverlay(View, Dismiss);
         }
 
         internal override void BeforeViewDestroyed()
@@ -305,7 +237,7 @@ namespace Android.Support.V4.App
             if (!dismissed)
             {
                 dismissed = true;
-                OnDismiss(Dialog);
+                OnDismiss(null);
             }
         }
     }
@@ -326,20 +258,13 @@ namespace Android.Support.Design.Widget
 {
     public class TextInputLayout : LinearLayout
     {
-        string hint;
         public TextInputLayout(Context context) : base(context) { }
         public EditText EditText => FindEditText(this);
 
         /// <summary>Shown as the hint of its EditText.</summary>
         public string Hint
         {
-            get => hint;
-            set
-            {
-                hint = value;
-                if (EditText != null)
-                    EditText.Hint = value;
-            }
+            set => EditText?.Hint = value;
         }
 
         static EditText FindEditText(ViewGroup group)

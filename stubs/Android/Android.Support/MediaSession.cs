@@ -1,6 +1,4 @@
 // Plain stand-in of the Android API (Android.Support.V4.Media media session, controller, metadata, playback state) for this build.
-using System.Collections.Generic;
-using Android.App;
 using Android.Content;
 using Android.Graphics;
 
@@ -14,24 +12,12 @@ namespace Android.Support.V4.Media
         public const string MetadataKeyAlbumArt = "android.media.metadata.ALBUM_ART";
         public const string MetadataKeyDuration = "android.media.metadata.DURATION";
 
-        readonly Dictionary<string, object> values;
-
-        MediaMetadataCompat(Dictionary<string, object> values)
-        {
-            this.values = values;
-        }
-
-        public string GetString(string key) => values.TryGetValue(key, out var v) ? v as string : null;
-        public long GetLong(string key) => values.TryGetValue(key, out var v) && v is long l ? l : 0;
-
         public sealed class Builder : Java.Lang.Object
         {
-            readonly Dictionary<string, object> values = new Dictionary<string, object>();
-
-            public Builder PutString(string key, string value) { values[key] = value; return this; }
-            public Builder PutLong(string key, long value) { values[key] = value; return this; }
-            public Builder PutBitmap(string key, Bitmap value) { values[key] = value; return this; }
-            public MediaMetadataCompat Build() => new MediaMetadataCompat(new Dictionary<string, object>(values));
+            public Builder PutString(string key, string value) => this;
+            public Builder PutLong(string key, long value) => this;
+            public Builder PutBitmap(string key, Bitmap value) => this;
+            public MediaMetadataCompat Build() => new MediaMetadataCompat();
         }
     }
 }
@@ -40,14 +26,12 @@ namespace Android.Support.V4.Media.Session
 {
     public class PlaybackStateCompat : Java.Lang.Object
     {
-        public const int StateNone = 0;
         public const int StateStopped = 1;
         public const int StatePaused = 2;
         public const int StatePlaying = 3;
         public const int StateFastForwarding = 4;
         public const int StateRewinding = 5;
         public const int StateBuffering = 6;
-        public const int StateError = 7;
         public const int StateConnecting = 8;
         public const int StateSkippingToPrevious = 9;
         public const int StateSkippingToNext = 10;
@@ -86,32 +70,20 @@ namespace Android.Support.V4.Media.Session
         public const int FlagHandlesMediaButtons = 1;
         public const int FlagHandlesTransportControls = 2;
 
-        internal Callback callback;
         internal PlaybackStateCompat playbackState;
-        internal MediaMetadataCompat metadata;
-        internal bool released;
 
         public MediaSessionCompat(Context context, string tag)
         {
             SessionToken = new Token(this);
-            Controller = new MediaControllerCompat(context, SessionToken);
         }
 
         public bool Active { get; set; }
         public Token SessionToken { get; }
-        public MediaControllerCompat Controller { get; }
 
-        public void SetCallback(Callback callback) => this.callback = callback;
+        public void SetCallback(Callback callback) { }
         public void SetFlags(int flags) { }
         public void SetPlaybackState(PlaybackStateCompat state) => playbackState = state;
-        public void SetMetadata(MediaMetadataCompat metadata) => this.metadata = metadata;
-
-        public void Release()
-        {
-            released = true;
-            Active = false;
-            callback = null;
-        }
+        public void SetMetadata(MediaMetadataCompat metadata) { }
 
         public sealed class Token : Java.Lang.Object
         {
@@ -135,7 +107,7 @@ namespace Android.Support.V4.Media.Session
         }
     }
 
-    /// <summary>Reads back what its session last set; its transport controls reach the session's callback on the main thread.</summary>
+    /// <summary>Reads back the playback state its session last set.</summary>
     public class MediaControllerCompat : Java.Lang.Object
     {
         readonly MediaSessionCompat session;
@@ -146,31 +118,5 @@ namespace Android.Support.V4.Media.Session
         }
 
         public PlaybackStateCompat PlaybackState => session.playbackState;
-        public MediaMetadataCompat Metadata => session.metadata;
-
-        public TransportControls GetTransportControls() => new TransportControls(session);
-
-        public class TransportControls : Java.Lang.Object
-        {
-            readonly MediaSessionCompat session;
-
-            internal TransportControls(MediaSessionCompat session)
-            {
-                this.session = session;
-            }
-
-            void Send(System.Action<MediaSessionCompat.Callback> call) => ServiceOverlays.OnMain(() =>
-            {
-                if (!session.released && session.callback != null)
-                    call(session.callback);
-            });
-
-            public void Play() => Send(c => c.OnPlay());
-            public void Pause() => Send(c => c.OnPause());
-            public void SkipToNext() => Send(c => c.OnSkipToNext());
-            public void SkipToPrevious() => Send(c => c.OnSkipToPrevious());
-            public void Stop() => Send(c => c.OnStop());
-            public void SeekTo(long pos) => Send(c => c.OnSeekTo(pos));
-        }
     }
 }

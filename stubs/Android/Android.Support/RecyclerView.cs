@@ -1,7 +1,6 @@
 // Plain stand-in of the Android API (Android.Support.V7.Widget: RecyclerView, CardView) for this build.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Android.Content;
 using Android.OS;
 using Android.Views;
@@ -17,10 +16,8 @@ namespace Android.Support.V7.Widget
     /// <summary>Keeps one bound ViewHolder per row as its children (no recycling), rebinding on the adapter's Notify* calls.</summary>
     public class RecyclerView : ViewGroup
     {
-        public const int NoPosition = -1;
         readonly List<ViewHolder> holders = new List<ViewHolder>();
         Adapter adapter;
-        LayoutManager layoutManager;
 
         public RecyclerView(Context context) : base(context) { }
 
@@ -44,79 +41,25 @@ namespace Android.Support.V7.Widget
             Rebuild();
         }
 
-        public LayoutManager GetLayoutManager() => layoutManager;
-        public void SetLayoutManager(LayoutManager layout) => layoutManager = layout;
+        public void SetLayoutManager(LayoutManager layout) { }
         public void ScrollToPosition(int position) { }
-        public void SmoothScrollToPosition(int position) { }
 
         internal void Rebuild()
         {
-            foreach (var holder in holders.ToArray())
-                Drop(holder);
-            for (int i = 0; adapter != null && i < adapter.ItemCount; i++)
-                Insert(i);
-        }
-
-        void Insert(int position)
-        {
-            var holder = adapter.OnCreateViewHolder(this, adapter.GetItemViewType(position));
-            holder.ItemViewType = adapter.GetItemViewType(position);
-            holders.Insert(position, holder);
-            Renumber();
-            adapter.OnBindViewHolder(holder, position, new List<Java.Lang.Object>());
-            AddView(holder.ItemView, position);
-        }
-
-        void Drop(ViewHolder holder)
-        {
-            holders.Remove(holder);
-            RemoveView(holder.ItemView);
-            holder.Position = NoPosition;
-            Renumber();
-        }
-
-        void Renumber()
-        {
-            for (int i = 0; i < holders.Count; i++)
-                holders[i].Position = i;
-        }
-
-        internal void Changed(int start, int count, Java.Lang.Object payload)
-        {
-            for (int i = start; i < start + count && i < holders.Count; i++)
+            foreach (var holder in holders)
             {
-                if (holders[i].ItemViewType != adapter.GetItemViewType(i))
-                {
-                    Drop(holders[i]);
-                    Insert(i);
-                }
-                else
-                {
-                    adapter.OnBindViewHolder(holders[i], i, payload == null ? new List<Java.Lang.Object>() : new List<Java.Lang.Object> { payload });
-                }
+                RemoveView(holder.ItemView);
+                holder.Position = -1;
             }
-        }
-
-        internal void Inserted(int start, int count)
-        {
-            for (int i = start; i < start + count; i++)
-                Insert(i);
-        }
-
-        internal void Removed(int start, int count)
-        {
-            foreach (var holder in holders.Skip(start).Take(count).ToArray())
-                Drop(holder);
-        }
-
-        internal void Moved(int from, int to)
-        {
-            var holder = holders[from];
-            holders.RemoveAt(from);
-            holders.Insert(to, holder);
-            RemoveView(holder.ItemView);
-            AddView(holder.ItemView, to);
-            Renumber();
+            holders.Clear();
+            for (int i = 0; adapter != null && i < adapter.ItemCount; i++)
+            {
+                var holder = adapter.OnCreateViewHolder(this, 0);
+                holder.Position = i;
+                holders.Add(holder);
+                adapter.OnBindViewHolder(holder, i);
+                AddView(holder.ItemView);
+            }
         }
 
         /// <summary>Runs a notify on the main thread and rebuilds all rows when the counts disagree (or when notified from another thread).</summary>
@@ -151,10 +94,8 @@ namespace Android.Support.V7.Widget
             }
 
             public View ItemView { get; }
-            internal int Position = NoPosition;
+            internal int Position = -1;
             public int AdapterPosition => Position;
-            public int LayoutPosition => Position;
-            public int ItemViewType { get; internal set; }
         }
 
         public abstract class LayoutManager : Java.Lang.Object { }
@@ -165,8 +106,6 @@ namespace Android.Support.V7.Widget
             public abstract int ItemCount { get; }
             public abstract ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType);
             public abstract void OnBindViewHolder(ViewHolder holder, int position);
-            public virtual void OnBindViewHolder(ViewHolder holder, int position, IList<Java.Lang.Object> payloads) => OnBindViewHolder(holder, position);
-            public virtual int GetItemViewType(int position) => 0;
             public virtual void OnAttachedToRecyclerView(RecyclerView recyclerView) { }
             public virtual void OnDetachedFromRecyclerView(RecyclerView recyclerView) { }
 
@@ -177,13 +116,12 @@ namespace Android.Support.V7.Widget
             }
 
             public void NotifyDataSetChanged() => Each(v => v.Rebuild());
-            public void NotifyItemChanged(int position) => Each(v => v.Changed(position, 1, null));
-            public void NotifyItemChanged(int position, Java.Lang.Object payload) => Each(v => v.Changed(position, 1, payload));
-            public void NotifyItemRangeChanged(int positionStart, int itemCount) => Each(v => v.Changed(positionStart, itemCount, null));
-            public void NotifyItemRangeChanged(int positionStart, int itemCount, Java.Lang.Object payload) => Each(v => v.Changed(positionStart, itemCount, payload));
-            public void NotifyItemInserted(int position) => Each(v => v.Inserted(position, 1));
-            public void NotifyItemRemoved(int position) => Each(v => v.Removed(position, 1));
-            public void NotifyItemMoved(int fromPosition, int toPosition) => Each(v => v.Moved(fromPosition, toPosition));
+
+            public void NotifyItemChanged(int position) => Each(v =>
+            {
+                if (position < v.holders.Count)
+                    v.adapter.OnBindViewHolder(v.holders[position], position);
+            });
         }
     }
 

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Xml.Linq;
 using Android.Content;
 using Android.Content.Res;
-using Android.OS;
 using Android.Util;
 
 namespace Android.Views
@@ -18,7 +17,6 @@ namespace Android.Views
     public enum ViewStates
     {
         Visible = 0,
-        Invisible = 4,
         Gone = 8,
     }
 
@@ -31,43 +29,17 @@ namespace Android.Views
 
         public Context Context { get; }
         public int Id { get; set; }
-        public virtual ViewStates Visibility { get; set; }
-        public bool Enabled { get; set; } = true;
-        public Java.Lang.Object Tag { get; set; }
+        public ViewStates Visibility { get; set; }
         public ViewGroup Parent { get; internal set; }
         public event EventHandler Click;
-        public event EventHandler<LongClickEventArgs> LongClick;
-
-        public virtual bool PerformClick()
-        {
-            Click?.Invoke(this, EventArgs.Empty);
-            return Click != null;
-        }
+        public void PerformClick() => Click?.Invoke(this, EventArgs.Empty);
 
         /// <summary>Stand-in extra: whether a Click handler is attached.</summary>
         public bool IsClickable => Click != null;
         public void SetBackgroundColor(Android.Graphics.Color color) { }
-
-        public bool Post(Action action)
-        {
-            Looper.MainLooper.Post(action);
-            return true;
-        }
-
         public T FindViewById<T>(int id) where T : View => FindViewTraversal(id) as T;
-        public View FindViewById(int id) => FindViewTraversal(id);
         internal virtual View FindViewTraversal(int id) => Id == id ? this : null;
-        public static View Inflate(Context context, int resource, ViewGroup root) => LayoutInflater.From(context).Inflate(resource, root);
-
-        public class LongClickEventArgs : EventArgs
-        {
-            public LongClickEventArgs(bool handled)
-            {
-                Handled = handled;
-            }
-
-            public bool Handled { get; set; }
-        }
+        public static View Inflate(Context context, int resource, ViewGroup root) => LayoutInflater.From(context).Inflate(resource, root, root != null);
     }
 
     public class ViewGroup : View
@@ -75,10 +47,10 @@ namespace Android.Views
         readonly List<View> children = new List<View>();
         public ViewGroup(Context context) : base(context) { }
         public int ChildCount => children.Count;
-        public View GetChildAt(int index) => index >= 0 && index < children.Count ? children[index] : null;
-        public virtual void AddView(View child) => AddView(child, -1);
+        public View GetChildAt(int index) => children[index];
+        public void AddView(View child) => AddView(child, -1);
 
-        public virtual void AddView(View child, int index)
+        public void AddView(View child, int index)
         {
             if (child.Parent != null)
                 throw new Java.Lang.IllegalStateException("The specified child already has a parent.");
@@ -86,13 +58,13 @@ namespace Android.Views
             child.Parent = this;
         }
 
-        public virtual void RemoveView(View child)
+        public void RemoveView(View child)
         {
             if (children.Remove(child))
                 child.Parent = null;
         }
 
-        public virtual void RemoveAllViews()
+        public void RemoveAllViews()
         {
             foreach (var child in children.ToArray())
                 RemoveView(child);
@@ -116,9 +88,7 @@ namespace Android.Views
             this.context = context;
         }
 
-        public Context Context => context;
         public static LayoutInflater From(Context context) => new LayoutInflater(context);
-        public View Inflate(int resource, ViewGroup root) => Inflate(resource, root, root != null);
 
         public View Inflate(int resource, ViewGroup root, bool attachToRoot)
         {
@@ -144,20 +114,13 @@ namespace Android.Views
             string id = (string)element.Attribute(XName.Get("id", AndroidNs));
             if (id != null)
                 view.Id = ResourceTable.GetValue("Id", id.Substring(id.IndexOf('/') + 1));
-            switch ((string)element.Attribute(XName.Get("visibility", AndroidNs)))
-            {
-                case "gone": view.Visibility = ViewStates.Gone; break;
-                case "invisible": view.Visibility = ViewStates.Invisible; break;
-            }
+            if ((string)element.Attribute(XName.Get("visibility", AndroidNs)) == "gone")
+                view.Visibility = ViewStates.Gone;
             if (view is Android.Widget.TextView text)
             {
                 text.Text = (string)element.Attribute(XName.Get("text", AndroidNs));
                 text.Hint = (string)element.Attribute(XName.Get("hint", AndroidNs));
-                if ((string)element.Attribute(XName.Get("imeOptions", AndroidNs)) == "actionSearch")
-                    text.ImeOptions = InputMethods.ImeAction.Search;
             }
-            if (view is Android.Support.Design.Widget.TextInputLayout layout)
-                layout.Hint = (string)element.Attribute(XName.Get("hint", AndroidNs));
             foreach (var child in element.Elements())
                 ((ViewGroup)view).AddView(Create(child));
             return view;
@@ -198,7 +161,6 @@ namespace Android.Views
         public void GetMetrics(DisplayMetrics outMetrics)
         {
             outMetrics.WidthPixels = 1080;
-            outMetrics.HeightPixels = 1920;
             outMetrics.Density = 3f;
         }
     }
@@ -206,14 +168,5 @@ namespace Android.Views
 
 namespace Android.Views.InputMethods
 {
-    public enum ImeAction
-    {
-        Unspecified = 0,
-        None = 1,
-        Go = 2,
-        Search = 3,
-        Send = 4,
-        Next = 5,
-        Done = 6,
-    }
+    public static class NamespacePlaceholder { }
 }

@@ -1,12 +1,10 @@
 // Plain stand-in of the Android API (Android.Widget, Android.Text) for this build.
 using System;
-using System.Collections.Generic;
 using Android.App;
 using Android.Content;
 using Android.Graphics;
 using Android.Graphics.Drawables;
 using Android.Views;
-using Android.Views.InputMethods;
 
 namespace Android.Widget
 {
@@ -31,38 +29,18 @@ namespace Android.Widget
             get => text ?? string.Empty;
             set
             {
-                int before = Text.Length;
                 text = value;
-                TextChanged?.Invoke(this, new Android.Text.TextChangedEventArgs(Text, 0, before, Text.Length));
+                TextChanged?.Invoke(this, EventArgs.Empty);
             }
         }
 
         public string Hint { get; set; }
-        public ImeAction ImeOptions { get; set; } = ImeAction.Done;
-
-        /// <summary>Stand-in extra: the last colour set.</summary>
-        public Color TextColor { get; private set; }
-        public event EventHandler<Android.Text.TextChangedEventArgs> TextChanged;
-        public event EventHandler<EditorActionEventArgs> EditorAction;
-        public void SetTextColor(Color color) => TextColor = color;
+        public event EventHandler TextChanged;
+        public event EventHandler EditorAction;
+        public void SetTextColor(Color color) { }
 
         /// <summary>Runs the editor action (e.g. the keyboard's search key) as the keyboard does.</summary>
-        public virtual void OnEditorAction(ImeAction actionCode)
-        {
-            EditorAction?.Invoke(this, new EditorActionEventArgs(false, actionCode));
-        }
-
-        public class EditorActionEventArgs : EventArgs
-        {
-            public EditorActionEventArgs(bool handled, ImeAction actionId)
-            {
-                Handled = handled;
-                ActionId = actionId;
-            }
-
-            public bool Handled { get; set; }
-            public ImeAction ActionId { get; }
-        }
+        public void OnEditorAction() => EditorAction?.Invoke(this, EventArgs.Empty);
     }
 
     public class EditText : TextView
@@ -75,65 +53,17 @@ namespace Android.Widget
         public Button(Context context) : base(context) { }
     }
 
-    public class CheckBox : Button
-    {
-        bool isChecked;
-        public CheckBox(Context context) : base(context) { }
-
-        public bool Checked
-        {
-            get => isChecked;
-            set
-            {
-                if (isChecked != value)
-                {
-                    isChecked = value;
-                    CheckedChange?.Invoke(this, new CheckedChangeEventArgs(value));
-                }
-            }
-        }
-
-        public event EventHandler<CheckedChangeEventArgs> CheckedChange;
-
-        public override bool PerformClick()
-        {
-            Checked = !Checked;
-            base.PerformClick();
-            return true;
-        }
-
-        public class CheckedChangeEventArgs : EventArgs
-        {
-            public CheckedChangeEventArgs(bool isChecked)
-            {
-                IsChecked = isChecked;
-            }
-
-            public bool IsChecked { get; }
-        }
-    }
-
     public class ImageView : View
     {
         public ImageView(Context context) : base(context) { }
-
-        /// <summary>Stand-in extra: the last image set (a resource id, Bitmap or Drawable).</summary>
-        public object Image { get; private set; }
-        public void SetImageResource(int resId) => Image = resId;
-        public void SetImageBitmap(Bitmap bm) => Image = bm;
-        public void SetImageDrawable(Drawable drawable) => Image = drawable;
+        public void SetImageResource(int resId) { }
+        public void SetImageBitmap(Bitmap bm) { }
+        public void SetImageDrawable(Drawable drawable) { }
     }
 
     public class ImageButton : ImageView
     {
         public ImageButton(Context context) : base(context) { }
-    }
-
-    public class ProgressBar : View
-    {
-        public ProgressBar(Context context) : base(context) { }
-        public int Progress { get; set; }
-        public int Max { get; set; } = 100;
     }
 
     public enum ToastLength
@@ -153,25 +83,15 @@ namespace Android.Widget
         }
 
         public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast(text);
-        public void Show() => HostScreen.AddToast(text);
+        public void Show()
+        {
+            lock (HostScreen.Toasts)
+                HostScreen.Toasts.Add(text);
+        }
     }
 }
 
 namespace Android.Text
 {
-    public class TextChangedEventArgs : EventArgs
-    {
-        public TextChangedEventArgs(IEnumerable<char> text, int start, int beforeCount, int afterCount)
-        {
-            Text = text;
-            Start = start;
-            BeforeCount = beforeCount;
-            AfterCount = afterCount;
-        }
-
-        public IEnumerable<char> Text { get; }
-        public int Start { get; }
-        public int BeforeCount { get; }
-        public int AfterCount { get; }
-    }
+    public static class NamespacePlaceholder { }
 }

@@ -17,14 +17,12 @@ namespace AndroidX.Core.App
 
         public class Action : Java.Lang.Object
         {
-            Action(int icon, string title, PendingIntent intent)
+            Action(string title, PendingIntent intent)
             {
-                Icon = icon;
                 Title = title;
                 ActionIntent = intent;
             }
 
-            public int Icon { get; }
             public string Title { get; }
             public PendingIntent ActionIntent { get; }
 
@@ -34,7 +32,7 @@ namespace AndroidX.Core.App
 
                 public Builder(int icon, string title, PendingIntent intent)
                 {
-                    action = new Action(icon, title, intent);
+                    action = new Action(title, intent);
                 }
 
                 public Action Build() => action;
@@ -43,19 +41,16 @@ namespace AndroidX.Core.App
 
         public class Builder : Java.Lang.Object
         {
-            readonly string channelId;
             string title, text;
-            PendingIntent contentIntent;
 
             public Builder(Context context, string channelId)
             {
-                this.channelId = channelId;
             }
 
             public IList<Action> MActions { get; } = new List<Action>();
 
             public Builder AddAction(Action action) { MActions.Add(action); return this; }
-            public Builder SetContentIntent(PendingIntent intent) { contentIntent = intent; return this; }
+            public Builder SetContentIntent(PendingIntent intent) => this;
             public Builder SetContentText(string text) { this.text = text; return this; }
             public Builder SetContentTitle(string title) { this.title = title; return this; }
             public Builder SetLargeIcon(Bitmap icon) => this;
@@ -67,11 +62,9 @@ namespace AndroidX.Core.App
 
             public Notification Build() => new Notification
             {
-                ChannelId = channelId,
                 ContentTitle = title,
                 ContentText = text,
-                ContentIntent = contentIntent,
-                Actions = MActions.Select(a => new Notification.Action(a.Icon, a.Title, a.ActionIntent)).ToArray(),
+                Actions = MActions.ToArray(),
             };
         }
     }

@@ -3,21 +3,13 @@ using System;
 using System.Collections.Generic;
 using global::Android.App;
 using global::Android.OS;
-using global::Android.Views;
 using global::Android.Widget;
 
 namespace Google.Android.Material.Snackbar
 {
-    /// <summary>
-    /// A shown snackbar is an overlay on the host's screen (its text and action button). It goes after its duration,
-    /// when a newer one is shown, by its button or by Dismiss, and tells its callbacks why.
-    /// </summary>
+    /// <summary>A shown snackbar is an overlay (text, action button) until its duration (ms) ends, a newer one shows, or its button; callbacks learn why.</summary>
     public class Snackbar : Java.Lang.Object
     {
-        public const int LengthIndefinite = -2;
-        public const int LengthShort = -1;
-        public const int LengthLong = 0;
-
         static Snackbar shown;
 
         readonly List<Callback> callbacks = new List<Callback>();
@@ -35,8 +27,6 @@ namespace Google.Android.Material.Snackbar
 
         public global::Android.Views.View View => view;
 
-        public bool IsShown => isShown;
-
         public static Snackbar Make(global::Android.Views.View view, string text, int duration) => new Snackbar(view, text, duration);
 
         public Snackbar SetAction(string text, Action<global::Android.Views.View> clickHandler)
@@ -51,17 +41,7 @@ namespace Google.Android.Material.Snackbar
             return this;
         }
 
-        public Snackbar AddCallback(Callback callback)
-        {
-            callbacks.Add(callback);
-            return this;
-        }
-
-        public Snackbar RemoveCallback(Callback callback)
-        {
-            callbacks.Remove(callback);
-            return this;
-        }
+        public void AddCallback(Callback callback) => callbacks.Add(callback);
 
         public void Show() => ServiceOverlays.OnMain(() =>
         {
@@ -71,13 +51,8 @@ namespace Google.Android.Material.Snackbar
             shown = this;
             isShown = true;
             HostScreen.AddOverlay(view);
-            foreach (var callback in callbacks.ToArray())
-                callback.OnShown(this);
-            if (duration != LengthIndefinite)
-                Looper.MainLooper.PostDelayed(() => DispatchDismiss(Callback.DismissEventTimeout), duration == LengthShort ? 1500 : duration == LengthLong ? 2750 : duration);
+            Looper.MainLooper.PostDelayed(() => DispatchDismiss(Callback.DismissEventTimeout), duration);
         });
-
-        public void Dismiss() => ServiceOverlays.OnMain(() => DispatchDismiss(Callback.DismissEventManual));
 
         /// <summary>Stand-in extra for tests: the shown snackbar times out now.</summary>
         public static void TestTimeOutShown() => ServiceOverlays.OnMain(() => shown?.DispatchDismiss(Callback.DismissEventTimeout));
@@ -96,13 +71,9 @@ namespace Google.Android.Material.Snackbar
 
         public class Callback : Java.Lang.Object
         {
-            public const int DismissEventSwipe = 0;
             public const int DismissEventAction = 1;
             public const int DismissEventTimeout = 2;
-            public const int DismissEventManual = 3;
             public const int DismissEventConsecutive = 4;
-
-            public virtual void OnShown(Snackbar transientBottomBar) { }
 
             public virtual void OnDismissed(Snackbar transientBottomBar, int e) { }
         }

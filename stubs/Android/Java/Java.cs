@@ -1,56 +1,18 @@
 // Plain stand-in of the Android API (Java.Lang, Java.IO, Java.Util) for this build.
 using System;
-using System.Collections.Concurrent;
-using System.Threading;
 using Android.Runtime;
 
 namespace Java.Lang
 {
-    /// <summary>Root of the bound peers. Handle is a plain registry key (stand-in for the JNI handle).</summary>
-    public class Object : IJavaObject, IDisposable
+    /// <summary>Root of the bound peers; no JNI here, so GetObject finds none.</summary>
+    public class Object : IJavaObject
     {
-        static readonly ConcurrentDictionary<IntPtr, Object> peers = new ConcurrentDictionary<IntPtr, Object>();
-        static long lastHandle;
-        IntPtr handle;
-
-        public IntPtr Handle
-        {
-            get
-            {
-                if (handle == IntPtr.Zero)
-                {
-                    handle = new IntPtr(Interlocked.Increment(ref lastHandle));
-                    peers[handle] = this;
-                }
-                return handle;
-            }
-        }
-
-        public static T GetObject<T>(IntPtr handle, JniHandleOwnership transfer) where T : class, IJavaObject
-        {
-            return peers.TryGetValue(handle, out var o) ? o as T : null;
-        }
-
-        public static T GetObject<T>(IntPtr jnienv, IntPtr handle, JniHandleOwnership transfer) where T : class, IJavaObject
-        {
-            return GetObject<T>(handle, transfer);
-        }
-
-        public void Dispose()
-        {
-            Dispose(true);
-            if (handle != IntPtr.Zero)
-                peers.TryRemove(handle, out _);
-        }
-
-        protected virtual void Dispose(bool disposing) { }
+        public static T GetObject<T>(IntPtr handle, JniHandleOwnership transfer) where T : class, IJavaObject => null;
+        public static T GetObject<T>(IntPtr jnienv, IntPtr handle, JniHandleOwnership transfer) where T : class, IJavaObject => null;
+        public void Dispose() { }
     }
 
-    public abstract class Number : Object
-    {
-    }
-
-    public sealed class Double : Number
+    public sealed class Double : Object
     {
         readonly double value;
 
@@ -65,19 +27,16 @@ namespace Java.Lang
 
     public class Throwable : System.Exception
     {
-        public Throwable() { }
         public Throwable(string message) : base(message) { }
     }
 
     public class Exception : Throwable
     {
-        public Exception() { }
         public Exception(string message) : base(message) { }
     }
 
     public class RuntimeException : Exception
     {
-        public RuntimeException() { }
         public RuntimeException(string message) : base(message) { }
     }
 

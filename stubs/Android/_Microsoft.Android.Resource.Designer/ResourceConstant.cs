@@ -1,4 +1,4 @@
-// Plain stand-in of the resource constants the Android build generates from src/Resources: the names the first commit uses.
+// Plain stand-in of the resource constants the Android build generates from src/Resources: the names the code uses.
 namespace _Microsoft.Android.Resource.Designer
 {
     public partial class ResourceConstant
@@ -10,6 +10,14 @@ namespace _Microsoft.Android.Resource.Designer
             public const int fragment_user_input = 0x7f010003;
             public const int header_playlists = 0x7f010004;
             public const int header_podcasts = 0x7f010005;
+            public const int activity_main = 0x7f020101;
+            public const int fragment_item_list = 0x7f020102;
+            public const int item_song = 0x7f020103;
+            public const int item_now_playing_song = 0x7f030101;
+            public const int activity_my_library = 0x7f050101;
+            public const int item_playlist = 0x7f050102;
+            public const int fragment_rewarded_ad_ask = 0x7f080101;
+            public const int fragment_subscription = 0x7f080102;
         }
 
         public static partial class Id
@@ -43,6 +51,40 @@ namespace _Microsoft.Android.Resource.Designer
             public const int textview_msa = 0x7f01011b;
             public const int title_layout = 0x7f01011c;
             public const int title1 = 0x7f01011d;
+            public const int tab_now_playing = 0x7f020001;
+            public const int tab_playlists = 0x7f020002;
+            public const int tab_podcasts = 0x7f020003;
+            public const int tab_search = 0x7f020004;
+            public const int screen_now_playing = 0x7f020005;
+            public const int screen_playlists = 0x7f020006;
+            public const int screen_podcasts = 0x7f020007;
+            public const int screen_search = 0x7f020008;
+            public const int search_box = 0x7f020009;
+            public const int search_collection = 0x7f02000a;
+            public const int search_online = 0x7f02000b;
+            public const int search_youtube = 0x7f02000c;
+            public const int bottom_sheet_layout = 0x7f02000d;
+            public const int header_container = 0x7f02000e;
+            public const int item_list = 0x7f02000f;
+            public const int list_now_playing = 0x7f020010;
+            public const int list_playlists = 0x7f020011;
+            public const int list_podcasts = 0x7f020012;
+            public const int list_search_collection = 0x7f020013;
+            public const int list_search_online = 0x7f020014;
+            public const int list_search_youtube = 0x7f020015;
+            public const int title = 0x7f020016;
+            public const int subtitle = 0x7f020017;
+            public const int playing_indicator = 0x7f030001;
+            public const int remove = 0x7f030002;
+            public const int my_library_title = 0x7f050001;
+            public const int my_library_container = 0x7f050002;
+            public const int user_input_text = 0x7f060001;
+            public const int search_suggestions = 0x7f070001;
+            public const int textview_message = 0x7f080001;
+            public const int button_watch = 0x7f080002;
+            public const int sku_list = 0x7f080003;
+            public const int ad_banner = 0x7f080004;
+            public const int ad_native = 0x7f080005;
         }
 
         public static partial class Drawable
@@ -59,16 +101,13 @@ namespace _Microsoft.Android.Resource.Designer
             public const int notification_play = 0x7f010216;
             public const int notification_previous = 0x7f010217;
             public const int notification_stop = 0x7f010218;
+            public const int cover_art_playlist = 0x7f020201;
         }
 
         public static partial class Color
         {
             public const int material_snackbar_background_color = 0x7f010301;
             public const int material_text_color_white = 0x7f010302;
-        }
-
-        public static partial class String
-        {
         }
     }
 }
