@@ -144,6 +144,24 @@ namespace Android.Util
         public int WidthPixels { get; set; }
         public float Density { get; set; }
     }
+
+    public enum LogPriority
+    {
+        Verbose = 2,
+        Debug = 3,
+        Info = 4,
+        Error = 6,
+    }
+
+    /// <summary>The device log: the host prints its lines to standard error.</summary>
+    public static class Log
+    {
+        public static int WriteLine(LogPriority priority, string tag, string msg)
+        {
+            System.Console.Error.WriteLine($"{System.DateTime.Now:HH:mm:ss.fff} {priority.ToString()[0]}/{tag}: {msg}");
+            return 0;
+        }
+    }
 }
 
 namespace Android.Systems
