@@ -36,6 +36,7 @@ namespace Music
         public override async Task RefreshSubscribedItems(bool forceReload)
         {
             await base.RefreshSubscribedItems(forceReload);
+            SubscribedPodcastsView.Clear(); // so the rows of reloaded feeds bind anew
             UpdateSubscribedPodcastsView();
         }
 

@@ -10,9 +10,20 @@ namespace Music.D
     /// </summary>
     public class ActivityMyLibrary : ActivityBase
     {
+        static PlaylistItem shownPlaylist;
+
         public static void Start(bool landToOfflineMusic)
         {
             CollectionData.Store.Instance.ChangeRefine(landToOfflineMusic ? RefineType.OfflineMusic : RefineType.MusicLibrary);
+            Start(null);
+        }
+
+        /// <summary>
+        /// Opens the songs of a playlist; null opens the refined library.
+        /// </summary>
+        public static void Start(PlaylistItem playlist)
+        {
+            shownPlaylist = playlist;
             var context = App.Instance.AppContext;
             context.StartActivity(new Intent(context, typeof(ActivityMyLibrary)));
         }
@@ -27,28 +38,28 @@ namespace Music.D
         }
 
         /// <summary>
-        /// The refined songs as they were when the screen opened.
+        /// The playlist's or the refined library's songs as they were when the screen opened.
         /// </summary>
-        sealed class SongsFragment : ItemListFragmentBase<CollectionSongItem>
+        sealed class SongsFragment : ItemListFragmentBase<SongItem>
         {
             public SongsFragment()
             {
                 ItemAction = new SongItemAction(this);
             }
 
-            public string Header { get; } = CollectionData.Store.Instance.GetRefineHeader();
+            public string Header { get; } = shownPlaylist?.Name ?? CollectionData.Store.Instance.GetRefineHeader();
 
-            public override IList<CollectionSongItem> Items { get; } = CollectionData.Store.Instance.SongsView;
+            public override IList<SongItem> Items { get; } = shownPlaylist?.Songs.ToList() ?? CollectionData.Store.Instance.SongsView.ToList<SongItem>();
 
-            public override ItemActionBase<CollectionSongItem> ItemAction { get; }
+            public override ItemActionBase<SongItem> ItemAction { get; }
 
             protected override RecyclerView.Adapter GetAdapter(RecyclerView recyclerView)
             {
-                return new OutsideCollectionSongItemViewAdapter<CollectionSongItem>(this, recyclerView);
+                return new OutsideCollectionSongItemViewAdapter<SongItem>(this, recyclerView);
             }
         }
 
-        sealed class SongItemAction : ItemActionBase<CollectionSongItem>
+        sealed class SongItemAction : ItemActionBase<SongItem>
         {
             readonly SongsFragment fragment;
 
@@ -57,10 +68,10 @@ namespace Music.D
                 this.fragment = fragment;
             }
 
-            public override void InvokeClickAction(CollectionSongItem item)
+            public override void InvokeClickAction(SongItem item)
             {
-                var songs = fragment.Items.ToArray<SongItem>();
-                CommonUtilities.FireAndForget(NowPlayingData.Store.Instance.Reload_Save_Notify(songs, fragment.Items.IndexOf(item), false, fragment.Header));
+                var songs = fragment.Items.ToArray();
+                CommonUtilities.FireAndForget(NowPlayingData.Store.Instance.Reload_Save_Notify(songs, fragment.Items.IndexOf(item), item.IsPodcast, fragment.Header));
             }
         }
     }

@@ -57,6 +57,10 @@ namespace Music.Tests
             Assert.Contains("Screen Cast", screen);
             Assert.Contains("s-one", screen);
 
+            var opened = Host.Input("tap recently_played");
+            Assert.Contains("== ActivityMyLibrary ==", opened);
+            Assert.Contains("title TextView \"" + podcast.Songs[1].Name, opened);
+            Assert.Contains("== MainActivity ==", Host.Input("back"));
             Host.Input("tap playlist_play");
             Wait(() => NowPlayingData.Store.Instance.CurrentTrack?.UniqueId == Url("s-one.mp3"));
 
@@ -64,6 +68,7 @@ namespace Music.Tests
             screen = Host.Input("tap title_layout");
             Assert.Contains(AppResource.String.toast_checking_updates, screen);
             Wait(() => podcast.Songs.Count == 3);
+            Wait(() => Host.Screen().Contains("playlist_songs_example TextView \"s-three\""));
         }
 
         [Fact]
