@@ -61,6 +61,17 @@ namespace Music.D
             ShowScreen(GetLaunchScreen(Intent));
         }
 
+        /// <summary>
+        /// A subscriber sees no banner or native ad.
+        /// </summary>
+        protected override void OnResume()
+        {
+            base.OnResume();
+            var ads = AppSettingsData.Store.Instance.HasPurchasedSkus() ? ViewStates.Gone : ViewStates.Visible;
+            FindViewById<View>(Resource.Id.ad_banner).Visibility = ads;
+            FindViewById<View>(Resource.Id.ad_native).Visibility = ads;
+        }
+
         protected override void OnNewIntent(Intent intent)
         {
             base.OnNewIntent(intent);

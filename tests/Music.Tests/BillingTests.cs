@@ -107,8 +107,13 @@ namespace Music.Tests
             AdDue();
             Do(() => NowPlayingData.Store.Instance.PlayNext(RequestFrom.NonUI));
             Until(() => Playing(names[2]));
-            string screen = Host.Screen();
-            Assert.DoesNotMatch("Test ad: [ir]|" + AppResource.String.rewarded_ad_ask + "|" + AppResource.String.inapp_subscription_turn_off_ads, screen);
+            Host.Input("tap tab_playlists");
+            Host.Input("tap play_music_library");
+            string screen = Host.Input("back");
+            Assert.DoesNotMatch("Test ad: |" + AppResource.String.rewarded_ad_ask + "|" + AppResource.String.inapp_subscription_turn_off_ads, screen);
+            Reset();
+            Host.Input("tap play_music_library");
+            Assert.Contains("Test ad: banner", Host.Input("back"));
         }
 
         [Fact]
