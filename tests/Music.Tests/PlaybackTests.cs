@@ -170,6 +170,10 @@ namespace Music.Tests
             Do(() => Data.SeekTo(30));
             Do(Data.Forward30);
             Until(() => Playing("t2"));
+            // Next after removing the playing track (undo pending) plays the track that followed it.
+            Do(() => Queue.Remove(Data.CurrentTrack));
+            Run(() => Data.PlayNext(RequestFrom.FromUser_MainUI));
+            Until(() => Playing("t3"));
 
             Do(Data.Stop);
             Assert.Equal(MediaPlayerStatus.Stopped, Status);

@@ -96,7 +96,7 @@ namespace Plugin.MediaManager
         /// </summary>
         internal Task Resume(bool fromUser)
         {
-            if (loadedFile != null && loadedFile == MediaQueue.Current)
+            if (loadedFile != null && (loadedFile == MediaQueue.Current || !MediaQueue.Contains(loadedFile)))
             {
                 if (prepared)
                 {
@@ -153,6 +153,8 @@ namespace Plugin.MediaManager
         {
             int index = MediaQueue.Index;
             if (MediaQueue.Count == 0) return null;
+            // The playing track was removed: the queue already made the track after it current.
+            if (loadedFile != null && index >= 0 && !MediaQueue.Contains(loadedFile)) return index;
             if (trackEnded && MediaQueue.Repeat == RepeatType.RepeatOne && index >= 0) return index;
             if (index + 1 < MediaQueue.Count) return index + 1;
             return MediaQueue.Repeat == RepeatType.None ? null : 0;
@@ -220,7 +222,7 @@ namespace Plugin.MediaManager
 
         private void OnSessionStatusChanged(object sender, MediaPlayerStatus status)
         {
-            if (status != MediaPlayerStatus.Stopped) sessionManager.NotificationManager?.UpdateNotifications(MediaQueue.Current, status);
+            if (status != MediaPlayerStatus.Stopped) sessionManager.NotificationManager?.UpdateNotifications(loadedFile != null && !MediaQueue.Contains(loadedFile) ? loadedFile : MediaQueue.Current, status);
             StatusChanged?.Invoke(this, status);
         }
 
