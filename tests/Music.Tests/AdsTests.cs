@@ -62,15 +62,7 @@ namespace Music.Tests
         /// <summary>Plays four new 60 s device songs (no ad due), the first one playing; gives their names.</summary>
         internal static string[] PlaySongs()
         {
-            var songs = Enumerable.Range(0, 4).Select(i =>
-            {
-                string name = "ad" + Guid.NewGuid().ToString("N")[..6];
-                string path = Path.Combine(AppFixture.MusicDir, name + ".wav");
-                using var w = new BinaryWriter(File.Create(path));
-                w.Write("RIFF"u8); w.Write(36 + 60000); w.Write("WAVEfmt "u8); w.Write(16); w.Write((short)1); w.Write((short)1);
-                w.Write(1000); w.Write(1000); w.Write((short)1); w.Write((short)8); w.Write("data"u8); w.Write(60000); w.Write(new byte[60000]);
-                return new SongItem { UniqueId = path, Name = name, UriRetrieverKey = path, StorageProviderName = nameof(DeviceStorageProvider), IsAvailableOffline = true };
-            }).ToArray();
+            var songs = Enumerable.Range(0, 4).Select(i => PlaybackTests.Song("ad" + Guid.NewGuid().ToString("N")[..6], 60)).ToArray();
             Looper.MainLooper.Run(() => Data.Reload_Save_Notify(songs, 0, false, "test"));
             Until(() => Playing(songs[0].Name));
             return songs.Select(s => s.Name).ToArray();

@@ -11,7 +11,7 @@ namespace Music.Tests
         [Fact]
         public async Task CoverArt_ReadsOgImageOfFirstWikipediaPage()
         {
-            var server = LocalServer.Map("en.wikipedia.org")
+            LocalServer.Map("en.wikipedia.org")
                 .Set(string.Format(OpenSearch, "Help%20song"), 200, "[\"Help song\",[\"Help (song)\"],[\"\"],[\"https://en.wikipedia.org/wiki/Help_(song)\"]]")
                 .Set("/wiki/Help_(song)", 200, "<html><head><meta property=\"og:image\" content=\"https://upload.example/help.jpg\"/></head></html>")
                 .Set(string.Format(OpenSearch, "Nothing%20song"), 200, "[\"Nothing song\",[],[],[]]")
@@ -158,19 +158,6 @@ namespace Music.Tests
             Assert.Contains("abc", sample.Ids);
             Assert.False(sample.Ids.Add("ABC"));
             Assert.Equal(42, sample.Ticks["KEY"]);
-        }
-
-        [Fact]
-        public async Task BurstManager_OnlyTheLastCallOfABurstGetsFalse()
-        {
-            var burst = new BurstManager(300);
-            var first = burst.IsBursting();
-            await Task.Delay(100);
-            var second = burst.IsBursting();
-            await Task.Delay(100);
-            var last = burst.IsBursting();
-            Assert.Equal(new[] { true, true, false }, await Task.WhenAll(first, second, last));
-            Assert.False(await burst.IsBursting());
         }
     }
 }

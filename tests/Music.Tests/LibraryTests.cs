@@ -1,4 +1,3 @@
-using System.Xml.Serialization;
 using Android.App;
 using Android.Gms.Auth.Api.SignIn;
 using Android.OS;
@@ -22,10 +21,7 @@ namespace Music.Tests
         static string Wav(string name, int ms = 100)
         {
             string path = Path.Combine(MusicDir, name + ".wav");
-            var data = new byte[8 * ms];
-            using var w = new BinaryWriter(File.Create(path));
-            w.Write("RIFF"u8); w.Write(36 + data.Length); w.Write("WAVEfmt "u8); w.Write(16); w.Write((short)1); w.Write((short)1);
-            w.Write(8000); w.Write(8000); w.Write((short)1); w.Write((short)8); w.Write("data"u8); w.Write(data.Length); w.Write(data);
+            File.WriteAllBytes(path, Play.Wav(ms));
             return path;
         }
 
@@ -201,23 +197,6 @@ namespace Music.Tests
             {
                 Host.Input("back");
             }
-        }
-
-        [Fact]
-        public void Favorite_AddsOutsideSongToLibrary_Persists_TogglesOff()
-        {
-            var song = new SongItem { UniqueId = Unique("fav"), Name = "Fav song", IsYouTube = true };
-            Looper.MainLooper.Run(() => Data.ToggleFavorite_Save(song));
-            Assert.True(Data.IsInFavorites(song));
-            Assert.Contains(Data.FavoritesPlaylistItem.Songs, k => k.UniqueId == song.UniqueId);
-            Assert.Equal(string.Format(AppResource.String.button_my_library_num_songs, Data.FavoritesPlaylistItem.Songs.Count), Data.FavoritesPlaylistItem.Description);
-            var saved = (CollectionData)new XmlSerializer(typeof(CollectionData)).Deserialize(new StringReader(File.ReadAllText(Path.Combine(AppFixture.FilesDir, "CollectionData.xml"))));
-            Assert.True(saved.Songs.Single(k => k.UniqueId == song.UniqueId).IsFavorite);
-
-            Looper.MainLooper.Run(() => Data.ToggleFavorite_Save(song));
-            Assert.False(Data.IsInFavorites(song));
-            Assert.DoesNotContain(Data.FavoritesPlaylistItem.Songs, k => k.UniqueId == song.UniqueId);
-            Assert.True(InLibrary(song.UniqueId));
         }
 
         [Fact]

@@ -19,7 +19,7 @@ namespace Music.Tests
         public List<(string PathAndQuery, NameValueCollection Headers)> Requests { get; } = new();
 
         readonly HttpListener listener = new HttpListener();
-        readonly Dictionary<string, Func<HttpListenerRequest, (int Status, byte[] Body, (string, string)[] Headers)>> handlers = new();
+        readonly Dictionary<string, Func<HttpListenerRequest, (int Status, byte[] Body)>> handlers = new();
         readonly HashSet<string> mapped = new();
 
         LocalServer()
@@ -51,14 +51,14 @@ namespace Music.Tests
             return Instance;
         }
 
-        public LocalServer Set(string pathAndQuery, int status, string body, params (string, string)[] headers)
+        public LocalServer Set(string pathAndQuery, int status, string body)
         {
-            return Set(pathAndQuery, status, Encoding.UTF8.GetBytes(body ?? ""), headers);
+            return Set(pathAndQuery, status, Encoding.UTF8.GetBytes(body ?? ""));
         }
 
-        public LocalServer Set(string pathAndQuery, int status, byte[] body, params (string, string)[] headers)
+        public LocalServer Set(string pathAndQuery, int status, byte[] body)
         {
-            lock (handlers) { handlers[pathAndQuery] = _ => (status, body, headers); }
+            lock (handlers) { handlers[pathAndQuery] = _ => (status, body); }
             return this;
         }
 
@@ -66,7 +66,7 @@ namespace Music.Tests
         {
             lock (handlers)
             {
-                handlers[pathAndQuery] = r => { var (s, b) = handler(r); return (s, Encoding.UTF8.GetBytes(b ?? ""), Array.Empty<(string, string)>()); };
+                handlers[pathAndQuery] = r => { var (s, b) = handler(r); return (s, Encoding.UTF8.GetBytes(b ?? "")); };
             }
             return this;
         }
@@ -89,7 +89,7 @@ namespace Music.Tests
                 var request = context.Request;
                 string pathAndQuery = request.Url.PathAndQuery;
                 lock (Requests) { Requests.Add((pathAndQuery, request.Headers)); }
-                Func<HttpListenerRequest, (int, byte[], (string, string)[])> handler;
+                Func<HttpListenerRequest, (int, byte[])> handler;
                 lock (handlers)
                 {
                     if (!handlers.TryGetValue(pathAndQuery, out handler)) { handlers.TryGetValue(request.Url.AbsolutePath, out handler); }
@@ -98,9 +98,8 @@ namespace Music.Tests
                 var response = context.Response;
                 try
                 {
-                    var (status, body, headers) = handler?.Invoke(request) ?? (404, Array.Empty<byte>(), Array.Empty<(string, string)>());
+                    var (status, body) = handler?.Invoke(request) ?? (404, Array.Empty<byte>());
                     response.StatusCode = status;
-                    foreach (var (name, value) in headers) { response.Headers[name] = value; }
                     response.ContentLength64 = body.Length;
                     await response.OutputStream.WriteAsync(body);
                 }

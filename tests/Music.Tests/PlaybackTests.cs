@@ -32,23 +32,13 @@ namespace Music.Tests
             });
         }
 
-        static byte[] Wav(int seconds)
-        {
-            int n = seconds * 1000;
-            var stream = new MemoryStream();
-            var w = new BinaryWriter(stream);
-            w.Write("RIFF"u8); w.Write(36 + n); w.Write("WAVEfmt "u8); w.Write(16); w.Write((short)1); w.Write((short)1);
-            w.Write(1000); w.Write(1000); w.Write((short)1); w.Write((short)8); w.Write("data"u8); w.Write(n); w.Write(new byte[n]);
-            return stream.ToArray();
-        }
-
         /// <summary>
         /// A device song; seconds 0 leaves no file, -1 writes one that is no WAV.
         /// </summary>
-        static SongItem Song(string name, int seconds = 45)
+        internal static SongItem Song(string name, int seconds = 45)
         {
             string path = Path.Combine(AppFixture.MusicDir, name + Guid.NewGuid().ToString("N")[..6] + ".wav");
-            if (seconds != 0) File.WriteAllBytes(path, seconds > 0 ? Wav(seconds) : new byte[100]);
+            if (seconds != 0) File.WriteAllBytes(path, seconds > 0 ? Play.Wav(seconds * 1000) : new byte[100]);
             return new SongItem { UniqueId = path, Name = name, UriRetrieverKey = path, StorageProviderName = nameof(DeviceStorageProvider), IsAvailableOffline = true };
         }
 
@@ -227,7 +217,7 @@ namespace Music.Tests
         [Fact]
         public void Job8_ConfirmedPlayback_SavesPlay_CachesNext_PodcastProgress()
         {
-            LocalServer.Map("music.test").Set("/next.wav", 200, Wav(2));
+            LocalServer.Map("music.test").Set("/next.wav", 200, Play.Wav(2000));
             var song = Song("confirmed");
             var next = new SongItem { UniqueId = "http://music.test/next.wav", UriRetrieverKey = "http://music.test/next.wav", Name = "next" };
             Run(() => CollectionData.Store.Instance.AddToCollection_Notify_NotSave_NotSync(new[] { song }, true));

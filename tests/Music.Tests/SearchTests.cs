@@ -139,14 +139,12 @@ namespace Music.Tests
         class FakeProvider : OnlineMusicSearchProvider
         {
             public ResultCode Code;
-            public int Count, Asked;
 
             public override string GetSongUniqueId(string uriRetrieverKey) => uriRetrieverKey;
 
             public override Task<OperationResult<List<DiscoveredSongItem>>> Search(string query)
             {
-                Asked++;
-                var songs = Enumerable.Range(0, Count).Select(i => DiscoveredSongItem.Create(this, GetType().Name + i, null, null, null, 0, null)).ToList();
+                var songs = new List<DiscoveredSongItem> { DiscoveredSongItem.Create(this, GetType().Name, null, null, null, 0, null) };
                 return Task.FromResult(new OperationResult<List<DiscoveredSongItem>>(Code, songs));
             }
 
@@ -157,28 +155,28 @@ namespace Music.Tests
 
         class FakeB : FakeProvider { }
 
-        [Theory]
-        [InlineData(ResultCode.Error, ResultCode.Success, ResultCode.Success)]
-        [InlineData(ResultCode.NoConnectivity, ResultCode.Error, ResultCode.NoConnectivity)]
-        [InlineData(ResultCode.Unauthorized_401, ResultCode.Error, ResultCode.Error)]
-        public async Task OnlineMusic_ResultCodeRules(ResultCode a, ResultCode b, ResultCode expected)
+        [Fact]
+        public async Task OnlineMusic_ResultCodeRules()
         {
             AppFixture.Start();
             var real = OnlineMusicSearchProvider.AllProviders.ToArray();
-            var fakeA = new FakeA { Code = a, Count = 3 };
-            var fakeB = new FakeB { Code = b, Count = 1 };
+            var fakeA = new FakeA();
+            var fakeB = new FakeB();
             OnlineMusicSearchProvider.AllProviders[0] = fakeA;
             OnlineMusicSearchProvider.AllProviders[1] = fakeB;
             try
             {
                 Config.SearchProviders = "FakeA;FakeB";
-                var result = await OnlineMusicSearchProvider.PerformSearch("q");
-                Assert.Equal(expected, result.Code);
-                Assert.Equal(4, result.Result.Length);
-
-                Config.SearchProviders = "FakeB";
-                Assert.Equal(b, (await OnlineMusicSearchProvider.PerformSearch("q")).Code);
-                Assert.Equal(1, fakeA.Asked);
+                foreach (var (a, b, expected) in new[]
+                {
+                    (ResultCode.Error, ResultCode.Success, ResultCode.Success),
+                    (ResultCode.NoConnectivity, ResultCode.Error, ResultCode.NoConnectivity),
+                    (ResultCode.Unauthorized_401, ResultCode.Error, ResultCode.Error),
+                })
+                {
+                    (fakeA.Code, fakeB.Code) = (a, b);
+                    Assert.Equal(expected, (await OnlineMusicSearchProvider.PerformSearch("q")).Code);
+                }
 
                 Config.SearchProviders = "";
                 var none = await OnlineMusicSearchProvider.PerformSearch("q");

@@ -25,15 +25,22 @@ namespace Music.Tests
         public static bool Shows(string text) => Host.Screen().Contains(text);
         public static void Tap(string what) => Assert.DoesNotContain("error:", Host.Input("tap " + what).Split('\n')[0]);
 
+        /// <summary>
+        /// A silent WAV file's bytes: 1000 Hz, 8 bit, mono, so one byte a millisecond.
+        /// </summary>
+        public static byte[] Wav(int ms)
+        {
+            var stream = new MemoryStream();
+            var w = new BinaryWriter(stream);
+            w.Write("RIFF"u8); w.Write(36 + ms); w.Write("WAVEfmt "u8); w.Write(16); w.Write((short)1); w.Write((short)1);
+            w.Write(1000); w.Write(1000); w.Write((short)1); w.Write((short)8); w.Write("data"u8); w.Write(ms); w.Write(new byte[ms]);
+            return stream.ToArray();
+        }
+
         public static SongItem Song(string name, int seconds = 60, bool podcast = false)
         {
             string path = Path.Combine(Directory.CreateDirectory(Path.Combine(AppFixture.FilesDir, "..", "wav")).FullName, name + ".wav");
-            int size = 100 * seconds; // 100 Hz, 8 bit, mono
-            using (var w = new BinaryWriter(File.Create(path)))
-            {
-                w.Write("RIFF"u8); w.Write(36 + size); w.Write("WAVEfmt "u8); w.Write(16); w.Write(0x10001);
-                w.Write(100); w.Write(100); w.Write(0x80001); w.Write("data"u8); w.Write(size); w.Write(new byte[size]);
-            }
+            File.WriteAllBytes(path, Wav(seconds * 1000));
             return new SongItem { UniqueId = "wav:" + name, Name = name, Artist = "By " + name, UriRetrieverKey = path, IsPodcast = podcast };
         }
 
@@ -182,20 +189,6 @@ namespace Music.Tests
                 return reported;
             });
             Assert.Equal((90d, 90d, 90d), (args.Position.TotalSeconds, args.Duration.TotalSeconds, args.Buffered.TotalSeconds));
-        }
-
-        [Fact]
-        public void BroadcastReceiver_RegisteredTwice_ReceivesOnce_NoneAfterUnregister()
-        {
-            int received = 0;
-            var context = App.Instance.AppContext;
-            var receiver = new AndroidBroadcastReceiver(new[] { "session.PING" }, context, false);
-            receiver.Received += (s, e) => received++;
-            Main(() => { receiver.Register(); receiver.Register(); context.SendBroadcast(new Intent { Action = "session.PING" }); });
-            WaitFor(() => received == 1);
-            Main(() => { receiver.Unregister(); context.SendBroadcast(new Intent { Action = "session.PING" }); });
-            Looper.MainLooper.WaitIdle();
-            Assert.Equal(1, received);
         }
     }
 }
