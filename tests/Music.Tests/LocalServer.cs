@@ -96,6 +96,9 @@ namespace Music.Tests
                 }
 
                 var response = context.Response;
+                // No keep-alive: HttpListener drops an idle connection after 15 s, and a request the
+                // client sends on it just then fails ("An error occurred while sending the request").
+                response.KeepAlive = false;
                 try
                 {
                     var (status, body) = handler?.Invoke(request) ?? (404, Array.Empty<byte>());
