@@ -152,6 +152,12 @@ namespace Android.App
             }
         }
 
+        /// <summary>True while a window that waits for the user (one with a back action: a dialog, an ad) is shown.</summary>
+        public static bool WaitsForUser
+        {
+            get { lock (Overlays) return backActions.Count > 0; }
+        }
+
         /// <summary>The back action of the top-most overlay that has one.</summary>
         public static Action TopBackAction()
         {

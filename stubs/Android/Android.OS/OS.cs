@@ -71,7 +71,7 @@ namespace Android.OS
 
         public void Run(Func<Task> func) => Run<object>(async () => { await func(); return null; });
 
-        /// <summary>Blocks until nothing runs or is due within 50 ms and no async void method started here runs (at most 10 s for those).</summary>
+        /// <summary>Blocks until nothing runs or is due within 50 ms and no async void method started here runs (at most 10 s for those, and not while a window waits for the user).</summary>
         public void WaitIdle()
         {
             if (IsCurrentThread)
@@ -82,7 +82,7 @@ namespace Android.OS
                 lock (gate)
                 {
                     while (busy || (queue.Count > 0 && queue[0].Due <= clock.ElapsedMilliseconds + 50)
-                        || (asyncVoidRunning > 0 && clock.ElapsedMilliseconds < asyncDeadline))
+                        || (asyncVoidRunning > 0 && clock.ElapsedMilliseconds < asyncDeadline && !Android.App.HostScreen.WaitsForUser))
                     {
                         Monitor.Wait(gate, 20);
                     }
