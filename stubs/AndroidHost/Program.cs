@@ -119,6 +119,10 @@ namespace AndroidHost
                         return "no list with drag and drop " + (parts.Length > 1 ? parts[1] : "");
                     dragDrop.OnItemMove(int.Parse(parts[2]), int.Parse(parts[3]));
                     return null;
+                case "broadcast":
+                    // A device event, e.g. headphones unplugged: android.media.AUDIO_BECOMING_NOISY.
+                    Application.Context.SendBroadcast(new Intent { Action = rest });
+                    return null;
                 default:
                     return "unknown command " + verb;
             }
