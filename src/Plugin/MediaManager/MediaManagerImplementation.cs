@@ -61,6 +61,12 @@ namespace Plugin.MediaManager
 
         public MediaPlayerStatus Status => sessionManager.MediaPlayerState;
 
+        /// <summary>
+        /// The loaded file was taken out of the queue (a removal not yet committed); the queue has
+        /// already made the track after it current.
+        /// </summary>
+        private bool LoadedFileRemoved => loadedFile != null && !MediaQueue.Contains(loadedFile);
+
         internal TimeSpan Position => prepared ? TimeSpan.FromMilliseconds(player.CurrentPosition) : TimeSpan.Zero;
 
         /// <summary>
@@ -96,7 +102,7 @@ namespace Plugin.MediaManager
         /// </summary>
         internal Task Resume(bool fromUser)
         {
-            if (loadedFile != null && (loadedFile == MediaQueue.Current || !MediaQueue.Contains(loadedFile)))
+            if (loadedFile != null && (loadedFile == MediaQueue.Current || LoadedFileRemoved))
             {
                 if (prepared)
                 {
@@ -153,8 +159,7 @@ namespace Plugin.MediaManager
         {
             int index = MediaQueue.Index;
             if (MediaQueue.Count == 0) return null;
-            // The playing track was removed: the queue already made the track after it current.
-            if (loadedFile != null && index >= 0 && !MediaQueue.Contains(loadedFile)) return index;
+            if (index >= 0 && LoadedFileRemoved) return index;
             if (trackEnded && MediaQueue.Repeat == RepeatType.RepeatOne && index >= 0) return index;
             if (index + 1 < MediaQueue.Count) return index + 1;
             return MediaQueue.Repeat == RepeatType.None ? null : 0;
@@ -222,7 +227,7 @@ namespace Plugin.MediaManager
 
         private void OnSessionStatusChanged(object sender, MediaPlayerStatus status)
         {
-            if (status != MediaPlayerStatus.Stopped) sessionManager.NotificationManager?.UpdateNotifications(loadedFile != null && !MediaQueue.Contains(loadedFile) ? loadedFile : MediaQueue.Current, status);
+            if (status != MediaPlayerStatus.Stopped) sessionManager.NotificationManager?.UpdateNotifications(LoadedFileRemoved ? loadedFile : MediaQueue.Current, status);
             StatusChanged?.Invoke(this, status);
         }
 
