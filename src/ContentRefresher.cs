@@ -4,13 +4,15 @@ namespace Music
     {
         public static ContentRefresher Instance { get; } = new ContentRefresher();
 
+        public Task SyncFromUser() => Sync(true);
+
         /// <summary>
         /// Rescans the device's music into the library.
         /// </summary>
-        public async Task SyncFromUser()
+        public async Task Sync(bool fromUser)
         {
             var collectionData = await CollectionData.Store.GetInstanceAsync();
-            await DeviceStorageProvider.Instance.Fetch(true, collectionData.GetSongUniqueIds(nameof(DeviceStorageProvider)));
+            await DeviceStorageProvider.Instance.Fetch(fromUser, collectionData.GetSongUniqueIds(nameof(DeviceStorageProvider)));
         }
 
         /// <summary>
@@ -32,6 +34,8 @@ namespace Music
             var result = await HttpHelper.HttpGet(request);
             if (result.Code != ResultCode.Success)
             {
+                // A 401 signs the account out, so the user can sign in again.
+                await AuthManager.InvalidateIfUnauthorized_401WithConnectivity_NonUI_Save(null, result.Code, nameof(SyncYouTubePlaylistsFromUser));
                 UIManager.CheckResultAndShowMessageIfNeeded(result.Code, true);
                 return;
             }

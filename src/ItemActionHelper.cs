@@ -39,7 +39,11 @@ namespace Music
             var operation = await HttpHelper.HttpGet(String.Format(FormatUrl, Uri.EscapeDataString(query), key));
             if (operation.Code != ResultCode.Success) throw new OperationResultException(operation.Code);
 
-            return Newtonsoft.Json.Linq.JObject.Parse(operation.Result)["items"].Select(k => new DiscoveredSongItem
+            // An answer that is not JSON with an items array counts as Error.
+            var items = CommonUtilities.ReadToObject<Newtonsoft.Json.Linq.JObject>(operation.Result)?["items"] as Newtonsoft.Json.Linq.JArray;
+            if (items == null) throw new OperationResultException(ResultCode.Error);
+
+            return items.Select(k => new DiscoveredSongItem
             {
                 UniqueId = (string)k["id"]["videoId"],
                 UriRetrieverKey = (string)k["id"]["videoId"],

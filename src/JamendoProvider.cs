@@ -14,7 +14,8 @@ namespace Music
         protected override string ClientId => AppSettingsData.Store.Instance.AppConfig.JamendoClientId;
 
         /// <summary>
-        /// Jamendo answers 200 even for a bad client id; the "headers.status" field tells.
+        /// Jamendo answers 200 even for a bad client id; the "headers.status" field tells. An answer
+        /// of another shape counts as Error.
         /// </summary>
         public override async Task<OperationResult<List<DiscoveredSongItem>>> Search(string query)
         {
@@ -24,10 +25,10 @@ namespace Music
             var operation = await HttpHelper.HttpGet(String.Format(FormatSearchUrl, Uri.EscapeDataString(query), ClientId)).ConfigureAwait(false);
             if (operation.Code != ResultCode.Success) return new OperationResult<List<DiscoveredSongItem>>(operation.Code, songs);
 
-            var json = JObject.Parse(operation.Result);
-            if ((string)json["headers"]?["status"] != "success") return new OperationResult<List<DiscoveredSongItem>>(ResultCode.Error, songs);
+            var json = CommonUtilities.ReadToObject<JObject>(operation.Result);
+            if ((string)json?["headers"]?["status"] != "success" || json["results"] is not JArray results) return new OperationResult<List<DiscoveredSongItem>>(ResultCode.Error, songs);
 
-            foreach (var track in json["results"])
+            foreach (var track in results)
             {
                 songs.Add(DiscoveredSongItem.Create(this, (string)track["id"], (string)track["name"], (string)track["artist_name"],
                     (string)track["album_name"], ((long?)track["duration"] ?? 0) * 1000, (string)track["album_image"]));

@@ -38,16 +38,19 @@ namespace Music
             if (String.IsNullOrEmpty(ClientId)) return new OperationResult<List<DiscoveredSongItem>>(ResultCode.Error, songs);
 
             var operation = await HttpHelper.HttpGet(String.Format(FormatSearchUrl, Uri.EscapeDataString(query), ClientId)).ConfigureAwait(false);
-            if (operation.Code == ResultCode.Success)
+            if (operation.Code != ResultCode.Success) return new OperationResult<List<DiscoveredSongItem>>(operation.Code, songs);
+
+            // An answer that is not a JSON array counts as Error.
+            var tracks = CommonUtilities.DeserializeJsonArray(operation.Result);
+            if (tracks == null) return new OperationResult<List<DiscoveredSongItem>>(ResultCode.Error, songs);
+
+            foreach (var track in tracks)
             {
-                foreach (var track in JArray.Parse(operation.Result))
-                {
-                    songs.Add(DiscoveredSongItem.Create(this, (string)track["id"], (string)track["title"], (string)track["user"]?["username"],
-                        null, (long?)track["duration"] ?? 0, (string)track["artwork_url"]));
-                }
+                songs.Add(DiscoveredSongItem.Create(this, (string)track["id"], (string)track["title"], (string)track["user"]?["username"],
+                    null, (long?)track["duration"] ?? 0, (string)track["artwork_url"]));
             }
 
-            return new OperationResult<List<DiscoveredSongItem>>(operation.Code, songs);
+            return new OperationResult<List<DiscoveredSongItem>>(ResultCode.Success, songs);
         }
     }
 }

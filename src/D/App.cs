@@ -15,6 +15,15 @@ namespace Music.D
         public Context AppContext => this;
 
         /// <summary>
+        /// The start scans the device's music once, not from the user.
+        /// </summary>
+        public override void OnCreate()
+        {
+            base.OnCreate();
+            CommonUtilities.FireAndForget(ContentRefresher.Instance.Sync(false));
+        }
+
+        /// <summary>
         /// The activity shown last, while it is not destroyed; null before the first one.
         /// </summary>
         public Activity CurrentActivity => ActivityBase.Current;

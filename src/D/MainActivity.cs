@@ -59,14 +59,29 @@ namespace Music.D
             }
 
             ShowScreen(GetLaunchScreen(Intent));
+            CommonUtilities.FireAndForget(UpdatePurchases());
+        }
+
+        /// <summary>
+        /// The store is asked again for the owned subscriptions, so a lapsed one shows the ads again.
+        /// </summary>
+        async Task UpdatePurchases()
+        {
+            await AppSettingsData.Store.Instance.UpdatePurchasesAndSkuDetailsIfNeeded();
+            ShowAdsUnlessSubscribed();
+        }
+
+        protected override void OnResume()
+        {
+            base.OnResume();
+            ShowAdsUnlessSubscribed();
         }
 
         /// <summary>
         /// A subscriber sees no banner or native ad.
         /// </summary>
-        protected override void OnResume()
+        void ShowAdsUnlessSubscribed()
         {
-            base.OnResume();
             var ads = AppSettingsData.Store.Instance.HasPurchasedSkus() ? ViewStates.Gone : ViewStates.Visible;
             FindViewById<View>(Resource.Id.ad_banner).Visibility = ads;
             FindViewById<View>(Resource.Id.ad_native).Visibility = ads;

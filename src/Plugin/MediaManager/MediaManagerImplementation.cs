@@ -150,6 +150,7 @@ namespace Plugin.MediaManager
             player.SeekTo(seconds * 1000);
             PublishPosition();
             if (play && !player.IsPlaying) StartPlayer();
+            else if (player.IsPlaying) ScheduleTick(++tickSession);
         }
 
         /// <summary>
@@ -205,17 +206,24 @@ namespace Plugin.MediaManager
             playWhenPrepared = false;
             player.Start();
             sessionManager.UpdatePlaybackState(MediaPlayerStatus.Playing);
-            PublishPosition();
-            int tick = ++tickSession;
-            Looper.MainLooper.PostDelayed(() => Tick(tick), 1000);
+            // A new track's duration is published once it plays, so its first Playing update is at
+            // 0 s even for a stream that has buffered nothing yet.
+            if (sessionManager.DurationMsec == player.Duration) PublishPosition();
+            else sessionManager.UpdateDuration(TimeSpan.FromMilliseconds(player.Duration));
+            ScheduleTick(++tickSession);
         }
 
         private void Tick(int tick)
         {
             if (tick != tickSession) return;
             PublishPosition();
-            Looper.MainLooper.PostDelayed(() => Tick(tick), 1000);
+            ScheduleTick(tick);
         }
+
+        /// <summary>
+        /// Just after the position's next whole second, so each second of play is published once.
+        /// </summary>
+        private void ScheduleTick(int tick) => Looper.MainLooper.PostDelayed(() => Tick(tick), 1000 - player.CurrentPosition % 1000 + 20);
 
         private void PublishPosition()
         {
@@ -235,8 +243,8 @@ namespace Plugin.MediaManager
         {
             if (loadedFile == null || prepared) return;
             prepared = true;
-            sessionManager.UpdateDuration(TimeSpan.FromMilliseconds(player.Duration));
             if (playWhenPrepared) StartPlayer();
+            else sessionManager.UpdateDuration(TimeSpan.FromMilliseconds(player.Duration));
         }
 
         /// <summary>
@@ -247,7 +255,8 @@ namespace Plugin.MediaManager
             var finished = loadedFile;
             if (finished == null) return;
             tickSession++;
-            PublishPosition();
+            // The end is published unless its second already was.
+            if (sessionManager.PositionMsec / 1000 != player.CurrentPosition / 1000) PublishPosition();
             MediaFinished?.Invoke(this, finished);
 
             int? next = NextIndex(true);
