@@ -4,13 +4,14 @@ using Android.App;
 using Android.Content;
 using Android.Content.Res;
 using Android.OS;
+using Android.Support.V4.Media.Session;
 using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
 
 namespace AndroidHost
 {
-    /// <summary>Commands: tap ID | tap ID ROW (from 0) | tap TEXT | type ID TEXT | enter ID | move ID FROM TO | back | screen | quit.</summary>
+    /// <summary>Commands: tap ID | tap ID ROW (from 0) | tap TEXT | type ID TEXT | enter ID | move ID FROM TO | broadcast ACTION | media play|pause|next|previous|stop | back | screen | quit.</summary>
     public static class Host
     {
         static readonly object gate = new object();
@@ -122,6 +123,15 @@ namespace AndroidHost
                 case "broadcast":
                     // A device event, e.g. headphones unplugged: android.media.AUDIO_BECOMING_NOISY.
                     Application.Context.SendBroadcast(new Intent { Action = rest });
+                    return null;
+                case "media":
+                    // A headset or Bluetooth button: the active media session's callback gets it.
+                    if (MediaSessionCompat.MediaButtonCallback is not MediaSessionCompat.Callback callback)
+                        return "no active media session";
+                    Action button = rest switch { "play" => callback.OnPlay, "pause" => callback.OnPause, "next" => callback.OnSkipToNext, "previous" => callback.OnSkipToPrevious, "stop" => callback.OnStop, _ => null };
+                    if (button == null)
+                        return "unknown media button " + rest;
+                    button();
                     return null;
                 default:
                     return "unknown command " + verb;

@@ -110,10 +110,13 @@ namespace Music.Tests
         }
 
         [Fact]
-        public void Job3_Screen_ListsQueue_TapPlays_TapCurrentRestarts()
+        public void Job3_Screen_ListsQueue_TapPlays_TapCurrentRestarts_NotificationTapOpensIt()
         {
             Reload(new[] { Song("s1"), Song("s2"), Song("s3") }, 0);
-            string screen = Host.Input("tap tab_now_playing");
+            Host.Input("tap tab_playlists");
+            Until(() => Host.Screen().Contains("TextView \"s1\""));
+            // A tap on the notification's title sends its content intent: the now-playing screen.
+            string screen = Host.Input("tap s1");
             Assert.Contains("s3", screen);
             Assert.Contains("Now playing", screen);
 
@@ -135,9 +138,18 @@ namespace Music.Tests
         }
 
         [Fact]
-        public void Job4_PlayPause_Next_Previous_Seek_Back10_Forward30_Stop()
+        public void Job4_PlayPause_Next_Previous_Seek_Back10_Forward30_Stop_MediaButtons()
         {
             Reload(new[] { Song("t1"), Song("t2"), Song("t3") }, 0);
+            // A headset's buttons reach the app through the media session's callback.
+            Host.Input("media pause");
+            Until(() => Status == MediaPlayerStatus.Paused);
+            Host.Input("media play");
+            Until(() => Playing("t1"));
+            Host.Input("media next");
+            Until(() => Playing("t2"));
+            Host.Input("media previous");
+            Until(() => Playing("t1"));
             Run(() => Data.PlayPause(RequestFrom.FromUser_MainUI));
             Assert.Equal(MediaPlayerStatus.Paused, Status);
             Run(() => Data.PlayPause(RequestFrom.FromUser_MainUI));
@@ -165,7 +177,7 @@ namespace Music.Tests
             Run(() => Data.PlayNext(RequestFrom.FromUser_MainUI));
             Until(() => Playing("t3"));
 
-            Do(Data.Stop);
+            Host.Input("media stop");
             Assert.Equal(MediaPlayerStatus.Stopped, Status);
             Assert.Equal(TimeSpan.Zero, Data.PlayingEventArgs.Duration);
         }

@@ -22,6 +22,7 @@ namespace Android.App
         /// <summary>Stand-in extra: the title and text the real notification keeps in its extras.</summary>
         public string ContentTitle { get; internal set; }
         public string ContentText { get; internal set; }
+        internal PendingIntent ContentIntent { get; set; }
     }
 
     public sealed class NotificationChannel : Java.Lang.Object
@@ -69,6 +70,9 @@ namespace Android.App
         public void Notify(int id, Notification notification)
         {
             var view = ServiceOverlays.Panel(ServiceOverlays.Text(notification.ContentTitle), ServiceOverlays.Text(notification.ContentText));
+            // A tap on the notification (its title or text) sends its content intent.
+            if (notification.ContentIntent is PendingIntent content)
+                view.Click += (s, e) => content.Send();
             foreach (var action in notification.Actions)
                 view.AddView(ServiceOverlays.Button(action.Title, () => action.ActionIntent?.Send()));
             lock (posted)

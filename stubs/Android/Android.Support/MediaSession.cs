@@ -70,17 +70,28 @@ namespace Android.Support.V4.Media.Session
         public const int FlagHandlesMediaButtons = 1;
         public const int FlagHandlesTransportControls = 2;
 
+        static MediaSessionCompat mediaButtonSession;
         internal PlaybackStateCompat playbackState;
+        Callback callback;
+        bool active;
 
         public MediaSessionCompat(Context context, string tag)
         {
             SessionToken = new Token(this);
         }
 
-        public bool Active { get; set; }
+        /// <summary>Stand-in extra: the callback of the last session made active, which the media buttons (headset, Bluetooth) reach; null when none.</summary>
+        public static Callback MediaButtonCallback => mediaButtonSession?.callback;
+
+        public bool Active
+        {
+            get => active;
+            set { active = value; if (value) mediaButtonSession = this; else if (mediaButtonSession == this) mediaButtonSession = null; }
+        }
+
         public Token SessionToken { get; }
 
-        public void SetCallback(Callback callback) { }
+        public void SetCallback(Callback callback) => this.callback = callback;
         public void SetFlags(int flags) { }
         public void SetPlaybackState(PlaybackStateCompat state) => playbackState = state;
         public void SetMetadata(MediaMetadataCompat metadata) { }

@@ -42,6 +42,7 @@ namespace AndroidX.Core.App
         public class Builder : Java.Lang.Object
         {
             string title, text;
+            PendingIntent contentIntent;
 
             public Builder(Context context, string channelId)
             {
@@ -50,7 +51,7 @@ namespace AndroidX.Core.App
             public IList<Action> MActions { get; } = new List<Action>();
 
             public Builder AddAction(Action action) { MActions.Add(action); return this; }
-            public Builder SetContentIntent(PendingIntent intent) => this;
+            public Builder SetContentIntent(PendingIntent intent) { contentIntent = intent; return this; }
             public Builder SetContentText(string text) { this.text = text; return this; }
             public Builder SetContentTitle(string title) { this.title = title; return this; }
             public Builder SetLargeIcon(Bitmap icon) => this;
@@ -64,6 +65,7 @@ namespace AndroidX.Core.App
             {
                 ContentTitle = title,
                 ContentText = text,
+                ContentIntent = contentIntent,
                 Actions = MActions.ToArray(),
             };
         }
