@@ -9,7 +9,7 @@ namespace Music
     {
         const int MaxRecentlyPlayed = 20;
 
-        public static readonly StorageInstance<PodcastData> Store = new StorageInstance<PodcastData>(OnLoaded, null);
+        public static readonly StorageInstance<PodcastData> Store = new StorageInstance<PodcastData>(OnLoaded);
 
         static void OnLoaded(PodcastData instance)
         {

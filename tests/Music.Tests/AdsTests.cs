@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.Globalization;
 using Android.BillingClient.Api;
 using Android.Gms.Ads;
@@ -11,6 +10,7 @@ using Music.D;
 using Plugin.MediaManager;
 using Plugin.MediaManager.Abstractions.Enums;
 using Xunit;
+using static Music.Tests.AppFixture;
 
 namespace Music.Tests
 {
@@ -41,16 +41,6 @@ namespace Music.Tests
 
         internal static void Do(Action action) => Looper.MainLooper.Invoke(action);
 
-        internal static void Until(Func<bool> condition, int ms = 8000)
-        {
-            var watch = Stopwatch.StartNew();
-            while (!Looper.MainLooper.Invoke(condition))
-            {
-                Assert.True(watch.ElapsedMilliseconds < ms, "timed out");
-                Thread.Sleep(20);
-            }
-        }
-
         internal static void UntilShown(string text) => Until(() => Host.Screen().Contains(text));
 
         internal static void AdDue() => Do(() => Settings.NextFullScreenAdShowTime = DateTime.UtcNow.AddMinutes(-1));
@@ -62,7 +52,7 @@ namespace Music.Tests
         /// <summary>Plays four new 60 s device songs (no ad due), the first one playing; gives their names.</summary>
         internal static string[] PlaySongs()
         {
-            var songs = Enumerable.Range(0, 4).Select(i => PlaybackTests.Song("ad" + Guid.NewGuid().ToString("N")[..6], 60)).ToArray();
+            var songs = Enumerable.Range(0, 4).Select(i => Song("ad" + Guid.NewGuid().ToString("N")[..6], 60)).ToArray();
             Looper.MainLooper.Run(() => Data.Reload_Save_Notify(songs, 0, false, "test"));
             Until(() => Playing(songs[0].Name));
             return songs.Select(s => s.Name).ToArray();

@@ -1,3 +1,6 @@
+using System.Diagnostics;
+using Xunit;
+
 namespace Music.Tests
 {
     /// <summary>
@@ -24,6 +27,29 @@ namespace Music.Tests
             }
 
             AndroidHost.Host.Start();
+        }
+
+        /// <summary>
+        /// Waits up to 10 s for the condition, which runs on the app's main thread.
+        /// </summary>
+        public static void Until(Func<bool> condition)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!Android.OS.Looper.MainLooper.Invoke(condition))
+            {
+                Assert.True(watch.ElapsedMilliseconds < 10000, "timed out");
+                Thread.Sleep(20);
+            }
+        }
+
+        /// <summary>
+        /// A device song; seconds 0 leaves no file, -1 writes one that is no WAV.
+        /// </summary>
+        public static SongItem Song(string name, int seconds = 45, bool podcast = false)
+        {
+            string path = Path.Combine(MusicDir, name + Guid.NewGuid().ToString("N")[..6] + ".wav");
+            if (seconds != 0) File.WriteAllBytes(path, seconds > 0 ? Play.Wav(seconds * 1000) : new byte[100]);
+            return new SongItem { UniqueId = path, Name = name, Artist = "By " + name, UriRetrieverKey = path, StorageProviderName = nameof(DeviceStorageProvider), IsAvailableOffline = true, IsPodcast = podcast };
         }
     }
 }

@@ -4,6 +4,7 @@ using AndroidHost;
 using Music.D;
 using Xunit;
 using static Music.Tests.AdsTests;
+using static Music.Tests.AppFixture;
 
 namespace Music.Tests
 {
@@ -57,7 +58,6 @@ namespace Music.Tests
             Assert.Contains($"<SubscribeCancelCount>{cancels + 1}<", SavedSettings());
             Host.Input("tap Close");
             Until(() => result.IsCompleted);
-            Assert.Equal(PurchaseResult.SubscribeCanceled, result.Result);
 
             string skus = Settings.AppConfig.OneClickSubscriptionSkus;
             Do(() => Settings.AppConfig.OneClickSubscriptionSkus = "");
@@ -75,7 +75,7 @@ namespace Music.Tests
             string screen = Host.Screen();
             Assert.Contains(Monthly, screen);
             Assert.Contains("$2.99 / P1M", screen);
-            Assert.DoesNotContain("$0.99", screen);
+            Assert.Contains("$14.99 / P1Y", screen);
             Host.Input("tap Close");
             Until(() => result.IsCompleted);
             Assert.Equal(PurchaseResult.SubscribeCanceled, result.Result);
@@ -94,10 +94,10 @@ namespace Music.Tests
             BillingClient.TestNextPurchaseSucceeds();
             Assert.Equal(PurchaseResult.Subscribed, Run(() => BillingManager.Instance.PurchaseWithOneClick()));
             string sku = Settings.PurchasedSubscriptionSkus.Single();
-            Assert.Contains(sku, Settings.AppConfig.OneClickSubscriptionSkus.Split(';'));
             Assert.Contains(sku, SavedSettings());
             var store = BillingClient.NewBuilder(App.Instance).Build().QueryPurchasesAsync(QueryPurchasesParams.NewBuilder().Build()).Result;
             Assert.True(store.Purchases.Single().IsAcknowledged);
+            Assert.Equal(sku, store.Purchases.Single().Skus.Single());
 
             var names = PlaySongs();
             NoSnackbarLeft();

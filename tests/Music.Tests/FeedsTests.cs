@@ -3,6 +3,7 @@ using Android.OS;
 using AndroidHost;
 using Music.D;
 using Xunit;
+using static Music.Tests.AppFixture;
 
 namespace Music.Tests
 {
@@ -21,12 +22,6 @@ namespace Music.Tests
             "</channel></rss>";
 
         static string Url(string path) => $"https://{FeedHost}/{path}";
-
-        static void Wait(Func<bool> condition)
-        {
-            for (int i = 0; i < 100 && !condition(); i++) { Thread.Sleep(50); }
-            Assert.True(condition());
-        }
 
         static CollectionPodcastItem Subscribe(string path)
         {
@@ -62,13 +57,13 @@ namespace Music.Tests
             Assert.Contains("title TextView \"" + podcast.Songs[1].Name, opened);
             Assert.Contains("== MainActivity ==", Host.Input("back"));
             Host.Input("tap playlist_play");
-            Wait(() => NowPlayingData.Store.Instance.CurrentTrack?.UniqueId == Url("s-one.mp3"));
+            Until(() => NowPlayingData.Store.Instance.CurrentTrack?.UniqueId == Url("s-one.mp3"));
 
             Server.Set("/screen.xml", 200, Rss("Screen Cast", "s-one", "s-two", "s-three"));
             screen = Host.Input("tap title_layout");
             Assert.Contains(AppResource.String.toast_checking_updates, screen);
-            Wait(() => podcast.Songs.Count == 3);
-            Wait(() => Host.Screen().Contains("playlist_songs_example TextView \"s-three\""));
+            Until(() => podcast.Songs.Count == 3);
+            Until(() => Host.Screen().Contains("playlist_songs_example TextView \"s-three\""));
         }
 
         [Fact]
@@ -144,7 +139,7 @@ namespace Music.Tests
                 Host.Input("tap tab_playlists");
                 Assert.Contains("Sign in", Host.Input("tap playlists_yt_sync"));
                 Host.Input("tap Sign in");
-                Wait(() => data.GetFeed("PLpublic4")?.Songs.Count == 1);
+                Until(() => data.GetFeed("PLpublic4")?.Songs.Count == 1);
                 return 0;
             });
             Assert.True(data.IsSubscribe("PLsync4"));

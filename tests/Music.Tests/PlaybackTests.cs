@@ -1,10 +1,10 @@
-using System.Diagnostics;
 using Android.OS;
 using AndroidHost;
 using Plugin.MediaManager;
 using Plugin.MediaManager.Abstractions;
 using Plugin.MediaManager.Abstractions.Enums;
 using Xunit;
+using static Music.Tests.AppFixture;
 
 namespace Music.Tests
 {
@@ -30,26 +30,6 @@ namespace Music.Tests
                 Queue.IsShuffled = false;
                 Queue.Repeat = RepeatType.RepeatAll;
             });
-        }
-
-        /// <summary>
-        /// A device song; seconds 0 leaves no file, -1 writes one that is no WAV.
-        /// </summary>
-        internal static SongItem Song(string name, int seconds = 45)
-        {
-            string path = Path.Combine(AppFixture.MusicDir, name + Guid.NewGuid().ToString("N")[..6] + ".wav");
-            if (seconds != 0) File.WriteAllBytes(path, seconds > 0 ? Play.Wav(seconds * 1000) : new byte[100]);
-            return new SongItem { UniqueId = path, Name = name, UriRetrieverKey = path, StorageProviderName = nameof(DeviceStorageProvider), IsAvailableOffline = true };
-        }
-
-        static void Until(Func<bool> condition, int ms = 4000)
-        {
-            var watch = Stopwatch.StartNew();
-            while (!Looper.MainLooper.Invoke(condition))
-            {
-                Assert.True(watch.ElapsedMilliseconds < ms, "timed out");
-                Thread.Sleep(20);
-            }
         }
 
         static void Run(Func<Task> action) => Looper.MainLooper.Run(action);
@@ -87,8 +67,7 @@ namespace Music.Tests
         [Fact]
         public void Job2_AddToPlayNext_AddToNowPlaying_EndPodcastQueue()
         {
-            var episode = Song("episode");
-            episode.IsPodcast = true;
+            var episode = Song("episode", podcast: true);
             Reload(new[] { episode }, 0, true);
 
             Run(() => Data.AddToPlayNext_Save(new[] { Song("x1"), Song("x2") }));
@@ -124,8 +103,7 @@ namespace Music.Tests
             Host.Input("tap list_now_playing 2");
             Until(() => Position < 2);
 
-            var episode = Song("ep3");
-            episode.IsPodcast = true;
+            var episode = Song("ep3", podcast: true);
             Do(() => PodcastPlayingData.Store.Instance.RegisterPlaying(episode.UniqueId, 6, 45, 4, out _));
             Reload(new[] { episode }, 0, true);
             Until(() => Position >= 6);
@@ -232,13 +210,12 @@ namespace Music.Tests
             Assert.NotNull(item.LastPlayed);
             Assert.Equal(1, item.PlayCount);
 
-            var episode = Song("ep8");
-            episode.IsPodcast = true;
-            Do(() => PodcastPlayingData.Store.Instance.RegisterPlaying(episode.UniqueId, 6, 45, 4, out _));
+            var episode = Song("ep8", podcast: true);
             Reload(new[] { episode }, 0, true);
-            Until(() => Position >= 6);
+            // Past the first second, where the resume seek (to 0: nothing saved) happens.
+            Until(() => Playing("ep8") && Position is >= 1 and < 5);
             Do(() => Data.SeekTo(9));
-            Until(() => PodcastPlayingData.Store.Instance.Items.First(k => k.UniqueId == episode.UniqueId).PositionSeconds == 9);
+            Until(() => PodcastPlayingData.Store.Instance.Items.FirstOrDefault(k => k.UniqueId == episode.UniqueId)?.PositionSeconds == 9);
             Assert.True(Position >= 9);
         }
 

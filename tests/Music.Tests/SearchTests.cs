@@ -119,11 +119,13 @@ namespace Music.Tests
             Config.BingAutosuggestAccessKey = "bk";
             try
             {
-                Server.Set("/bing/v7.0/suggestions/?q=ech", 200, "{suggestionGroups:[{searchSuggestions:[{query:'echidna facts'},{query:'echidna song'}]}]}");
+                Server.Set("/bing/v7.0/suggestions/?q=ech", 200, "{suggestionGroups:[{searchSuggestions:[{query:'echidna facts'},{query:'echidna song'}]},{searchSuggestions:[{query:'echidna other'}]}]}");
                 Host.Input("tap tab_search");
                 Host.Input("type search_box ech");
                 var screen = Wait(s => s.Contains("echidna song"));
                 Assert.Contains("\"echidna facts\"", Section(screen, "search_suggestions"));
+                Assert.DoesNotContain("echidna other", screen);
+                Assert.Equal("bk", Server.Requests.Last().Headers["Ocp-Apim-Subscription-Key"]);
 
                 Host.Input("tap echidna song");
                 screen = Wait(s => s.Contains("results for \"echidna song\""));

@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.Reflection;
 using Android.App;
 using Android.Content;
@@ -9,6 +8,7 @@ using Music.D;
 using Plugin.MediaManager;
 using Plugin.MediaManager.Abstractions.Enums;
 using Xunit;
+using static Music.Tests.AppFixture;
 using static Music.Tests.Play;
 using Status = Plugin.MediaManager.Abstractions.Enums.MediaPlayerStatus;
 
@@ -37,24 +37,10 @@ namespace Music.Tests
             return stream.ToArray();
         }
 
-        public static SongItem Song(string name, int seconds = 60, bool podcast = false)
-        {
-            string path = Path.Combine(Directory.CreateDirectory(Path.Combine(AppFixture.FilesDir, "..", "wav")).FullName, name + ".wav");
-            File.WriteAllBytes(path, Wav(seconds * 1000));
-            return new SongItem { UniqueId = "wav:" + name, Name = name, Artist = "By " + name, UriRetrieverKey = path, IsPodcast = podcast };
-        }
-
         public static void Load(bool shuffle, params SongItem[] songs)
         {
             Looper.MainLooper.Run(() => Data.Reload_Save_Notify(songs, shuffle ? null : 0, songs[0].IsPodcast, "tests"));
-            WaitFor(() => State == Status.Playing);
-        }
-
-        public static void WaitFor(Func<bool> condition)
-        {
-            var watch = Stopwatch.StartNew();
-            while (!condition() && watch.ElapsedMilliseconds < 10000) { Thread.Sleep(50); }
-            Assert.True(condition());
+            Until(() => State == Status.Playing);
         }
     }
 
@@ -71,27 +57,29 @@ namespace Music.Tests
         static void Stop()
         {
             Main(() => Data.Stop());
-            WaitFor(() => Posted == null && !Service.IsForeground && Locks == "");
+            var service = Service;
+            Until(() => Posted == null && !service.IsForeground && Locks == "");
         }
 
         [Fact]
         public void Notification_ShowsSongOrPodcast_ServiceHoldsLocksUntilStopped()
         {
             Load(false, Song("sess-song"));
-            WaitFor(() => Actions == "Previous,Pause,Next,FavoriteOff");
+            Until(() => Actions == "Previous,Pause,Next,FavoriteOff");
             Assert.True(Shows("sess-song") && Shows("By sess-song") && Service.IsForeground);
             Assert.Equal("Partial,Wifi", Locks);
 
             Tap("Pause");
-            WaitFor(() => Actions == "Previous,Play,Next,Stop" && Locks == "" && !Service.IsForeground);
+            var service = Service;
+            Until(() => Actions == "Previous,Play,Next,Stop" && Locks == "" && !service.IsForeground);
 
             var video = Song("sess-video");
             video.IsYouTube = true;
             Load(false, Song("sess-song"), video);
-            WaitFor(() => Locks == "Partial,ScreenDim,Wifi");
+            Until(() => Locks == "Partial,ScreenDim,Wifi");
 
             Load(false, Song("sess-episode", podcast: true));
-            WaitFor(() => Actions == "Backword,Pause,Forward,SubscribeOff" && Locks == "Partial,Wifi");
+            Until(() => Actions == "Backword,Pause,Forward,SubscribeOff" && Locks == "Partial,Wifi");
             Stop();
         }
 
@@ -106,28 +94,28 @@ namespace Music.Tests
             Assert.Equal((Status.Playing, "sess-first"), (State, Current));
 
             Tap("Pause");
-            WaitFor(() => State == Status.Paused);
+            Until(() => State == Status.Paused);
             Tap("Play");
-            WaitFor(() => State == Status.Playing);
+            Until(() => State == Status.Playing);
             // The session's media buttons take the same way.
             Main(() => MediaSessionActionHandler.Instance.OnPause());
-            WaitFor(() => State == Status.Paused);
+            Until(() => State == Status.Paused);
             Main(() => MediaSessionActionHandler.Instance.OnPlay());
-            WaitFor(() => State == Status.Playing);
+            Until(() => State == Status.Playing);
             Tap("Next");
-            WaitFor(() => Current == "sess-second" && State == Status.Playing);
+            Until(() => Current == "sess-second" && State == Status.Playing);
             Tap("Previous");
-            WaitFor(() => Current == "sess-first" && State == Status.Playing);
+            Until(() => Current == "sess-first" && State == Status.Playing);
 
             Tap("FavoriteOff");
-            WaitFor(() => Actions.EndsWith("FavoriteOn") && CollectionData.Store.Instance.IsInFavorites(first));
+            Until(() => Actions.EndsWith("FavoriteOn") && CollectionData.Store.Instance.IsInFavorites(first));
             Tap("FavoriteOn");
-            WaitFor(() => Actions.EndsWith("FavoriteOff") && !CollectionData.Store.Instance.IsInFavorites(first));
+            Until(() => Actions.EndsWith("FavoriteOff") && !CollectionData.Store.Instance.IsInFavorites(first));
 
             Tap("Pause");
-            WaitFor(() => Actions.EndsWith("Stop"));
+            Until(() => Actions.EndsWith("Stop"));
             Tap("Stop");
-            WaitFor(() => State == Status.Stopped && Posted == null);
+            Until(() => State == Status.Stopped && Posted == null);
         }
 
         [Fact]
@@ -142,14 +130,14 @@ namespace Music.Tests
             Func<double> position = () => Main(() => Data.PlayingEventArgs.Position.TotalSeconds);
 
             Tap("Forward");
-            WaitFor(() => position() >= 30);
+            Until(() => position() >= 30);
             Tap("Backword");
-            WaitFor(() => position() is >= 20 and < 30);
+            Until(() => position() is >= 20 and < 30);
 
             Tap("SubscribeOff");
-            WaitFor(() => Actions.EndsWith("SubscribeOn") && PodcastData.Store.Instance.IsSubscribe(feed));
+            Until(() => Actions.EndsWith("SubscribeOn") && PodcastData.Store.Instance.IsSubscribe(feed));
             Tap("SubscribeOn");
-            WaitFor(() => Actions.EndsWith("SubscribeOff") && !PodcastData.Store.Instance.IsSubscribe(feed));
+            Until(() => Actions.EndsWith("SubscribeOff") && !PodcastData.Store.Instance.IsSubscribe(feed));
             Stop();
         }
 
@@ -158,7 +146,7 @@ namespace Music.Tests
         {
             Load(false, Song("sess-noisy"));
             Main(() => App.Instance.AppContext.SendBroadcast(new Intent { Action = Android.Media.AudioManager.ActionAudioBecomingNoisy }));
-            WaitFor(() => State == Status.Paused);
+            Until(() => State == Status.Paused);
             Stop();
         }
 
@@ -169,7 +157,7 @@ namespace Music.Tests
             EventHandler<Status> record = (s, e) => states.Add(e);
             CrossMediaManager.Current.StatusChanged += record;
             Load(false, Song("sess-states", 30));
-            WaitFor(() => Main(() => Data.PlayingEventArgs.Position) > TimeSpan.Zero);
+            Until(() => Main(() => Data.PlayingEventArgs.Position) > TimeSpan.Zero);
             var args = Main(() => Data.PlayingEventArgs);
             Assert.Equal((30d, 30d), (args.Duration.TotalSeconds, args.Buffered.TotalSeconds));
             Looper.MainLooper.Run(() => Data.Pause(true, true, "test"));

@@ -5,6 +5,7 @@ using Google.Android.Material.Snackbar;
 using Music.D;
 using Plugin.MediaManager.Abstractions.Enums;
 using Xunit;
+using static Music.Tests.AppFixture;
 using static Music.Tests.Play;
 
 namespace Music.Tests
@@ -26,22 +27,22 @@ namespace Music.Tests
             Load(false, Songs("undo-a", "undo-b", "undo-c"));
             Tap("tab_now_playing");
             Tap("remove 0");
-            WaitFor(() => Shows("1 removed"));
+            Until(() => Shows("1 removed"));
             Assert.Equal(new[] { "undo-b", "undo-c" }, Queue);
             Tap("Undo");
             Assert.Equal(new[] { "undo-a", "undo-b", "undo-c" }, Queue);
             Assert.Equal("undo-a", Main(() => ((SongItem)Data.PlayQueue.Current).Name));
 
             Tap("remove 0");
-            WaitFor(() => Shows("1 removed"));
+            Until(() => Shows("1 removed"));
             Snackbar.TestTimeOutShown();
-            WaitFor(() => Current == "undo-b" && State == MediaPlayerStatus.Playing);
-            WaitFor(() => Main(() => string.Join(",", NowPlayingSongsData.Store.Instance.Songs.Select(k => k.Name))) == "undo-b,undo-c");
+            Until(() => Current == "undo-b" && State == MediaPlayerStatus.Playing);
+            Until(() => Main(() => string.Join(",", NowPlayingSongsData.Store.Instance.Songs.Select(k => k.Name))) == "undo-b,undo-c");
 
             Remove("undo-b", "undo-c");
-            WaitFor(() => Shows("2 removed"));
+            Until(() => Shows("2 removed"));
             Snackbar.TestTimeOutShown();
-            WaitFor(() => State == MediaPlayerStatus.Stopped && Current == null);
+            Until(() => State == MediaPlayerStatus.Stopped && Current == null);
         }
 
         [Fact]
@@ -50,18 +51,18 @@ namespace Music.Tests
             Load(false, Songs("burst-a", "burst-b", "burst-c", "burst-d"));
             Remove("burst-b");
             Remove("burst-c");
-            WaitFor(() => Shows("2 removed"));
+            Until(() => Shows("2 removed"));
             Tap("Undo");
             Assert.Equal(new[] { "burst-a", "burst-b", "burst-c", "burst-d" }, Queue);
 
             Remove("burst-a");
-            WaitFor(() => Shows("1 removed"));
+            Until(() => Shows("1 removed"));
             Remove("burst-b");
-            WaitFor(() => Shows("2 removed"));
+            Until(() => Shows("2 removed"));
             Thread.Sleep(800);
             Assert.Equal("burst-a", Current);
             Snackbar.TestTimeOutShown();
-            WaitFor(() => Current == "burst-c");
+            Until(() => Current == "burst-c");
             Assert.Equal(new[] { "burst-c", "burst-d" }, Queue);
             Main(() => Data.Stop());
         }
@@ -74,31 +75,31 @@ namespace Music.Tests
             string current = Current;
             Clear();
             Assert.Empty(Queue);
-            WaitFor(() => Shows("5 removed"));
+            Until(() => Shows("5 removed"));
             Tap("Undo");
             Assert.Equal(names, Queue);
             Assert.Equal(current, Current);
 
             Clear();
-            WaitFor(() => Shows("5 removed"));
+            Until(() => Shows("5 removed"));
             Snackbar.TestTimeOutShown();
-            WaitFor(() => State == MediaPlayerStatus.Stopped && Current == null);
+            Until(() => State == MediaPlayerStatus.Stopped && Current == null);
         }
 
         [Fact]
         public void OneShotNotice_WaitsAfterPrevious_NoNewlines_ToastWithoutActivity()
         {
             Main(() => OneShotSnackbar.Instance.Show("first\nnotice", 5000));
-            WaitFor(() => Shows("first notice"));
+            Until(() => Shows("first notice"));
             var watch = Stopwatch.StartNew();
             Main(() => UIManager.ShowSnackbar("second\r\nnotice", "Again", () => Task.CompletedTask));
-            WaitFor(() => Shows("second notice"));
+            Until(() => Shows("second notice"));
             Assert.InRange(watch.ElapsedMilliseconds, 2400, 6000);
 
             var context = App.Instance.AppContext;
             Main(() => context.StartActivity(new Intent(context, typeof(BlankActivity))));
             Main(() => OneShotSnackbar.Instance.Show("no\nactivity", 1000));
-            WaitFor(() => Shows("no activity"));
+            Until(() => Shows("no activity"));
             Host.Input("back");
             Snackbar.TestTimeOutShown();
         }
