@@ -15,12 +15,20 @@ namespace Music.D
         public Context AppContext => this;
 
         /// <summary>
-        /// The start scans the device's music once, not from the user.
+        /// The start scans the device's music once, not from the user, and asks the store again for
+        /// the owned subscriptions, so a lapsed one shows the ads again.
         /// </summary>
         public override void OnCreate()
         {
             base.OnCreate();
             CommonUtilities.FireAndForget(ContentRefresher.Instance.Sync(false));
+            CommonUtilities.FireAndForget(UpdatePurchases());
+        }
+
+        async Task UpdatePurchases()
+        {
+            await AppSettingsData.Store.Instance.UpdatePurchasesAndSkuDetailsIfNeeded();
+            (CurrentActivity as MainActivity)?.ShowAdsUnlessSubscribed();
         }
 
         /// <summary>

@@ -59,16 +59,6 @@ namespace Music.D
             }
 
             ShowScreen(GetLaunchScreen(Intent));
-            CommonUtilities.FireAndForget(UpdatePurchases());
-        }
-
-        /// <summary>
-        /// The store is asked again for the owned subscriptions, so a lapsed one shows the ads again.
-        /// </summary>
-        async Task UpdatePurchases()
-        {
-            await AppSettingsData.Store.Instance.UpdatePurchasesAndSkuDetailsIfNeeded();
-            ShowAdsUnlessSubscribed();
         }
 
         protected override void OnResume()
@@ -80,7 +70,7 @@ namespace Music.D
         /// <summary>
         /// A subscriber sees no banner or native ad.
         /// </summary>
-        void ShowAdsUnlessSubscribed()
+        internal void ShowAdsUnlessSubscribed()
         {
             var ads = AppSettingsData.Store.Instance.HasPurchasedSkus() ? ViewStates.Gone : ViewStates.Visible;
             FindViewById<View>(Resource.Id.ad_banner).Visibility = ads;

@@ -160,13 +160,33 @@ namespace Music.Tests
             {
                 Looper.MainLooper.Run(() => GoogleAuthManager.Instance.SignIn());
                 Assert.DoesNotContain("playlists_yt_sync", Host.Input("screen"));
+
+                // A 401 from the sync signs out, so the user can sign in again.
+                LocalServer.Map("www.googleapis.com").Set("/youtube/v3/playlists", 401, "");
+                AppSettingsData.Store.Instance.AppConfig.YouTubeApiKey = "yt";
+                Looper.MainLooper.Run(() => ContentRefresher.Instance.SyncYouTubePlaylistsFromUser());
+                Assert.False(AuthManager.IsAnySignedIn());
             }
             finally
             {
                 GoogleSignIn.TestAnswer = null;
-                Looper.MainLooper.Invoke(() => GoogleAuthManager.Instance.SignOut());
+                AppSettingsData.Store.Instance.AppConfig.YouTubeApiKey = "";
             }
             Assert.Contains("playlists_yt_sync", Host.Input("screen"));
+        }
+
+        [Fact]
+        public void Start_ScansDeviceMusic_LapsedSubscriptionShowsAdsAgain()
+        {
+            string path = Wav(Unique("start"));
+            var settings = AppSettingsData.Store.Instance;
+            Looper.MainLooper.Invoke(() => settings.PurchasedSubscriptionSkus.Add("subscription_monthly"));
+            ShowPlaylists();
+            Host.Input("tap play_music_library");
+            Assert.DoesNotContain("Test ad: banner", Host.Input("back"));
+            Looper.MainLooper.Invoke(() => App.Instance.OnCreate());
+            AppFixture.Until(() => InLibrary(path) && !settings.HasPurchasedSkus());
+            Assert.Contains("Test ad: banner", Host.Input("screen"));
         }
 
         [Fact]

@@ -232,6 +232,20 @@ namespace Music.Tests
         }
 
         [Fact]
+        public void PlayingUpdates_EachSecondOnce_StreamFromZero()
+        {
+            LocalServer.Map("music.test").Set("/ticks.wav", 200, Play.Wav(3500));
+            var song = new SongItem { UniqueId = "http://music.test/ticks.wav", UriRetrieverKey = "http://music.test/ticks.wav", Name = "ticks" };
+            var seconds = new List<int>();
+            EventHandler record = (s, e) => { if (Status == MediaPlayerStatus.Playing) seconds.Add((int)Position); };
+            Do(() => { Queue.Repeat = RepeatType.None; Data.PlayingChanged += record; });
+            Reload(new[] { song }, 0);
+            Until(() => Status == MediaPlayerStatus.Stopped);
+            Do(() => Data.PlayingChanged -= record);
+            Assert.Equal(new[] { 0, 1, 2, 3 }, seconds);
+        }
+
+        [Fact]
         public void EndOfTrack_RepeatOneReplays_NoneStopsAtEnd_DragMovesTrack()
         {
             int finished = 0;
