@@ -197,17 +197,5 @@ namespace Music.Tests
             Assert.Equal(ResultCode.Error, result.Code);
             Assert.Equal(before, Server.CountRequests("/youtube/v3/playlistItems"));
         }
-
-        [Fact]
-        public void Unauthorized_SignsOut_OtherCodesDoNot()
-        {
-            GoogleSignIn.TestAnswer = true;
-            Looper.MainLooper.Run(() => GoogleAuthManager.Instance.SignIn());
-            GoogleSignIn.TestAnswer = null;
-            Looper.MainLooper.Run(() => AuthManager.InvalidateIfUnauthorized_401WithConnectivity_NonUI_Save(null, ResultCode.NotFound_404, "test"));
-            Assert.True(AuthManager.IsAnySignedIn());
-            Looper.MainLooper.Run(() => AuthManager.InvalidateIfUnauthorized_401WithConnectivity_NonUI_Save(null, ResultCode.Unauthorized_401, "test"));
-            Assert.False(AuthManager.IsAnySignedIn());
-        }
     }
 }

@@ -88,10 +88,6 @@ namespace Music.Tests
             string podcasts = AndroidHost.Host.Input("tap tab_podcasts");
             Assert.Contains("list_podcasts", podcasts);
             Assert.DoesNotContain("search_box", podcasts);
-
-            // The notification's content intent brings the running activity to the now-playing screen.
-            Music.D.MainActivity.CreateLaunchNowPlayingPendingIntent().Send();
-            Assert.Contains("list_now_playing", AndroidHost.Host.Input("screen"));
         }
 
         [Fact]

@@ -161,9 +161,12 @@ namespace Music.Tests
                 Looper.MainLooper.Run(() => GoogleAuthManager.Instance.SignIn());
                 Assert.DoesNotContain("playlists_yt_sync", Host.Input("screen"));
 
-                // A 401 from the sync signs out, so the user can sign in again.
-                LocalServer.Map("www.googleapis.com").Set("/youtube/v3/playlists", 401, "");
+                // The sync signs out on a 401 only, so the user can sign in again.
+                var server = LocalServer.Map("www.googleapis.com").Set("/youtube/v3/playlists", 404, "");
                 AppSettingsData.Store.Instance.AppConfig.YouTubeApiKey = "yt";
+                Looper.MainLooper.Run(() => ContentRefresher.Instance.SyncYouTubePlaylistsFromUser());
+                Assert.True(AuthManager.IsAnySignedIn());
+                server.Set("/youtube/v3/playlists", 401, "");
                 Looper.MainLooper.Run(() => ContentRefresher.Instance.SyncYouTubePlaylistsFromUser());
                 Assert.False(AuthManager.IsAnySignedIn());
             }

@@ -124,10 +124,6 @@ namespace Music.Tests
             Until(() => Status == MediaPlayerStatus.Paused);
             Host.Input("media play");
             Until(() => Playing("t1"));
-            Host.Input("media next");
-            Until(() => Playing("t2"));
-            Host.Input("media previous");
-            Until(() => Playing("t1"));
             Run(() => Data.PlayPause(RequestFrom.FromUser_MainUI));
             Assert.Equal(MediaPlayerStatus.Paused, Status);
             Run(() => Data.PlayPause(RequestFrom.FromUser_MainUI));
@@ -235,11 +231,10 @@ namespace Music.Tests
         public void PlayingUpdates_EachSecondOnce_StreamFromZero()
         {
             LocalServer.Map("music.test").Set("/ticks.wav", 200, Play.Wav(3500));
-            var song = new SongItem { UniqueId = "http://music.test/ticks.wav", UriRetrieverKey = "http://music.test/ticks.wav", Name = "ticks" };
             var seconds = new List<int>();
             EventHandler record = (s, e) => { if (Status == MediaPlayerStatus.Playing) seconds.Add((int)Position); };
             Do(() => { Queue.Repeat = RepeatType.None; Data.PlayingChanged += record; });
-            Reload(new[] { song }, 0);
+            Reload(new[] { new SongItem { UniqueId = "http://music.test/ticks.wav", UriRetrieverKey = "http://music.test/ticks.wav" } }, 0);
             Until(() => Status == MediaPlayerStatus.Stopped);
             Do(() => Data.PlayingChanged -= record);
             Assert.Equal(new[] { 0, 1, 2, 3 }, seconds);

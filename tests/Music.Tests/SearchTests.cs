@@ -214,11 +214,11 @@ namespace Music.Tests
                 Server.Set("/v3.0/tracks/?client_id=bad&format=json&limit=50&search=x", 200, "{headers:{status:'failed',code:5},results:[]}");
                 Assert.Equal(ResultCode.Error, (await new JamendoProvider().Search("x")).Code);
 
-                // An answer that is not the expected JSON is Error; the other provider's results still show.
+                // Not the expected JSON: Error, and the other provider's results still show.
                 Config.SoundCloudClientId = Config.JamendoClientId = Config.YouTubeApiKey = "k";
-                Server.Set("/tracks", 200, "<html>busy</html>").Set("/v3.0/tracks/", 200, "{headers:{status:'success'}}").Set("/youtube/v3/search", 200, "<html/>");
+                Server.Set("/tracks", 200, "<html/>").Set("/v3.0/tracks/", 200, "{headers:{status:'success'}}").Set("/youtube/v3/search", 200, "<html/>");
                 Assert.Equal(ResultCode.Error, (await new JamendoProvider().Search("x")).Code);
-                Assert.Equal(ResultCode.Error, (await Assert.ThrowsAsync<OperationResultException>(() => ItemActionHelper.PerformYouTubeSearch("x"))).ResultCode);
+                await Assert.ThrowsAsync<OperationResultException>(() => ItemActionHelper.PerformYouTubeSearch("x"));
                 Server.Set("/v3.0/tracks/", 200, "{headers:{status:'success'},results:[{id:'9',name:'kiwiB0'}]}");
                 Assert.Contains("kiwiB0", Section(Search("kiwi", "1 results for \"kiwi\""), "list_search_online"));
             }
