@@ -3,7 +3,7 @@ using System.Xml.Serialization;
 namespace Music
 {
     /// <summary>
-    /// One persisted object, loaded on first use from its XML file (the type's name plus ".xml"); then onLoaded runs.
+    /// One persisted object, loaded from its XML file on first use; then onLoaded runs.
     /// </summary>
     public class StorageInstance<T> where T : class, new()
     {
@@ -12,14 +12,17 @@ namespace Music
         private readonly object loadLock = new object();
         private readonly SemaphoreSlim saveLock = new SemaphoreSlim(1, 1);
         private readonly Action<T> onLoaded;
+        private readonly string fileName;
         private T instance;
 
-        public StorageInstance(Action<T> onLoaded)
+        /// <param name="fileName">Null for the default, the type's name plus ".xml".</param>
+        public StorageInstance(Action<T> onLoaded, string fileName = null)
         {
             this.onLoaded = onLoaded;
+            this.fileName = fileName ?? typeof(T).Name + ".xml";
         }
 
-        private string FilePath => Path.Combine(Android.App.Application.Context.FilesDir.AbsolutePath, typeof(T).Name + ".xml");
+        private string FilePath => Path.Combine(Android.App.Application.Context.FilesDir.AbsolutePath, fileName);
 
         public T Instance
         {

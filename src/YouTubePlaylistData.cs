@@ -28,7 +28,7 @@ namespace Music
             }
         }
 
-        public static readonly StorageInstance<YouTubePlaylistData> Store = new StorageInstance<YouTubePlaylistData>(OnLoaded);
+        public static readonly StorageInstance<YouTubePlaylistData> Store = new StorageInstance<YouTubePlaylistData>(OnLoaded, null);
 
         /// <summary>
         /// Runs when the store loads; the two collections are filled in afterwards so later code
