@@ -1,3 +1,5 @@
+using Newtonsoft.Json.Linq;
+
 namespace Music
 {
     /// <summary>
@@ -9,9 +11,33 @@ namespace Music
 
         protected abstract string FormatStreamUrl { get; }
 
+        protected abstract string FormatSearchUrl { get; }
+
+        /// <summary>
+        /// The answer's tracks, or null for an answer of another shape, which counts as Error.
+        /// </summary>
+        protected abstract JArray ReadTracks(string answer);
+
+        protected abstract DiscoveredSongItem ToSong(JToken track);
+
         public override string GetSongUniqueId(string uriRetrieverKey)
         {
             return GetType().Name + "_" + uriRetrieverKey;
+        }
+
+        public override async Task<OperationResult<List<DiscoveredSongItem>>> Search(string query)
+        {
+            var songs = new List<DiscoveredSongItem>();
+            if (String.IsNullOrEmpty(ClientId)) return new OperationResult<List<DiscoveredSongItem>>(ResultCode.Error, songs);
+
+            var operation = await HttpHelper.HttpGet(String.Format(FormatSearchUrl, Uri.EscapeDataString(query), ClientId)).ConfigureAwait(false);
+            if (operation.Code != ResultCode.Success) return new OperationResult<List<DiscoveredSongItem>>(operation.Code, songs);
+
+            var tracks = ReadTracks(operation.Result);
+            if (tracks == null) return new OperationResult<List<DiscoveredSongItem>>(ResultCode.Error, songs);
+
+            songs.AddRange(tracks.Select(ToSong));
+            return new OperationResult<List<DiscoveredSongItem>>(ResultCode.Success, songs);
         }
 
         public override Task<OperationResult<string>> GetPlayUri(string uriRetrieverKey, bool fromUser)
@@ -24,31 +50,15 @@ namespace Music
 
     public class SoundCloudProvider : ClientIdMusicProvider
     {
-        private const string FormatSearchUrl = "https://api.soundcloud.com/tracks?q={0}&client_id={1}&limit=50";
+        protected override string FormatSearchUrl => "https://api.soundcloud.com/tracks?q={0}&client_id={1}&limit=50";
 
         protected override string FormatStreamUrl => "https://api.soundcloud.com/tracks/{0}/stream?client_id={1}";
 
         protected override string ClientId => AppSettingsData.Store.Instance.AppConfig.SoundCloudClientId;
 
-        public override async Task<OperationResult<List<DiscoveredSongItem>>> Search(string query)
-        {
-            var songs = new List<DiscoveredSongItem>();
-            if (String.IsNullOrEmpty(ClientId)) return new OperationResult<List<DiscoveredSongItem>>(ResultCode.Error, songs);
+        protected override JArray ReadTracks(string answer) => CommonUtilities.DeserializeJsonArray(answer);
 
-            var operation = await HttpHelper.HttpGet(String.Format(FormatSearchUrl, Uri.EscapeDataString(query), ClientId)).ConfigureAwait(false);
-            if (operation.Code != ResultCode.Success) return new OperationResult<List<DiscoveredSongItem>>(operation.Code, songs);
-
-            // An answer that is not a JSON array counts as Error.
-            var tracks = CommonUtilities.DeserializeJsonArray(operation.Result);
-            if (tracks == null) return new OperationResult<List<DiscoveredSongItem>>(ResultCode.Error, songs);
-
-            foreach (var track in tracks)
-            {
-                songs.Add(DiscoveredSongItem.Create(this, (string)track["id"], (string)track["title"], (string)track["user"]?["username"],
-                    null, (long?)track["duration"] ?? 0, (string)track["artwork_url"]));
-            }
-
-            return new OperationResult<List<DiscoveredSongItem>>(ResultCode.Success, songs);
-        }
+        protected override DiscoveredSongItem ToSong(JToken track) => DiscoveredSongItem.Create(this, (string)track["id"], (string)track["title"],
+            (string)track["user"]?["username"], null, (long?)track["duration"] ?? 0, (string)track["artwork_url"]);
     }
 }
