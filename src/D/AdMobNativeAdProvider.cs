@@ -65,7 +65,6 @@ namespace Music.D
 		{
 			var adView = (NativeAdView)AdView;
 			var nativeAd = (NativeAd)nativeAdObject;
-			adView.SetNativeAd(nativeAd);
 
 			var icon = adView.FindViewById<ImageView>(Resource.Id.__my_native_ad__ad_icon_image_view);
 			// The icon view shows the first image; with no image or drawable it is hidden instead
@@ -114,6 +113,8 @@ namespace Music.D
 			var bodyView = adView.FindViewById<TextView>(Resource.Id.___my_native_ad__ad_body_text_view);
 			bodyView.Text = body;
 			adView.BodyView = bodyView;
+			// Bound once its asset views are set, so clicks and impressions on them are tracked.
+			adView.SetNativeAd(nativeAd);
 		}
 
 		/// <summary>

@@ -84,8 +84,9 @@ namespace Music.D
         {
             Logger.LogDebugUnexpectedError(nameof(AudioService), nameof(OnDestroy));
 
-            // The receiver is unregistered here because the service can be destroyed while still
-            // foreground, without passing through StopForeground_Wake_Wifi.
+            // The locks are released and the receiver unregistered here because the service can be
+            // destroyed while still foreground, without passing through StopForeground_Wake_Wifi.
+            ToggleWakeAndWifi(false, false, false);
             audioNoisyReceiver?.Unregister();
             audioNoisyReceiver = null;
 

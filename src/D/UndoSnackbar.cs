@@ -13,14 +13,18 @@ namespace Music.D
 
 		private readonly BurstManager burstManager = new BurstManager(600);
 		private readonly Queue<UndoManager.UndoTransaction> transactions = new Queue<UndoManager.UndoTransaction>();
+		private int waitingCount;
 
 		public async void CreateTransaction(UndoManager.UndoTransaction transaction)
 		{
 			transactions.Enqueue(transaction);
+			waitingCount++;
 
 			// During a burst, the transaction is only queued; a later call shows the combined
 			// count.
-			if (await burstManager.IsBursting())
+			bool isBursting = await burstManager.IsBursting();
+			waitingCount--;
+			if (isBursting)
 			{
 				return;
 			}
@@ -32,9 +36,9 @@ namespace Music.D
 
 		protected override void OnDismissed(bool isEmpty)
 		{
-			// Committing while a newer undo snackbar is still visible would make its undo button
-			// do nothing for those items.
-			if (isEmpty)
+			// Committing while a newer undo snackbar is still visible, or still waits out the
+			// burst, would make its undo button do nothing for those items.
+			if (isEmpty && waitingCount == 0)
 			{
 				while (transactions.Count > 0)
 				{

@@ -62,6 +62,17 @@ namespace Music.Tests
 
         class TestDrawable : Android.Graphics.Drawables.Drawable { }
 
+        /// <summary>What the app logs while the action runs.</summary>
+        static string Logged(Action action)
+        {
+            var log = new StringWriter();
+            var stderr = Console.Error;
+            Console.SetError(log);
+            action();
+            Console.SetError(stderr);
+            return log.ToString();
+        }
+
         [Fact]
         public void Job1_BannerAndNativeAd_ShowInMainActivity_NativeFieldsFillViews()
         {
@@ -82,20 +93,20 @@ namespace Music.Tests
             Assert.Contains("Unrated", Host.Input("screen"));
             Assert.Equal("Plain", Body());
             Assert.Equal(ViewStates.Visible, icon.Visibility);
+            Assert.Contains("Event: OnAdClicked", Logged(() => Host.Input("tap __my_native_ad__ad_icon_image_view")));
         }
 
         [Fact]
         public void Job2_LoadError_MapsToAdState_AndIsLogged()
         {
-            var log = new StringWriter();
-            var stderr = Console.Error;
-            Console.SetError(log);
             MobileAds.NextLoadErrorCode = AdRequest.ErrorCodeNoFill;
-            Do(() => AdManager.Banner.Reload());
-            Host.Input("screen");
-            Console.SetError(stderr);
+            string log = Logged(() =>
+            {
+                Do(() => AdManager.Banner.Reload());
+                Host.Input("screen");
+            });
             Assert.Equal(AdState.NoFill, AdManager.Banner.State);
-            Assert.Contains("OnAdFailedToLoad: 3 (NoFill)", log.ToString());
+            Assert.Contains("OnAdFailedToLoad: 3 (NoFill)", log);
 
             foreach (var (code, state) in new[] { (AdRequest.ErrorCodeNetworkError, AdState.NoConnectivity), (AdRequest.ErrorCodeInternalError, AdState.GenericError) })
             {

@@ -77,6 +77,8 @@ namespace Music.Tests
             video.IsYouTube = true;
             Load(false, Song("sess-song"), video);
             Until(() => Locks == "Partial,ScreenDim,Wifi");
+            Main(() => service.OnDestroy());
+            Assert.Equal("", Locks);
 
             Load(false, Song("sess-episode", podcast: true));
             Until(() => Actions == "Backword,Pause,Forward,SubscribeOff" && Locks == "Partial,Wifi");

@@ -64,6 +64,15 @@ namespace Music.Tests
             Snackbar.TestTimeOutShown();
             Until(() => Current == "burst-c");
             Assert.Equal(new[] { "burst-c", "burst-d" }, Queue);
+
+            // The snackbar going while a newer removal still waits out the burst commits nothing.
+            Remove("burst-c");
+            Until(() => Shows("1 removed"));
+            Remove("burst-d");
+            Snackbar.TestTimeOutShown();
+            Until(() => Shows("2 removed"));
+            Tap("Undo");
+            Assert.Equal(new[] { "burst-c", "burst-d" }, Queue);
             Main(() => Data.Stop());
         }
 

@@ -1,6 +1,7 @@
 // Plain stand-in of the Google Mobile Ads API (Android.Gms.Ads.*) for this build.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Android.App;
 using Android.Content;
 using Android.Gms.Ads.Rewarded;
@@ -168,6 +169,7 @@ namespace Android.Gms.Ads
         {
             var ad = MobileAds.NextNativeAd ?? new NativeAd.NativeAd { Headline = "Test ad", Body = "Placeholder native ad", CallToAction = "Install", Store = "Google Play" };
             MobileAds.NextNativeAd = null;
+            ad.Listener = adListener;
             MobileAds.Answer(() => nativeListener?.OnNativeAdLoaded(ad), e => adListener?.OnAdFailedToLoad(e));
         }
 
@@ -251,6 +253,7 @@ namespace Android.Gms.Ads.NativeAd
         public Java.Lang.Double StarRating { get; set; }
         public Image Icon { get; set; }
         public IList<Image> Images { get; set; } = new List<Image>();
+        internal AdListener Listener;
 
         public class Image : Java.Lang.Object
         {
@@ -287,6 +290,20 @@ namespace Android.Gms.Ads.NativeAd
         public View HeadlineView { get; set; }
         public View ImageView { get; set; }
 
-        public void SetNativeAd(NativeAd nativeAd) { }
+        NativeAd ad;
+        readonly List<View> registered = new List<View>();
+
+        /// <summary>Registers the asset views set so far for this ad: a tap on one reports OnAdClicked to its loader's AdListener; the ad reports an impression.</summary>
+        public void SetNativeAd(NativeAd nativeAd)
+        {
+            registered.ForEach(v => v.Click -= OnAssetClick);
+            registered.Clear();
+            registered.AddRange(new View[] { MediaView, BodyView, CallToActionView, HeadlineView, ImageView }.Where(v => v != null));
+            registered.ForEach(v => v.Click += OnAssetClick);
+            ad = nativeAd;
+            ad.Listener?.OnAdImpression();
+        }
+
+        void OnAssetClick(object sender, EventArgs e) => ad.Listener?.OnAdClicked();
     }
 }
