@@ -30,19 +30,7 @@ namespace Music.D
 
         public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
         {
-            return CreateRow(parent, Fragment);
-        }
-
-        /// <summary>
-        /// An item_playlist row whose tap and play button run the fragment's actions.
-        /// </summary>
-        internal static RecyclerView.ViewHolder CreateRow<T>(ViewGroup parent, ItemListFragmentBase<T> fragment)
-        {
-            var holder = new RecyclerView.ViewHolder(LayoutInflater.From(parent.Context).Inflate(Resource.Layout.item_playlist, parent, false));
-            holder.ItemView.Click += (s, e) => fragment.ItemAction.InvokeClickAction(fragment.Items[holder.AdapterPosition]);
-            holder.ItemView.FindViewById<View>(Resource.Id.playlist_play).Click += (s, e) =>
-                fragment.ItemAction.InvokeItemAction(fragment.Items[holder.AdapterPosition], (int)PlaylistItemActionType.PlayClick);
-            return holder;
+            return CreatePlaylistRow(parent);
         }
 
         public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)

@@ -12,7 +12,7 @@ namespace Music.D
 
         public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
         {
-            return PlaylistItemViewAdapter.CreateRow(parent, Fragment);
+            return CreatePlaylistRow(parent);
         }
 
         public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)

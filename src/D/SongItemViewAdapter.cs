@@ -40,6 +40,18 @@ namespace Music.D
             return holder;
         }
 
+        /// <summary>
+        /// An item_playlist row whose tap and play button run the fragment's actions.
+        /// </summary>
+        protected RecyclerView.ViewHolder CreatePlaylistRow(ViewGroup parent)
+        {
+            var holder = new RecyclerView.ViewHolder(LayoutInflater.From(parent.Context).Inflate(Resource.Layout.item_playlist, parent, false));
+            holder.ItemView.Click += (s, e) => InvokeAction(holder, Fragment.ItemAction.InvokeClickAction);
+            holder.ItemView.FindViewById<View>(Resource.Id.playlist_play).Click += (s, e) =>
+                InvokeAction(holder, k => Fragment.ItemAction.InvokeItemAction(k, (int)PlaylistItemActionType.PlayClick));
+            return holder;
+        }
+
         public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)
         {
             var song = (SongItem)(object)Items[position];

@@ -15,12 +15,10 @@ namespace Music.Tests
 
         static CollectionData Data => CollectionData.Store.Instance;
 
-        static string MusicDir => Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryMusic).AbsolutePath;
-
         /// <summary>A silent WAV file (0.1 s by default) in the device's music folder; its path is the song's UniqueId.</summary>
         static string Wav(string name, int ms = 100)
         {
-            string path = Path.Combine(MusicDir, name + ".wav");
+            string path = Path.Combine(AppFixture.MusicDir, name + ".wav");
             File.WriteAllBytes(path, Play.Wav(ms));
             return path;
         }
@@ -130,7 +128,7 @@ namespace Music.Tests
         [Fact]
         public void PlayAll_EmptyOfflineMusic_OpensTheListInstead()
         {
-            foreach (var file in Directory.GetFiles(MusicDir)) File.Delete(file);
+            foreach (var file in Directory.GetFiles(AppFixture.MusicDir)) File.Delete(file);
             Scan();
             Looper.MainLooper.Run(() => Data.DeleteFromCollection_Save(Data.Songs.Where(k => k.IsAvailableOffline).ToArray(), DeleteIfStorageProviderOption.DoNotDelete, SaveOption.None));
             ShowPlaylists();
