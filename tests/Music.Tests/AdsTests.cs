@@ -14,7 +14,7 @@ using static Music.Tests.AppFixture;
 
 namespace Music.Tests
 {
-    /// <summary>Issue 9: banner and native ads in MainActivity, full-screen ads before playback.</summary>
+    /// <summary>Banner and native ads in MainActivity, full-screen ads before playback.</summary>
     public class AdsTests : IDisposable
     {
         internal static AppSettingsData Settings => AppSettingsData.Store.Instance;
@@ -74,7 +74,7 @@ namespace Music.Tests
         }
 
         [Fact]
-        public void Job1_BannerAndNativeAd_ShowInMainActivity_NativeFieldsFillViews()
+        public void BannerAndNativeAd_ShowInMainActivity_NativeFieldsFillViews()
         {
             Assert.Contains("Test ad: banner", Host.Screen());
 
@@ -97,7 +97,7 @@ namespace Music.Tests
         }
 
         [Fact]
-        public void Job2_LoadError_MapsToAdState_AndIsLogged()
+        public void LoadError_MapsToAdState_AndIsLogged()
         {
             MobileAds.NextLoadErrorCode = AdRequest.ErrorCodeNoFill;
             string log = Logged(() =>
@@ -121,7 +121,7 @@ namespace Music.Tests
         }
 
         [Fact]
-        public void Job3_RewardedFromMainUI_InterstitialOtherwise_NotBeforeNextTime_NorForSubscriber()
+        public void RewardedFromMainUI_InterstitialOtherwise_NotBeforeNextTime_NorForSubscriber()
         {
             var names = PlaySongs();
             AdDue();
@@ -153,7 +153,7 @@ namespace Music.Tests
         }
 
         [Fact]
-        public void Job4_ShownFullScreenAd_IsDroppedAndReloadedForNextShow()
+        public void ShownFullScreenAd_IsDroppedAndReloadedForNextShow()
         {
             for (int i = 0; i < 2; i++)
             {

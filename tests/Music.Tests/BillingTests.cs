@@ -8,7 +8,7 @@ using static Music.Tests.AppFixture;
 
 namespace Music.Tests
 {
-    /// <summary>Issue 10: subscriptions through the Play Billing stand-in.</summary>
+    /// <summary>Subscriptions through the Play Billing stand-in.</summary>
     public class BillingTests : IDisposable
     {
         const string Monthly = "$1.99 / P1M: No ads, billed monthly";
@@ -31,7 +31,7 @@ namespace Music.Tests
         static Task<PurchaseResult?> ShowDialog() => Looper.MainLooper.Invoke(() => (Task<PurchaseResult?>)BillingManager.Instance.PurchaseWithDialog_NullIfNoSkuDetails());
 
         [Fact]
-        public void Job1_Query_OwnedSkusAndDetailsInOrder_PurchasesFailureLeavesOwnedNull()
+        public void Query_OwnedSkusAndDetailsInOrder_PurchasesFailureLeavesOwnedNull()
         {
             var (owned, details) = Run(() => BillingManager.Instance.QueryPurchasesAndSkuDetails_NullIfFailed(new[] { "subscription_yearly", "subscription_legacy", "subscription_monthly" }));
             Assert.Empty(owned);
@@ -48,7 +48,7 @@ namespace Music.Tests
         }
 
         [Fact]
-        public void Job2_OneClick_CancelCountsAndFallsBackToDialog_NoSkusIsError()
+        public void OneClick_CancelCountsAndFallsBackToDialog_NoSkusIsError()
         {
             int cancels = Settings.SubscribeCancelCount;
             Task<PurchaseResult> result = null;
@@ -67,7 +67,7 @@ namespace Music.Tests
         }
 
         [Fact]
-        public void Job3_Dialog_ListsDetails_CloseIsCancel_NoDetailsGivesNull()
+        public void Dialog_ListsDetails_CloseIsCancel_NoDetailsGivesNull()
         {
             int cancels = Settings.SubscribeCancelCount;
             var result = ShowDialog();
@@ -89,7 +89,7 @@ namespace Music.Tests
         }
 
         [Fact]
-        public void Job4_SucceededPurchase_IsAcknowledgedSaved_AndEndsAds()
+        public void SucceededPurchase_IsAcknowledgedSaved_AndEndsAds()
         {
             BillingClient.TestNextPurchaseSucceeds();
             Assert.Equal(PurchaseResult.Subscribed, Run(() => BillingManager.Instance.PurchaseWithOneClick()));
@@ -117,7 +117,7 @@ namespace Music.Tests
         }
 
         [Fact]
-        public void Job5_AfterAnAd_TurnOffAds_StartsOneClickPurchase()
+        public void AfterAnAd_TurnOffAds_StartsOneClickPurchase()
         {
             var names = PlaySongs();
             NoSnackbarLeft();

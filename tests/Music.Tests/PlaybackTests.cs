@@ -9,7 +9,7 @@ using static Music.Tests.AppFixture;
 namespace Music.Tests
 {
     /// <summary>
-    /// Issue 3: the play queue, the engine and the now-playing screen, with WAV files of the
+    /// The play queue, the engine and the now-playing screen, with WAV files of the
     /// test's own in the device's music folder.
     /// </summary>
     public class PlaybackTests
@@ -47,7 +47,7 @@ namespace Music.Tests
         static bool Playing(string name) => Status == MediaPlayerStatus.Playing && Data.CurrentTrack?.Name == name;
 
         [Fact]
-        public void Job1_Reload_PlaysStartSong_ShufflesOnNull_IgnoresEmpty()
+        public void Reload_PlaysStartSong_ShufflesOnNull_IgnoresEmpty()
         {
             var songs = new[] { Song("a"), Song("b"), Song("c") };
             Reload(songs, 1);
@@ -65,7 +65,7 @@ namespace Music.Tests
         }
 
         [Fact]
-        public void Job2_AddToPlayNext_AddToNowPlaying_EndPodcastQueue()
+        public void AddToPlayNext_AddToNowPlaying_EndPodcastQueue()
         {
             var episode = Song("episode", podcast: true);
             Reload(new[] { episode }, 0, true);
@@ -89,7 +89,7 @@ namespace Music.Tests
         }
 
         [Fact]
-        public void Job3_Screen_ListsQueue_TapPlays_TapCurrentRestarts_NotificationTapOpensIt()
+        public void NowPlayingScreen_ListsQueue_TapPlays_TapCurrentRestarts_NotificationTapOpensIt()
         {
             Reload(new[] { Song("s1"), Song("s2"), Song("s3") }, 0);
             Host.Input("tap tab_playlists");
@@ -116,7 +116,7 @@ namespace Music.Tests
         }
 
         [Fact]
-        public void Job4_PlayPause_Next_Previous_Seek_Back10_Forward30_Stop_MediaButtons()
+        public void PlayPause_Next_Previous_Seek_Back10_Forward30_Stop_MediaButtons()
         {
             Reload(new[] { Song("t1"), Song("t2"), Song("t3") }, 0);
             // A headset's buttons reach the app through the media session's callback.
@@ -157,7 +157,7 @@ namespace Music.Tests
         }
 
         [Fact]
-        public void Job5_ShuffleRepeat_Saved_RepeatOneFallsBack()
+        public void ShuffleRepeat_Saved_RepeatOneFallsBack()
         {
             Reload(new[] { Song("r1"), Song("r2"), Song("r3"), Song("r4") }, 1);
             Do(Data.ToggleShuffle);
@@ -177,7 +177,7 @@ namespace Music.Tests
         }
 
         [Fact]
-        public void Job6_SleepTimer_PausesWhenDue()
+        public void SleepTimer_PausesWhenDue()
         {
             Reload(new[] { Song("z1") }, 0);
             Do(() => Data.SetSleepTimer(TimeSpan.FromSeconds(2)));
@@ -187,7 +187,7 @@ namespace Music.Tests
         }
 
         [Fact]
-        public void Job7_Failure_SkipsToPlayable_StopsOnSecondFailure_RemovesMissingFile()
+        public void Failure_SkipsToPlayable_StopsOnSecondFailure_RemovesMissingFile()
         {
             var missing = Song("missing", 0);
             Run(() => CollectionData.Store.Instance.AddToCollection_Notify_NotSave_NotSync(new[] { missing }, true));
@@ -201,7 +201,7 @@ namespace Music.Tests
         }
 
         [Fact]
-        public void Job8_ConfirmedPlayback_SavesPlay_CachesNext_PodcastProgress()
+        public void ConfirmedPlayback_SavesPlay_CachesNext_PodcastProgress()
         {
             LocalServer.Map("music.test").Set("/next.wav", 200, Play.Wav(2000));
             var song = Song("confirmed");
@@ -260,7 +260,7 @@ namespace Music.Tests
         }
 
         [Fact]
-        public void Job9_QueueCurrentShuffleRepeat_SurviveRestart()
+        public void QueueCurrentShuffleRepeat_SurviveRestart()
         {
             Reload(new[] { Song("q1"), Song("q2"), Song("q3") }, 1);
             Do(Data.ToggleShuffle);
