@@ -85,23 +85,23 @@ namespace Music.D
 
         public async Task<bool> ServiceForegroundActive()
         {
-            var serviceGetter = await AudioServiceGetter.GetService();
+            var audioService = await AudioServiceGetter.GetService();
 
-            return serviceGetter.ServiceForegroundActive;
+            return audioService.ServiceForegroundActive;
         }
 
         public async Task StartForeground_Wake_Wifi(int id, Notification notification, bool acquireScreenDim)
         {
-            var serviceGetter = await AudioServiceGetter.GetService();
+            var audioService = await AudioServiceGetter.GetService();
 
-            serviceGetter.StartForeground_Wake_Wifi(id, notification, acquireScreenDim);
+            audioService.StartForeground_Wake_Wifi(id, notification, acquireScreenDim);
         }
 
         public async Task StopForeground_Wake_Wifi(bool removeNotification)
         {
-            var serviceGetter = await AudioServiceGetter.GetService();
+            var audioService = await AudioServiceGetter.GetService();
 
-            serviceGetter.StopForeground_Wake_Wifi(removeNotification);
+            audioService.StopForeground_Wake_Wifi(removeNotification);
         }
 
         public void UpdateMetadata(SongItem song, Bitmap bitmap)

@@ -133,9 +133,7 @@ namespace Music.D
                 var item = PodcastData.Store.Instance.RecentlyPlayedPlaylistItem;
 
                 view.Click += (s, e) => itemAction.InvokeClickAction(item);
-                // Action index 2 is the play entry of PlaylistItemAction, as the trailing note
-                // records.
-                PlayButton.Click += (s, e) => itemAction.InvokeItemAction(item, 2); // Idx_PlaylistPlay
+                PlayButton.Click += (s, e) => itemAction.InvokeItemAction(item, (int)PlaylistItemActionType.PlayClick);
                 More.Visibility = ViewStates.Gone;
 
                 Bind(item);
@@ -147,7 +145,7 @@ namespace Music.D
                 Description.Text = item.Description;
                 SongsExample.Text = item.SongExample;
 
-                ImageHelper.LoadAvartarPlaylist(Image, item.CoverArtUri, (int)AppResource.GetCoverArt(item), owner);
+                ImageHelper.LoadAvartarPlaylist(Image, item.CoverArtUri, AppResource.GetCoverArt(item), owner);
                 ImagePlaylistType.Visibility = ViewStates.Gone;
             }
 

@@ -28,8 +28,7 @@ namespace Music.D
     {
         public static SearchYouTubeSongsFragment NewInstance()
         {
-            var fragment = new SearchYouTubeSongsFragment();
-            return fragment;
+            return new SearchYouTubeSongsFragment();
         }
 
         protected override Android.Support.V7.Widget.RecyclerView.Adapter GetAdapter(
