@@ -1,3 +1,5 @@
+using Android.Gms.Ads;
+
 namespace Music
 {
     /// <summary>
@@ -12,8 +14,8 @@ namespace Music
         {
             return errorCode switch
             {
-                2 => AdState.NoConnectivity,
-                3 or 9 => AdState.NoFill,
+                AdRequest.ErrorCodeNetworkError => AdState.NoConnectivity,
+                AdRequest.ErrorCodeNoFill or 9 => AdState.NoFill,
                 _ => AdState.GenericError,
             };
         }

@@ -55,8 +55,8 @@ namespace Music
                                                             string.Format(
                                                                 FormatUrlWiki,
                                                                 Uri.EscapeDataString(requestedQuery + SuffixKeywordWiki)),
-                                                            ListenerSourceIdentifier: nameof(CoverArtManager),
-                                                            PolicyDefinitionIdentifier: FormatUrlWiki)
+                                                            source: nameof(CoverArtManager),
+                                                            urlFormat: FormatUrlWiki)
                                                        .ConfigureAwait(false);
 
             if (operationResult.Code == ResultCode.Success)
@@ -79,12 +79,12 @@ namespace Music
 
             if (!string.IsNullOrEmpty(url))
             {
-                HttpWebRequest httpWebRequestStream = (HttpWebRequest)WebRequest.Create(url);
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
 
                 operationResult = await HttpHelper.HttpGet(
-                        httpWebRequestStream,
-                        ListenerSourceIdentifier: nameof(CoverArtManager),
-                        HostIdentifier: httpWebRequestStream.RequestUri.Host)
+                        request,
+                        source: nameof(CoverArtManager),
+                        host: request.RequestUri.Host)
                     .ConfigureAwait(false);
 
                 if (operationResult.Code == ResultCode.Success)

@@ -4,15 +4,15 @@ namespace Music
 {
     public static class HttpHelper
     {
-        public static Task<OperationResult<string>> HttpGet(string url, string ListenerSourceIdentifier = null, string PolicyDefinitionIdentifier = null)
+        public static Task<OperationResult<string>> HttpGet(string url, string source = null, string urlFormat = null)
         {
-            return HttpGet((HttpWebRequest)WebRequest.Create(url), null, ListenerSourceIdentifier);
+            return HttpGet((HttpWebRequest)WebRequest.Create(url), null, source);
         }
 
         /// <summary>
         /// A 304 is Success with ""; unreachable host: NoConnectivity; 401, 404: their codes; else Error.
         /// </summary>
-        public static async Task<OperationResult<string>> HttpGet(HttpWebRequest request, DateTimeOffset? ifModifiedSince = null, string ListenerSourceIdentifier = null, string HostIdentifier = null)
+        public static async Task<OperationResult<string>> HttpGet(HttpWebRequest request, DateTimeOffset? ifModifiedSince = null, string source = null, string host = null)
         {
             if (ifModifiedSince != null)
             {
@@ -30,7 +30,7 @@ namespace Music
             catch (WebException e)
             {
                 var status = (e.Response as HttpWebResponse)?.StatusCode;
-                Logger.LogDebug(ListenerSourceIdentifier ?? nameof(HttpHelper), $"{request.RequestUri.Host}: {e.Status} {status}");
+                Logger.LogDebug(source ?? nameof(HttpHelper), $"{request.RequestUri.Host}: {e.Status} {status}");
                 e.Response?.Dispose();
                 switch (status)
                 {
