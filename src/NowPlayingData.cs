@@ -696,7 +696,7 @@ namespace Music
             this.requestFrom = requestFrom;
             // Starts a new OnBeforePlay run, which replaces any run in progress through the
             // session id.
-            return ((IPlaybackManager)CrossMediaManager.Current).Play(requestFrom != RequestFrom.NonUI, song);
+            return CrossMediaManager.Current.Play(requestFrom != RequestFrom.NonUI, song);
         }
 
         /// <summary>
@@ -938,13 +938,13 @@ namespace Music
 
             UIManager.CheckResultAndShowMessageIfNeeded(resultCode, nextSongToPlay == null);
 
-            string? exceptionType = songItem.SongItemImpl.GetType().Name;
+            string? songItemImplType = songItem.SongItemImpl.GetType().Name;
 
             Logger.LogEvent_Message("PlaybackFailure",
                 ("StopPlayback", (nextSongToPlay == null).ToString(CultureInfo.InvariantCulture)),
-                ("Message_" + exceptionType, SimplifyExceptionMessage(exception?.Message)),
+                ("Message_" + songItemImplType, SimplifyExceptionMessage(exception?.Message)),
                 ("Repeat", Repeat.ToString()),
-                ("SongItemImpl", exceptionType),
+                ("SongItemImpl", songItemImplType),
                 ("DownloadState", songItem.DownloadStateString()));
         }
 
@@ -980,11 +980,9 @@ namespace Music
             var connectivity = await ConnectivityHelper.Instance.GetConnectivityState();
             bool offline = connectivity == ConnectivityState.Offline;
 
-            var screen = await ScreenManager.Instance.IsScreenOnOrAllowScreenOff();
-            bool screenOnOrallowYouTubeScreenOff = screen;
+            bool screenOnOrAllowYouTubeScreenOff = await ScreenManager.Instance.IsScreenOnOrAllowScreenOff();
 
-            var playbackDemand = resultCode == ResultCode.DisplayOverOtherAppsPermissionDenied;
-            bool displayOverOtherAppsPermissionDenied = playbackDemand;
+            bool displayOverOtherAppsPermissionDenied = resultCode == ResultCode.DisplayOverOtherAppsPermissionDenied;
 
             // With RepeatOne only the same track is retried. It is never skipped.
             if (Repeat == RepeatType.RepeatOne)
@@ -1017,7 +1015,7 @@ namespace Music
                 }
 
                 // YouTube should be online and ignore cache check.
-                if (song.IsYouTube && (!screenOnOrallowYouTubeScreenOff || displayOverOtherAppsPermissionDenied))
+                if (song.IsYouTube && (!screenOnOrAllowYouTubeScreenOff || displayOverOtherAppsPermissionDenied))
                 {
                     return false;
                 }
@@ -1161,7 +1159,7 @@ namespace Music
             // since then within this process.
             uptimeStarted ??= DateTimeOffset.UtcNow;
 
-            string? exceptionType = currentTrack.SongItemImpl.GetType().Name;
+            string? songItemImplType = currentTrack.SongItemImpl.GetType().Name;
 
             // Country Match When user is logged into a VPN in Malaysia but has settings language in English
             // may result in matching of twoLetterCountryCode 'US' while actual location is 'MY'.
@@ -1199,8 +1197,8 @@ namespace Music
                 ("PlayCount", CommonUtilities.GetNumberBucket(playCount, 100)!),
                 ("SyncDataPlayCount", CommonUtilities.GetNumberBucket(SyncData.GetMaxPlayCount(), 100)!),
                 ("CreatedBy", currentTrack.CreatedBy.ToString()),
-                ("SongItemImpl", exceptionType),
-                ("DownloadState_" + exceptionType, currentTrack.DownloadStateString())
+                ("SongItemImpl", songItemImplType),
+                ("DownloadState_" + songItemImplType, currentTrack.DownloadStateString())
             );
         }
 

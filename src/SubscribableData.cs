@@ -38,9 +38,9 @@ namespace Music
         /// <summary>
         /// Names the cache files of this store's feeds with the suffix and reads their episodes back.
         /// </summary>
-        protected void DoLoad(string fileName)
+        protected void DoLoad(string cacheFileSuffix)
         {
-            FeedItemBase.CacheFileSuffixes[typeof(T)] = fileName;
+            FeedItemBase.CacheFileSuffixes[typeof(T)] = cacheFileSuffix;
             foreach (var item in FeedItems.Values)
             {
                 if (File.Exists(item.CachePath))

@@ -50,8 +50,7 @@ namespace Music
         {
             if (forceReload)
             {
-                var reloadOption = ReloadOption.ForceReloadFromSource;
-                await Task.WhenAll(FeedItems.Values.Where(k => k.Subscribed).Select(k => k.ReloadFeed(reloadOption)));
+                await Task.WhenAll(FeedItems.Values.Where(k => k.Subscribed).Select(k => k.ReloadFeed(ReloadOption.ForceReloadFromSource)));
             }
         }
 
