@@ -251,9 +251,9 @@ namespace Music.D
                 if (isPlayingState)
                 {
                     // CODE: We must acquire wake and wifi to access youtube video's source uri.
-                    var wifiAndWakeState = item.IsYouTube || NowPlayingData.Store.Instance.PlayQueue.Any(k => ((NowPlayingSongItem)k).IsYouTube);
+                    var acquireScreenDim = item.IsYouTube || NowPlayingData.Store.Instance.PlayQueue.Any(k => ((NowPlayingSongItem)k).IsYouTube);
 
-                    await sessionManager.StartForeground_Wake_Wifi(NotificationId, notification, wifiAndWakeState);
+                    await sessionManager.StartForeground_Wake_Wifi(NotificationId, notification, acquireScreenDim);
                 }
                 else
                 {

@@ -166,11 +166,11 @@ namespace Music.D
                 if (isPlayingState)
                 {
                     // Keep alive if youTube song is in the queue even if not played
-                    var keepWifiKeepAlive = item.IsYouTube || NowPlayingData.Store.Instance.PlayQueue.Any(k => ((NowPlayingSongItem)k).IsYouTube);
+                    var acquireScreenDim = item.IsYouTube || NowPlayingData.Store.Instance.PlayQueue.Any(k => ((NowPlayingSongItem)k).IsYouTube);
 
-                    // Arguments are wake, lockWifi, partial: the partial wake lock and Wi-Fi lock
-                    // always, plus the dim lock when YouTube is involved.
-                    ToggleWakeAndWifi(true, keepWifiKeepAlive, true);
+                    // The partial wake lock and Wi-Fi lock always, plus the dim lock when YouTube
+                    // is involved.
+                    ToggleWakeAndWifi(true, acquireScreenDim, true);
                     var service = await AudioService.GetInstance();
                     service.StartForeground(NotificationId, notification);
                     serviceForegroundActive = true;
@@ -203,8 +203,7 @@ namespace Music.D
 
         static NotificationCompat.Action CreateAction(int icon, string title, string intentAction, Context applicationContext)
         {
-            var audioServiceType = typeof(AudioService);
-            var intent = new Intent(applicationContext, audioServiceType);
+            var intent = new Intent(applicationContext, typeof(AudioService));
             intent.SetAction(intentAction);
             // Every action uses request code 0 and differs only by intent action, so identical
             // actions share one PendingIntent.
@@ -246,23 +245,19 @@ namespace Music.D
             }
         }
 
-        /// <summary>
-        /// The second flag controls the screen-dim wake lock and the third the Wi-Fi lock, which
-        /// does not match their names.
-        /// </summary>
-        void ToggleWakeAndWifi(bool wake, bool lockWifi, bool partial)
+        void ToggleWakeAndWifi(bool partial, bool screenDim, bool wifi)
         {
-            if (wake)
+            if (partial)
                 AcquireWakeLock(ref partialWakeLock, WakeLockFlags.Partial);
             else
                 ReleaseWakeLock(ref partialWakeLock);
 
-            if (lockWifi)
+            if (screenDim)
                 AcquireWakeLock(ref screenDimWakeLock, WakeLockFlags.ScreenDim);
             else
                 ReleaseWakeLock(ref screenDimWakeLock);
 
-            if (partial)
+            if (wifi)
                 AcquireWifiLock();
             else
                 ReleaseWifiLock();

@@ -7,6 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Android.Content;
 using Android.OS;
+using Android.Support.V4.Media.Session;
 using Music;
 using Music.D;
 using AndroidContext = Android.Content.Context;
@@ -162,26 +163,26 @@ namespace Plugin.MediaManager
             switch (state)
             {
                 default:
-                case 0:
+                case PlaybackStateCompat.StateNone:
                     return MediaPlayerStatus.Stopped;
 
-                case 1: // compat PlaybackStateCompat.State.Stopped
-                case 7:
+                case PlaybackStateCompat.StateStopped:
+                case PlaybackStateCompat.StateError:
                     return MediaPlayerStatus.Stopped;
 
-                case 2:
+                case PlaybackStateCompat.StatePaused:
                     return MediaPlayerStatus.Paused;
 
-                case 6:
-                case 8:
+                case PlaybackStateCompat.StateBuffering:
+                case PlaybackStateCompat.StateConnecting:
                     return MediaPlayerStatus.Buffering;
 
-                case 3:
-                case 4:
-                case 5:
-                case 9:
-                case 10:
-                case 11:
+                case PlaybackStateCompat.StatePlaying:
+                case PlaybackStateCompat.StateFastForwarding:
+                case PlaybackStateCompat.StateRewinding:
+                case PlaybackStateCompat.StateSkippingToPrevious:
+                case PlaybackStateCompat.StateSkippingToNext:
+                case PlaybackStateCompat.StateSkippingToQueueItem:
                     return MediaPlayerStatus.Playing;
             }
         }

@@ -41,7 +41,7 @@ namespace Plugin.MediaManager.MediaSession
         /// <summary>
         /// Stopped when there is no session yet or no state has been set.
         /// </summary>
-        public int MediaPlayerState => this.mediaController?.PlaybackState?.State ?? (int)PlaybackStateCompat.StateStopped;
+        public int MediaPlayerState => this.mediaController?.PlaybackState?.State ?? PlaybackStateCompat.StateStopped;
 
         /// <summary>
         /// Builds the session, notification manager and controller only once, but reactivates the
