@@ -1,14 +1,17 @@
-// Plain stand-in of the Android API (Android.Net.Wifi.WifiManager and its Wi-Fi locks) for this build.
+// Plain stand-in of the Android API (Android.Net.Wifi.WifiManager, its Wi-Fi locks and their Android.Net.WifiMode) for this build.
 using System.Collections.Generic;
 using System.Linq;
 
-namespace Android.Net.Wifi
+namespace Android.Net
 {
     public enum WifiMode
     {
         Full = 1,
     }
+}
 
+namespace Android.Net.Wifi
+{
     public class WifiManager : Java.Lang.Object
     {
         readonly List<WifiLock> locks = new List<WifiLock>();
